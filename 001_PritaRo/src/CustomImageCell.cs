@@ -1,0 +1,47 @@
+using System.IO;
+using Xamarin.Forms;
+
+namespace PritaRo
+{
+    public class MainPageImageCell : ImageCell
+	{
+		public MainPageImageCell()
+		{}
+
+        /// <summary>
+        /// The CLR name ActionID differs from the field name, but the bindable property is
+        /// registered under "ActionID".
+        /// </summary>
+        public string ActionID {
+            get { return (string)GetValue(ActionToPerformProperty); }
+            set { SetValue(ActionToPerformProperty, value); }
+        }
+
+        public static readonly BindableProperty ActionToPerformProperty =
+            BindableProperty.Create ("ActionID", typeof(string), typeof(MainPageImageCell), "");
+	}
+
+    public class MainPageListView : CustomListView
+    {
+
+        public MainPageListView()
+        {
+            DataTemplate listViewTemplate = new DataTemplate(typeof(MainPageImageCell));
+            // SetValue stores the literal text "ActionToPerform" rather than binding to the item's
+            // property.
+            listViewTemplate.SetValue(MainPageImageCell.ActionToPerformProperty, "ActionToPerform");
+            listViewTemplate.SetBinding(TextCell.TextProperty, "Name");
+            listViewTemplate.SetValue(TextCell.TextColorProperty, Color.White);
+            listViewTemplate.SetBinding(TextCell.DetailProperty, "Details");
+            listViewTemplate.SetValue(TextCell.DetailColorProperty, Color.White);
+            listViewTemplate.SetBinding(ImageCell.ImageSourceProperty, "Image");
+            ItemTemplate = listViewTemplate;
+
+            var tester = listViewTemplate.Values;
+
+            BackgroundColor = Color.Transparent;
+            HorizontalOptions = LayoutOptions.CenterAndExpand;
+            VerticalOptions = LayoutOptions.CenterAndExpand;
+        }
+    }
+}

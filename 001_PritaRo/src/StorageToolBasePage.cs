@@ -1,0 +1,38 @@
+using Acr.UserDialogs;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace PritaRo
+{
+    public class StorageToolBasePage : GenericWebPageNoRotation
+    {
+        string urlSource = "";
+
+        public StorageToolBasePage(string title, string url)
+            : base(title, "")
+        {
+            urlSource = url;
+        }
+
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            var activityIndicator = UserDialogs.Instance.Loading("Please wait...");
+            browser.Navigated += (sender, e) =>
+            {
+                if (e.NavigationEvent == WebNavigationEvent.NewPage && e.Result == WebNavigationResult.Success)
+                {
+                    if (activityIndicator != null && activityIndicator.IsShowing)
+                    {
+                        activityIndicator.Hide();
+                    }
+                }
+            };
+
+            browser.Source = urlSource;
+
+        }
+    }
+}

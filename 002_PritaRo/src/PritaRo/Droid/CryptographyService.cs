@@ -1,0 +1,22 @@
+using System.Security.Cryptography;
+
+namespace PritaRo.Droid
+{
+	/// <summary>
+	/// Hashing for shared code; returns the SHA-1 digest of the input bytes, 20 bytes long.
+	/// </summary>
+	public class CryptographyService : ICryptographyService
+	{
+		public CryptographyService()
+		{
+
+		}
+
+		public byte[] ComputeHash(byte[] result)
+		{
+
+			byte[] hexnounce = new SHA1Managed().ComputeHash(result);
+			return hexnounce;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace PritaRo.Droid
+{
+	/// <summary>
+	/// Registered implementation with no members of its own.
+	/// </summary>
+	public class DVRDiagnosticService : IDVRDiagnosticService
+	{
+		public DVRDiagnosticService()
+		{
+		}
+	}
+}

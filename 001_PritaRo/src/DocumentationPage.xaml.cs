@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PritaRo
 {
-    [XamlFilePath("SourceCode/Documentation/DocumentationPage.xaml")]
     public partial class DocumentationPage : CustomContentPage
     {
         public class DocumentationCell : ViewCell

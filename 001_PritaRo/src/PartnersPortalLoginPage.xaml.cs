@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PritaRo
 {
-    [XamlFilePath("SourceCode/Credentials/PartnersPortalLoginPage.xaml")]
     public partial class PartnersPortalLoginPage : CustomContentPage
     {
         /// <summary>

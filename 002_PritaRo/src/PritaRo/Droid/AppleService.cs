@@ -7,6 +7,8 @@ using Android.Content.Res;
 using Xamarin.Forms;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(PritaRo.Droid.AppleService))]
+
 namespace PritaRo.Droid
 {
     /// <summary>

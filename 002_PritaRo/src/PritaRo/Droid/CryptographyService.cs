@@ -1,5 +1,7 @@
 using System.Security.Cryptography;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PritaRo.Droid.CryptographyService))]
+
 namespace PritaRo.Droid
 {
 	/// <summary>

@@ -51,7 +51,6 @@ namespace PritaRo.Droid
                 gd.SetShape(ShapeType.Rectangle);
                 gd.SetStroke(5, Xamarin.Forms.Color.Black.ToAndroid());
 
-                var paddingRect = new Rect();              
 
                 Control.SetTextColor(Xamarin.Forms.Color.Black.ToAndroid());
                 Control.Background = gd;

@@ -49,7 +49,6 @@ namespace PritaRo.Droid
                 gd.SetShape(ShapeType.Rectangle);
                 gd.SetStroke(5, Xamarin.Forms.Color.Black.ToAndroid());
 
-                var paddingRect = new Rect();
 
                 Control.Background = gd;
 

@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.Dependency(typeof(PritaRo.Droid.DVRDiagnosticService))]
+
 namespace PritaRo.Droid
 {
 	/// <summary>

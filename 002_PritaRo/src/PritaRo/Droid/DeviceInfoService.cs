@@ -10,7 +10,6 @@ using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using Android.Content.Res;
-using ModernHttpClient;
 using System.IO;
 
 
@@ -30,6 +29,8 @@ using File = Java.IO.File;
 
 using Xamarin.Essentials;
 using AndroidX.Core.Content;
+
+[assembly: Xamarin.Forms.Dependency(typeof(PritaRo.Droid.DeviceInfoService))]
 
 namespace PritaRo.Droid
 {

@@ -12,6 +12,8 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PritaRo.Droid.PicturesService))]
+
 namespace PritaRo.Droid
 {
 	class PicturesService  : IPicturesService

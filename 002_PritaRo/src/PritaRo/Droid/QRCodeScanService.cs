@@ -5,6 +5,8 @@ using ZXing;
 using ZXing.Mobile;
 using PritaRo.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PritaRo.Droid.QRCodeScanService))]
+
 namespace PritaRo.Droid
 {
     /// <summary>

@@ -3,6 +3,8 @@ using System.IO;
 
 using SQLite;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PritaRo.Droid.SQLite_Android))]
+
 namespace PritaRo.Droid
 {
 	/// <summary>

@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using ModernHttpClient;
 
 using Android.App;
 using Android.Content;
@@ -25,6 +24,8 @@ using Xamarin.Forms;
 using Xamarin.Facebook.Share.Widget;
 using Xamarin.Facebook;
 using Xamarin.Facebook.Share.Model;
+
+[assembly: Xamarin.Forms.Dependency(typeof(PritaRo.Droid.WifiSettingsService))]
 
 namespace PritaRo.Droid
 {

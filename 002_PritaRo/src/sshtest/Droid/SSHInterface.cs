@@ -1,6 +1,8 @@
 using PritaRo;
 using Chilkat;
 
+[assembly: Xamarin.Forms.Dependency(typeof(sshtest.Droid.SSHInterface))]
+
 namespace sshtest.Droid
 {
     /// <summary>

@@ -1,0 +1,8 @@
+namespace PritaRo
+{
+    public interface IAppleService
+    {
+        void SetClipboard(string textToSet);
+        void OpenSettings();
+    }
+}

@@ -1,0 +1,7 @@
+namespace PritaRo
+{
+    public interface ICryptographyService
+    {
+        byte[] ComputeHash(byte[] result);
+    }
+}

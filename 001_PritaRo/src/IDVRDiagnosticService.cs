@@ -1,0 +1,6 @@
+namespace PritaRo
+{
+    public interface IDVRDiagnosticService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace PritaRo
+{
+    public interface IQRCodeScanService
+    {
+        Task<string> ScanAsync();
+    }
+}

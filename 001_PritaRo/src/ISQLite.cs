@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace PritaRo
+{
+    public interface ISQLite
+    {
+        SQLiteConnection GetConnection();
+    }
+}

@@ -89,6 +89,9 @@ namespace StandIn
             if (page == null)
                 return;
             Log.Print($"page: {page.GetType().FullName}" + (string.IsNullOrEmpty(page.Title) ? "" : $" \"{page.Title}\""));
+            for (Element e = page; e != null; e = e.Parent)
+                if (e is VisualElement v)
+                    v.IsPlatformEnabled = true;
             page.SendAppearing();
         }
 

@@ -655,7 +655,7 @@ namespace PritaRo
         public void SetFaultList(MainXMLHandler.Group[] groups)
         {
             Leds8000TypeListView.ItemsSource = groups;
-            Leds8000TypeListView.VerticalIndicator = ScrollIndicatorsPosition.Enabled;
+            Leds8000TypeListView.VerticalIndicator = 1;
         }
 
         public void ClosePopup(bool updateLists = true)
@@ -712,8 +712,8 @@ namespace PritaRo
             continueAnimations = true;
             MainTroubleshootingPage.currentPage = this;
             backgroundEnabled = true;
-            DescriptionListView.VerticalIndicator = ScrollIndicatorsPosition.Enabled;
-            Leds8000TypeListView.VerticalIndicator = ScrollIndicatorsPosition.Enabled;
+            DescriptionListView.VerticalIndicator = 1;
+            Leds8000TypeListView.VerticalIndicator = 1;
             // All sizes are taken from UnitLayout.Height as measured when the page appears. They
             // are set only once, so the LEDs keep their first size.
             if (firstTimeAppearing) //avoid repeat this code more than one time
@@ -1220,7 +1220,7 @@ namespace PritaRo
                 descriptionList.Last().notLast = 0;
             }
             DescriptionListView.ItemsSource = descriptionList;
-            DescriptionListView.VerticalIndicator = ScrollIndicatorsPosition.Enabled;
+            DescriptionListView.VerticalIndicator = 1;
         }
     }
 }

@@ -79,7 +79,7 @@ namespace PritaRo
 			UserNameLabel.Text = "User: " + user;
 
 
-			KBListView.VerticalIndicator = ScrollbarIndicator.Default;
+			KBListView.VerticalIndicator = 0;
 
 
 			// Loading runs only on the first appearance that has credentials. Coming back from the

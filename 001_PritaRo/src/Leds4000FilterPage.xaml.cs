@@ -207,7 +207,7 @@ namespace PritaRo
         public void SetListViewSource(MainXMLHandler.Group[] source)
         {
             Leds4000ListView.ItemsSource = source;
-            Leds4000ListView.VerticalIndicator = VerticalIndicators.Hide;
+            Leds4000ListView.VerticalIndicator = 2;
         }
         public class LedDescriptionClass
         {
@@ -302,7 +302,7 @@ namespace PritaRo
                 descriptions.Last().notLast = 0;
             }
             DescriptionListView.ItemsSource = descriptions;
-            DescriptionListView.VerticalIndicator = VerticalIndicators.Hide;
+            DescriptionListView.VerticalIndicator = 2;
         }
         /// <summary>
         /// async void because it is an event handler; exceptions from the push are not seen by the
@@ -640,8 +640,8 @@ namespace PritaRo
             MainTroubleshootingPage.currentPage = this;
             // Reopens issue taps after returning from the steps page.
             backgroundEnabled = true;
-            DescriptionListView.VerticalIndicator = VerticalIndicators.Hide;
-            Leds4000ListView.VerticalIndicator = VerticalIndicators.Hide;
+            DescriptionListView.VerticalIndicator = 2;
+            Leds4000ListView.VerticalIndicator = 2;
 
             // Sizes are set on the first appearing because layout Width and Height are not yet
             // known in the constructor; each light gets two thirds of the smaller side of the Unit

@@ -361,7 +361,7 @@ namespace PritaRo
 			// Do the alignment
 			ShipToAddressEditor.HeightRequest = FistNameEntry.Height * 4.0;
 
-			MainScrollView.VerticalIndicator = ScrollIndicatorDisplayType.Default;
+			MainScrollView.VerticalIndicator = 0;
 			
 			_user = "";
 			_password = "";

@@ -15,7 +15,7 @@ namespace PritaRo
 		/// <summary>
 		/// pages must hold at least one page or the constructor throws.
 		/// </summary>
-		public RootPage(CustomNavigationPage[] pages)
+		public RootPage(params CustomNavigationPage[] pages)
 		{
 			testPages = pages;
 			MainMenuPage = new ManagePartnerPortalAccountPage();

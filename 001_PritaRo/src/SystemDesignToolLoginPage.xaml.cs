@@ -138,7 +138,7 @@ namespace PritaRo
         {
             base.OnAppearing();
 
-            MainScrollView.VerticalIndicator = MainScrollView.IndicatorForcedDown;
+            MainScrollView.VerticalIndicator = 1;
 
             if (firstTimeAppearing)
             {

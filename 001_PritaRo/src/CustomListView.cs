@@ -1,0 +1,30 @@
+using Xamarin.Forms;
+
+namespace PritaRo
+{
+    public class CustomListView : ListView
+    {
+        public static readonly BindableProperty NewListProperty = BindableProperty.Create(nameof(NewList), typeof(bool), typeof(CustomListView), false);
+
+        public bool NewList
+        {
+            get => (bool)GetValue(NewListProperty);
+            set => SetValue(NewListProperty, value);
+        }
+
+        public static readonly BindableProperty SeparatorHeightProperty = BindableProperty.Create(nameof(SeparatorHeight), typeof(int), typeof(CustomListView), 0);
+
+        public int SeparatorHeight
+        {
+            get => (int)GetValue(SeparatorHeightProperty);
+            set => SetValue(SeparatorHeightProperty, value);
+        }
+
+        // A ScrollBarVisibility as a number: 0 Default, 1 Always, 2 Never.
+        public int VerticalIndicator
+        {
+            get => (int)VerticalScrollBarVisibility;
+            set => VerticalScrollBarVisibility = (ScrollBarVisibility)value;
+        }
+    }
+}

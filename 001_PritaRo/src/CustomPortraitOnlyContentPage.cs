@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace PritaRo
+{
+    public class CustomPortraitOnlyContentPage : ContentPage
+    {
+    }
+}

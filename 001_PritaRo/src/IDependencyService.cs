@@ -1,0 +1,7 @@
+namespace PritaRo
+{
+    public interface IDependencyService
+    {
+        T Get<T>() where T : class;
+    }
+}

@@ -9,6 +9,7 @@ namespace PritaRo.Tests
     {
         static readonly Lazy<bool> started = new Lazy<bool>(() =>
         {
+            Environment.SetEnvironmentVariable("PRITARO_DATA_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pritaro-tests-" + Guid.NewGuid().ToString("N")));
             typeof(PritaRo.Droid.AppleService).Assembly.GetTypes();
             var ready = new ManualResetEventSlim();
             var main = new Thread(() =>

@@ -1,7 +1,6 @@
 #region Using Directives
 
 using Acr.UserDialogs;
-using PritaRo.TordeNor;
 using PdfSharpCore.Pdf;
 using Renci.SshNet;
 using System;

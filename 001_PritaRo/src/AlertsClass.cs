@@ -11,7 +11,7 @@ namespace PritaRo
     /// </summary>
     public static class AlertsClass
     {
-        public static async Task AlertInternetConnection(Page form, string nvrSeries, string newMessage = "") //check internet connection
+        public static async Task AlertInternetConnection(Page form, string nvrSeries = "", string newMessage = "") //check internet connection
         {
             string wifiName = "";
 

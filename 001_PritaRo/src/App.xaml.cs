@@ -4,7 +4,6 @@ using System.Linq;
 
 using System.IO;
 
-using PritaRo.Xml;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -10,8 +10,8 @@ namespace PritaRo
     /// </summary>
     public class CustomWizardPage : CustomContentPage
     {
-        protected ContentPage previousPage;
-        protected ContentPage nextPage;
+        protected CustomWizardPage previousPage;
+        protected CustomWizardPage nextPage;
         protected ConnectionWizardMainPage mainPage;
         Image RightArrow;
 
@@ -56,7 +56,7 @@ namespace PritaRo
         /// Runs only once: after either target page is set, later calls return without rewiring the
         /// arrows.
         /// </summary>
-        public void SetArrows(ContentPage _previousPage, ContentPage _nextPage)
+        public void SetArrows(CustomWizardPage _previousPage, CustomWizardPage _nextPage)
         {
             if (this.previousPage!=null||this.nextPage!=null)
                 return;

@@ -39,7 +39,7 @@ namespace PritaRo
                 // so a later alert would have no title or text.
                 SSHClientUtility.SshErrorType sshErrorType = SSHClientUtility.GetSSHClientError(e.Message);
 
-                if (sshErrorType == SSHClientUtility.SshErrorType.BadPassword)
+                if (sshErrorType == SSHClientUtility.SshErrorType.CredentialError)
                 {
                     sshError = "Invalid username/password";
                     sshTitleError = "Credentials Error!";

@@ -1,4 +1,4 @@
-using DatabaseHandler;
+using static PritaRo.DatabaseHandler;
 using PritaRo.SourceCode.Eula;
 using System;
 using Xamarin.Essentials;
@@ -42,7 +42,7 @@ namespace PritaRo
             // Keeps a static reference to the newest instance so code outside the page can reach
             // it, for example to pass it to StopAnimation.
             animationPage = this;
-            if (DeviceUtility.DeviceFamily == DeviceFamilyEnum.Android)
+            if (DeviceUtility.DeviceFamily == DeviceFamily.Android)
             {
                 this.BackgroundImageSource = ImageSource.FromFile("Drawable/splash_image.png");
             }

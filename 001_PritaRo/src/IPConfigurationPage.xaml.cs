@@ -57,7 +57,7 @@ namespace PritaRo
                     // If GetSSHClientError returns neither InvalidCredential nor UnknownError,
                     // both messages stay empty and OnAppearing shows an alert with an empty title
                     // and body.
-                    if (sshErrorType == SSHClientUtility.SshErrorType.InvalidCredential)
+                    if (sshErrorType == SSHClientUtility.SshErrorType.CredentialError)
                     {
                         sshError = "Invalid username/password";
                         sshTitleError = "Credentials Error!";
@@ -671,7 +671,7 @@ namespace PritaRo
             base.OnAppearing();
             if (firstTimeAppearing)
             {
-                if (DeviceUtility.DeviceFamily == AuditUtilities.StreamvaultDeviceFamily.CVR3)
+                if (DeviceUtility.DeviceFamily == DeviceFamily.Android)
                 {
                     BottomLayoutParent.BackgroundColor = Color.Black;
                 }

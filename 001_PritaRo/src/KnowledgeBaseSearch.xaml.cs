@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using PritaRo.JsonClasses;
+using static PritaRo.JsonClasses;
 using Newtonsoft.Json;
 using Xamarin.Forms.Xaml;
 
@@ -36,7 +36,7 @@ namespace PritaRo
 					BottomLayoutParent.Padding = new Thickness (0, 0, 0, 20);
 				}
 
-				if (DeviceUtility.DeviceFamily == DeviceFamily.ASide) {
+				if (DeviceUtility.DeviceFamily == DeviceFamily.Android) {
 					LayoutLogin.BackgroundColor = Color.Black;
 				}
 

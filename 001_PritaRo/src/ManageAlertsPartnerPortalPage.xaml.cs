@@ -41,7 +41,7 @@ namespace PritaRo
 			{
 				firstAppearing = false;
 
-				if(DeviceUtility.DeviceFamily == SizeFamilyResult.Small)
+				if(DeviceUtility.DeviceFamily == DeviceFamily.Phone)
 				{
 					BottomLayoutParent.BackgroundColor = Color.Black;
 				}

@@ -87,7 +87,7 @@ namespace PritaRo {
 
                     // Android opens the downloaded file through the platform service and keeps its
                     // path and MIME type on App; other platforms show the link in a web page.
-                    if (DeviceUtility.DeviceFamily == DeviceUtility.DeviceType.Android) {
+                    if (DeviceUtility.DeviceFamily == DeviceFamily.Android) {
                         try {
                             activityIndicator = UserDialogs.Instance.Loading("Loading Document. Please wait...");
 

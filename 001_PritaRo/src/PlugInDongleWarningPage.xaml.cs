@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PritaRo
 {
-    [XamlFilePath("SourceCode/Provisioning/ConnectionWizard/PlugInDongleWarningPage.xaml")]
     public partial class PlugInDongleWarningPage : CustomWizardPage, IWizardPage
     {
         /// <summary>
@@ -24,7 +23,7 @@ namespace PritaRo
             InitializeComponent();
 
             this.disconnect = disconnect;
-            if (DeviceUtility.DeviceFamily == DeviceFamilies.Android)
+            if (DeviceUtility.DeviceFamily == DeviceFamily.Android)
             {
                 imm_layout.Padding = new Thickness(90, 0, 90, 0);
                 label_layout.Padding = new Thickness(10, 0, 10, 0);
@@ -58,7 +57,7 @@ namespace PritaRo
                     Label1.Text = "Steps to disconnect GURU from the Recorder.";
                     Label2.Text = "Disable Wi-Fi using the Wi-Fi button on the recorder's front panel. Ensure Wi-Fi LED is off.";
                 }
-                if (DeviceUtility.DeviceFamily== DeviceFamilies.Android)
+                if (DeviceUtility.DeviceFamily== DeviceFamily.Android)
                 {
                     Label3.Text = "Wait for GURU to reconnect to an Internet enabled connection";
                 }
@@ -96,7 +95,7 @@ namespace PritaRo
             base.OnAppearing();
             if (firstTimeOnAppearing)
             {
-                if (DeviceUtility.DeviceFamily == DeviceFamilies.Android)
+                if (DeviceUtility.DeviceFamily == DeviceFamily.Android)
                 {
                     // The connect intro text is written here; in disconnect mode the text set by
                     // the constructor is left as it is.
@@ -151,7 +150,7 @@ namespace PritaRo
                     // Permission is requested only when connecting. If it is refused the page pops
                     // and returns before the flag is cleared, so a later appearance would scale
                     // the fonts again.
-                    if (!await RequestPermissionClass.RequestPermission(PermissionType.location, this))
+                    if (!await RequestPermissionClass.RequestPermission(new[] { PermissionType.location }, this))
                     {
                         await Navigation.PopAsync();
                         return;
@@ -193,7 +192,7 @@ namespace PritaRo
         {
             if (firstTimeOnAppearing)
             {
-                if (DeviceUtility.DeviceFamily == DeviceFamilies.Android)
+                if (DeviceUtility.DeviceFamily == DeviceFamily.Android)
                 {
                     if (!disconnect)
                     {

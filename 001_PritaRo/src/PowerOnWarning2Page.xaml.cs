@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PritaRo
 {
-    [XamlFilePath("SourceCode/Provisioning/ConnectionWizard/PowerOnWarning2Page.xaml")]
     public partial class PowerOnWarning2Page : CustomWizardPage, IWizardPage
     {
         /// <summary>
@@ -28,7 +27,7 @@ namespace PritaRo
             base.OnAppearing();
             if (appearingFirstTime)
             {
-                if ((DeviceUtility.DeviceFamily == DeviceFamilies.Android))
+                if ((DeviceUtility.DeviceFamily == DeviceFamily.Android))
                 {                    
                     Label1.Text = "This recorder Connection Wizard will help you connect GURU" +
                         " to the recorder Wi-Fi";
@@ -56,7 +55,7 @@ namespace PritaRo
                 }
                 // If location permission is refused, the page pops itself and returns before the
                 // step texts are set and before the first-time flag is cleared.
-                if (!await RequestPermissionClass.RequestPermission(PermissionType.location, this))
+                if (!await RequestPermissionClass.RequestPermission(new[] { PermissionType.location }, this))
                 {
                     await Navigation.PopAsync();
                     return;

@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using PritaRo.Utility;
 using Xamarin.Essentials;
 using System;
 using Xamarin.Forms.Xaml;
@@ -38,7 +37,7 @@ namespace PritaRo
             // Images are enlarged to 150 by 150 only when the device reports the Phone family yet
             // the IDeviceInfoService says it is a tablet; otherwise the images keep the size they
             // get from the layout.
-            if (DeviceUtility.DeviceFamily == eDeviceFamily.Phone && DependencyService.Get<IDeviceInfoService>().IsTablet())
+            if (DeviceUtility.DeviceFamily == DeviceFamily.Phone && DependencyService.Get<IDeviceInfoService>().IsTablet())
             {
                 CameraImage.WidthRequest = 150;
                 CameraImage.HeightRequest = 150;

@@ -316,7 +316,7 @@ namespace PritaRo
 
                     SSHClientUtility.SshErrorType interpretedException = SSHClientUtility.GetSSHClientError(e.Message);
 
-                    if (interpretedException == SSHClientUtility.SshErrorType.AccessDenied)
+                    if (interpretedException == SSHClientUtility.SshErrorType.CredentialError)
                     {
                         sshError = "Invalid username/password";
                         sshTitleError = "Credentials Error!";
@@ -529,7 +529,7 @@ namespace PritaRo
 
                         SSHClientUtility.SshErrorType interpretedException = SSHClientUtility.GetSSHClientError(e.Message);
 
-                        if (interpretedException == SSHClientUtility.SshErrorType.AccessDenied)
+                        if (interpretedException == SSHClientUtility.SshErrorType.CredentialError)
                         {
                             sshError = "Invalid username/password";
                             sshTitleError = "Credentials Error!";

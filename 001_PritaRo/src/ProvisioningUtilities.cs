@@ -8,6 +8,9 @@ namespace PritaRo
 {
     public static class ProvisioningUtilities
     {
+        // SetWifi's results; callers read 2 as "the saved MNxx network could not be updated".
+        public enum WifiWPSSetupPINResult { WIFI_WPSSETUP_PIN_SUCCESS, WIFI_WPSSETUP_PIN_ERROR_NOTFOUND }
+
         public static bool UseWifiDongle(string nvrSeries)
         {
             bool retValue = true;

@@ -47,7 +47,7 @@ namespace PritaRo
 			// RMAs.
 			if (firstTimeAppearing)
 			{
-				if (DeviceUtility.DeviceFamily == iPhone.XDesign)
+				if (DeviceUtility.DeviceFamily == DeviceFamily.XDesign)
 				{
 					BottomLayoutParent.BackgroundColor = Color.Black;
 				}
@@ -90,7 +90,7 @@ namespace PritaRo
 				// label.
 				EmailButton.WidthRequest = buttonwidth * 1.4;
 
-				if (DeviceUtility.DeviceFamily != iPhone.XDesign)
+				if (DeviceUtility.DeviceFamily != DeviceFamily.XDesign)
 				{
 					EmailButton.HeightRequest = PhoneExtEntry.Height;
 				}

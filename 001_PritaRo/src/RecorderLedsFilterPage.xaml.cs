@@ -191,7 +191,7 @@ namespace PritaRo
 						PopupLedRedGreenFlashingLayout1Column.IsVisible = true;
 						PopupLedRedGreenFlashingView1Column.IsVisible = true;
 
-						PopupLedRedGreenFlashingView1Column.SetFlashingStatus(RoundedFlashingBoxView.GreenBox, RoundedFlashingBoxView.LedStatus.Flashing, alternateLedColor: RoundedFlashingBoxView.RedBox);
+						PopupLedRedGreenFlashingView1Column.SetFlashingStatus(RoundedFlashingBoxView.GreenBox, RoundedFlashingBoxView.LedStatus.Flashing, alternateColor: RoundedFlashingBoxView.RedBox);
 
 						oneColumnPopup = true;
 
@@ -382,7 +382,7 @@ namespace PritaRo
 						// Color and flashingStatus alone would lose the red alternation.
 						if (sender == PopupLedRedGreenFlashingView1Column)
 						{
-                            HDDBoxView.SetFlashingStatus(RoundedFlashingBoxView.GreenBox, RoundedFlashingBoxView.LedStatus.Flashing, alternateLedColor: RoundedFlashingBoxView.RedBox);
+                            HDDBoxView.SetFlashingStatus(RoundedFlashingBoxView.GreenBox, RoundedFlashingBoxView.LedStatus.Flashing, alternateColor: RoundedFlashingBoxView.RedBox);
                         }
 						else
                         {
@@ -724,7 +724,7 @@ namespace PritaRo
 				PopupLedRedGreenFlashingView1Column.CurrentBoxWidth = (int)popupLedSize;
 				PopupLedRedGreenFlashingView1Column.CurrentBoxColor = PopupLedGreenSolidView.Color;
 				PopupLedRedGreenFlashingView1Column.WidthRequest = popupLedSize;
-				PopupLedRedGreenFlashingView1Column.SetFlashingStatus(RoundedFlashingBoxView.GreenBox, RoundedFlashingBoxView.LedStatus.Flashing, alternateLedColor: RoundedFlashingBoxView.RedBox);
+				PopupLedRedGreenFlashingView1Column.SetFlashingStatus(RoundedFlashingBoxView.GreenBox, RoundedFlashingBoxView.LedStatus.Flashing, alternateColor: RoundedFlashingBoxView.RedBox);
 				PopupLedGreenFlashingView.HeightRequest = popupLedSize;
 				PopupLedGreenFlashingView.CurrentBoxWidth = (int)popupLedSize;
 				PopupLedGreenFlashingView.CurrentBoxColor = PopupLedGreenFlashingView.Color;

@@ -16,6 +16,8 @@ namespace PritaRo {
         public double startingOpacity = 0.3;
         public string name = "";
         bool firstTime = true;
+        public static Color RedBox, OrangeBox, YellowBox, BlueBox, GreenBox, OffBox;
+        public Color? alternateLedColor, saveCurrentBoxColor;
 
         static RoundedFlashingBoxView ()
         {

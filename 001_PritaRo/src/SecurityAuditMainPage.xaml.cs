@@ -7,7 +7,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using PritaRo.SourceCode.DatabaseHandler;
+using static PritaRo.DatabaseHandler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;

@@ -8,8 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Media;
 
-using PritaRo.Models;
-using PritaRo.ViewModels;
 
 namespace PritaRo
 {
@@ -47,7 +45,7 @@ namespace PritaRo
 
 			RemoveHomeButton();
 
-			if (DeviceUtility.DeviceFamily == Constants.Family.Phone)
+			if (DeviceUtility.DeviceFamily == DeviceFamily.Phone)
 			{
 				AbsoluteLayout.SetLayoutBounds(webView, new Rectangle(0, 0, 1, 1));
 				AbsoluteLayout.SetLayoutFlags(webView, AbsoluteLayoutFlags.All);
@@ -285,7 +283,7 @@ namespace PritaRo
 
 				// This records the frame height before the keyboard shrinks the web view.
 				WebViewInfo.originalHeight = (int)ScrollFrame.Height;
-				if (DeviceUtility.DeviceFamily == Constants.Family.Phone)
+				if (DeviceUtility.DeviceFamily == DeviceFamily.Phone)
 				{
 					string myScript = "document.write('" + pageHTML + "');";
 					webView.Eval(myScript);

@@ -386,7 +386,7 @@ namespace PritaRo
                 sshClient = null;
                 Console.WriteLine("ssh connection exception:" + ex.Message);
                 var errorType = SSHClientUtility.GetSSHClientError(ex.Message);
-                if (errorType == SSHClientUtility.SshErrorType.AuthenticationError)
+                if (errorType == SSHClientUtility.SshErrorType.CredentialError)
                 {
                     sshError = "Invalid username/password";
                     sshTitleError = "Credentials Error!";

@@ -1,4 +1,4 @@
-using PritaRo.DatabaseHandler;
+using static PritaRo.DatabaseHandler;
 
 namespace PritaRo
 {

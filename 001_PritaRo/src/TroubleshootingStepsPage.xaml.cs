@@ -28,7 +28,7 @@ namespace PritaRo
             if (firstTimeAppearing)
             {
 
-                if (DeviceUtility.DeviceFamily == DeviceUtility.DeviceType.Desktop)
+                if (DeviceUtility.DeviceFamily == DeviceFamily.MacPC)
                 {
                     LayoutKnowledgeBase.BackgroundColor = Color.Black;
                     if (ExpressRMA.Text.Contains("Express") && ExpressRMA.Text != "Express Ticket")
@@ -159,7 +159,7 @@ namespace PritaRo
 
             this.stepsGroup = stepsGroup;
 
-            if (DeviceUtility.DeviceFamily == DeviceUtility.DeviceType.Desktop)
+            if (DeviceUtility.DeviceFamily == DeviceFamily.MacPC)
             {
                 base.Title = stepsGroup.title;
             }
@@ -263,7 +263,7 @@ namespace PritaRo
 
                 // Only desktop needs stored partner portal credentials before opening the
                 // knowledge base. Other devices go straight there.
-                if (DeviceUtility.DeviceFamily == DeviceUtility.DeviceType.Desktop)
+                if (DeviceUtility.DeviceFamily == DeviceFamily.MacPC)
                 {
 
                     string loginEmail = "", loginPassword = "", loginCompany = "";
@@ -295,7 +295,7 @@ namespace PritaRo
 
             };
 
-            if (DeviceUtility.DeviceFamily == DeviceUtility.DeviceType.Desktop)
+            if (DeviceUtility.DeviceFamily == DeviceFamily.MacPC)
                 LayoutKnowledgeBase.BackgroundColor = Color.Black;
             
         }

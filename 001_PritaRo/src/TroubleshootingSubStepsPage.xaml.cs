@@ -1,4 +1,3 @@
-using PritaRo.DataFiles.Troubleshooting;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -196,7 +196,7 @@ namespace PritaRo.FirmwareUpgrade
 
             // The widths are scaled by 1.1 from the already laid-out Width. For example, 100
             // becomes 110.
-            if (DeviceUtility.DeviceFamily == DeviceUtility.DeviceType.desktopMac)
+            if (DeviceUtility.DeviceFamily == DeviceFamily.MacPC)
             {
                 DeleteFiles.WidthRequest = DeleteFiles.Width * 1.1;
                 UpgradeButton.WidthRequest = UpgradeButton.Width * 1.1;

@@ -195,7 +195,7 @@ namespace PritaRo.FirmwareUpgrade
             // itself never marks the load as done.
             firstPageLoad = false;
 
-            if (DeviceUtility.DeviceFamily == Family.iOS)
+            if (DeviceUtility.DeviceFamily == DeviceFamily.iOS)
             {
                 // Widens each button by 10% of its laid-out width, e.g. 100 becomes 110. Width is
                 // only meaningful after layout, which is why this runs here rather than in the

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace PritaRo.FirmwareUpgrade
 {
-    [XamlFilePath("SourceCode/FirmwareUpgrade/FirmwareUpgradeListContentView.xaml")]
     public partial class FirmwareUpgradeListContentView : ContentView
 	{
         /// <summary>

@@ -11,7 +11,6 @@ using static PritaRo.FirmwareUpgrade.FirmwareUpgradeUtility;
 
 namespace PritaRo.FirmwareUpgrade
 {
-	[XamlFilePath("SourceCode/FirmwareUpgrade/FirmwareUpgradePage.xaml")]
     public partial class FirmwareUpgradePage : CustomContentPage
     {
         FirmwareUpgradeUtility fwUpgradeUtility;
@@ -79,7 +78,7 @@ namespace PritaRo.FirmwareUpgrade
             // Not connected, Wifi Setting is required
             if (await DisplayAlert("Recorder Connection Required", "You are not connected to the recorder. Click OK to open the connection wizard.", "OK", "Cancel") == true)
             {
-                await Navigation.PushAsync(new SourceCode.Wifi.ConnectionWizardMainPage(true, "", UseWifiDongle));
+                await Navigation.PushAsync(new ConnectionWizardMainPage(true, "", UseWifiDongle));
             }
             else
             {

@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace PritaRo
+{
+    public partial class BoxInfo
+    {
+        public Color color;
+    }
+}

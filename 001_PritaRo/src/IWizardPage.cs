@@ -1,0 +1,7 @@
+namespace PritaRo
+{
+    public interface IWizardPage
+    {
+        void BeforeAppearing();
+    }
+}

@@ -1,0 +1,4 @@
+namespace PritaRo
+{
+    public enum ProductCategory { None, Recorder, Camera, Software }
+}

@@ -14,6 +14,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xamarin.Forms;
+using PritaRo.SourceCode.AuditReport;
 
 #endregion
 

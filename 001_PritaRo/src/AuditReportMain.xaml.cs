@@ -11,6 +11,7 @@ using System.IO;
 using System.Reflection;
 using Plugin.Geolocator;
 using Xamarin.Forms.Maps;
+using PritaRo.SourceCode.AuditReport;
 
 namespace PritaRo
 {

@@ -12,6 +12,7 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using System.Threading;
 using System.Security;
+using PritaRo.SourceCode.AuditReport;
 
 namespace PritaRo
 {

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Renci.SshNet;
+using PritaRo.SourceCode.AuditReport;
 
 namespace PritaRo
 {

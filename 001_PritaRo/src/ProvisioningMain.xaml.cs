@@ -10,6 +10,7 @@ using Plugin.Messaging;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 using Renci.SshNet;
+using PritaRo.SourceCode.AuditReport;
 
 namespace PritaRo
 {

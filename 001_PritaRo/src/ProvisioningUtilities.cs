@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Xamarin.Forms;
+using PritaRo.SourceCode.AuditReport;
 
 //Extended Methods
 namespace PritaRo

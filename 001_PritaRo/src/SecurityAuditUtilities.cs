@@ -1,6 +1,7 @@
 using System;
 using Renci.SshNet;
 using Xamarin.Forms;
+using PritaRo.SourceCode.AuditReport;
 
 namespace PritaRo
 {

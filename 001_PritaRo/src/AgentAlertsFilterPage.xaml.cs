@@ -27,7 +27,7 @@ namespace PritaRo
 	{
 		#region Private Variables
 
-		private static readonly string NVRAddress = "172.20.20.20";
+		private static readonly string NVRAddress = SecurityAuditUtilities.NVRMainAddress;
 
 		private SshClient sshClient;
 		private bool fromRMA;

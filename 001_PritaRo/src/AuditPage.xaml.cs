@@ -139,7 +139,7 @@ async (sender, e) =>
 				activityIndicator.Show();
 			}
 
-			string mainUrl2 = "172.20.20.20";
+			string mainUrl2 = SecurityAuditUtilities.NVRMainAddress;
 			int mainPort2 = 23;
 			bool isSetSecureEnabled2 = false;
 			bool connErr = false;
@@ -482,7 +482,7 @@ async (sender, e) =>
 						activityIndicator.Show();
 					}
 
-					var rs = await AuditUtilities.GetInfoPage("172.20.20.20", localHttpPort);
+					var rs = await AuditUtilities.GetInfoPage(SecurityAuditUtilities.NVRMainAddress, localHttpPort);
 					string info = rs.Item2;
 					activityIndicator.Hide();
 
@@ -512,7 +512,7 @@ async (sender, e) =>
 								bool connErr = false;
 								try
 								{
-									isEnabled = AuditUtilities.IsSetSecureEnabled("172.20.20.20", 23, "admin", App.provisioningPass);
+									isEnabled = AuditUtilities.IsSetSecureEnabled(SecurityAuditUtilities.NVRMainAddress, 23, "admin", App.provisioningPass);
 								}
 								catch (Exception)
 								{

@@ -25,7 +25,7 @@ namespace PritaRo
         IProgressDialog activityIndicator;    
         bool keepSession;
 
-        public static readonly string mainUrl = "172.20.20.20";
+        public static readonly string mainUrl = SecurityAuditUtilities.NVRMainAddress;
         public static readonly int mainPort = 23;
         bool firstCheckNVRData = true;
         string recorderSeries = "";

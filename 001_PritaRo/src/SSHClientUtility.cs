@@ -14,13 +14,13 @@ namespace PritaRo
         public static SshClient GetSSHClient(string ipAddress, int port, string userName, string password)
         {
             SshClient sshClient = null;
-            var keyboardInteractiveMethod = new KeyboardInteractiveAuthenticationMethod(password);
+            var keyboardInteractiveMethod = new KeyboardInteractiveAuthenticationMethod(userName);
             keyboardInteractiveMethod.AuthenticationPrompt += new EventHandler<Renci.SshNet.Common.AuthenticationPromptEventArgs>(
                     (object sender, Renci.SshNet.Common.AuthenticationPromptEventArgs args) =>
                     {
                         foreach (var prompt in args.Prompts)
                         {
-                            prompt.Response = App.provisioningPass;
+                            prompt.Response = password;
                         }
                     }
                 );

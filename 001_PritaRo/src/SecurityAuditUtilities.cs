@@ -10,7 +10,7 @@ namespace PritaRo
     /// </summary>
     public static class SecurityAuditUtilities
     {
-        public static string NVRMainAddress = "172.20.20.20";
+        public static string NVRMainAddress = Environment.GetEnvironmentVariable("PRITARO_NVR_ADDRESS") ?? "172.20.20.20";
         /// <summary>
         /// The SSH client is expected to connect on this port rather than 22.
         /// </summary>
@@ -257,7 +257,7 @@ namespace PritaRo
                 var dataStruct = DependencyService.Get<IStreamService>().HttpGet(urlAddress, "", App.provisioningUser, App.provisioningPass, App.provisioningHttpsPort, 20000, false, "", "", false);
                 if (dataStruct != null)
                 {
-                    response = dataStruct.Item2;
+                    response = (string)dataStruct;
                 }
                 int index = 0;
                 time = TextUtilities.FindBetween(response, "Time(UTC)", "</td>", out index);

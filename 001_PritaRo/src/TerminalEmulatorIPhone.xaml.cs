@@ -405,7 +405,7 @@ namespace PritaRo
             }
             else
             {
-                webView.Source = "http://172.20.20.20/public/index.htm";
+                webView.Source = "http://" + SecurityAuditUtilities.NVRMainAddress + "/public/index.htm";
                 webView.Navigated += async (sender, e) =>
                 {
                     BackgroundImageSource = null;

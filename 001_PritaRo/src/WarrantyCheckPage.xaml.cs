@@ -34,7 +34,7 @@ namespace PritaRo
 
         string productDescription = "";
 
-        string NVRAddress = "172.20.20.20";
+        string NVRAddress = SecurityAuditUtilities.NVRMainAddress;
         string NVRHttpPort = "80";
 
         string NVRSerial = "";

@@ -11,6 +11,8 @@ namespace Android
         {
             public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
             public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string Camera = "android.permission.CAMERA";
         }
     }
 }
@@ -30,7 +32,9 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
-        public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionView = "android.intent.action.VIEW", ActionSend = "android.intent.action.SEND";
+        public const string ExtraEmail = "android.intent.extra.EMAIL", ExtraSubject = "android.intent.extra.SUBJECT",
+            ExtraText = "android.intent.extra.TEXT", ExtraStream = "android.intent.extra.STREAM";
 
         public Intent(string action) { Action = action; }
 
@@ -38,8 +42,13 @@ namespace Android.Content
         public Android.Net.Uri Data { get; private set; }
         public string Type { get; private set; }
         public ActivityFlags Flags { get; set; }
+        public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
 
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent PutExtra(string name, string value) { Extras[name] = value; return this; }
+        public Intent PutExtra(string name, string[] value) { Extras[name] = value; return this; }
+        public Intent PutExtra(string name, Java.Lang.Object value) { Extras[name] = value; return this; }
+        public Intent SetType(string type) { Type = type; return this; }
         public Intent SetData(Android.Net.Uri data) => SetDataAndType(data, null);
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
     }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace Android.Runtime
 {
@@ -47,7 +48,7 @@ namespace Android.Content
     {
         public const string ClipboardService = "clipboard", WifiService = "wifi", WindowService = "window";
 
-        /// <summary>Every intent an activity was started with, and every URI permission granted, in order.</summary>
+        /// <summary>Every intent an activity was started with, and every URI permission granted (until revoked), in order.</summary>
         public static readonly List<Intent> StartedActivities = new List<Intent>();
         public static readonly List<string> UriGrants = new List<string>();
 
@@ -74,14 +75,22 @@ namespace Android.Content
         {
             lock (StartedActivities)
                 StartedActivities.Add(intent);
-            StandIn.Outbox.Send("intent", $"{intent.Action} {intent.Data} {intent.Type}".TrimEnd(),
-                intent.Data?.FilePath is string file ? new[] { file } : null);
+            var extras = intent.Extras.Select(e => $"\n{e.Key}: {(e.Value is string[] a ? string.Join(", ", a) : e.Value)}");
+            var files = new[] { intent.Data, intent.Extras.GetValueOrDefault(Intent.ExtraStream) as Android.Net.Uri }
+                .Select(uri => uri?.FilePath).Where(file => file != null).ToArray();
+            StandIn.Outbox.Send("intent", $"{intent.Action} {intent.Data} {intent.Type}".TrimEnd() + string.Concat(extras), files);
         }
 
         public void GrantUriPermission(string toPackage, Android.Net.Uri uri, ActivityFlags modeFlags)
         {
             lock (UriGrants)
                 UriGrants.Add($"{toPackage} {uri} {modeFlags}");
+        }
+
+        public void RevokeUriPermission(Android.Net.Uri uri, ActivityFlags modeFlags)
+        {
+            lock (UriGrants)
+                UriGrants.RemoveAll(grant => grant.Split(' ')[1] == uri.ToString());
         }
     }
 }
@@ -114,6 +123,10 @@ namespace Android.App
         protected virtual void OnDestroy() { }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
+
+        /// <summary>The stand-in's user grants every permission asked for, at once.</summary>
+        public void RequestPermissions(string[] permissions, int requestCode) =>
+            OnRequestPermissionsResult(requestCode, permissions, Array.ConvertAll(permissions, p => Android.Content.PM.Permission.Granted));
     }
 
     public class ActionBar : Java.Lang.Object

@@ -211,9 +211,9 @@ namespace PritaRo.FirmwareUpgrade
 
         public async Task InitHttpClient()
         {
-            // Fixed address used for the login, info and upgrade requests; the SSH step uses
-            // SecurityAuditUtilities.NVRMainAddress instead.
-            address = "172.20.20.20";
+            // The recorder's address for the login, info and upgrade requests; the SSH step reads
+            // SecurityAuditUtilities.NVRMainAddress directly.
+            address = SecurityAuditUtilities.NVRMainAddress;
             ActivityIndicatorEnabled(ActivityIndicatorStatus.enabled, "Loading Recorder Info...");
 
             var responseString = string.Empty;

@@ -1,0 +1,4 @@
+namespace PritaRo
+{
+    public enum PermissionType { camera, storage, location }
+}

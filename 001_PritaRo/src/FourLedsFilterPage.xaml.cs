@@ -505,13 +505,12 @@ namespace PritaRo
                              AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional);
             PopupLedRedFlashingView1Column.GestureRecognizers.Add(tapGestureRecognizerPopup1Column);
 
-            // This local hides the field of the same name. The tap handlers read the field, which
-            // is assigned just below, before any tap can happen.
-            Label labelPopup = new Label { Text = "Unit", TextColor = Color.White, Scale = fontSize, HorizontalTextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation };
+            // The tap handlers read these fields, assigned here before any tap can happen.
+            labelPopup = new Label { Text = "Unit", TextColor = Color.White, Scale = fontSize, HorizontalTextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation };
             TitlePopupLabelLayout.Children.Add(labelPopup, new Rectangle(.5, .5, AbsoluteLayout.AutoSize,
                              AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional);
             this.labelPopup = labelPopup;
-            Label labelPopup1Column = new Label { Text = "Rec", TextColor = Color.White, Scale = fontSize, HorizontalTextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation };
+            labelPopup1Column = new Label { Text = "Rec", TextColor = Color.White, Scale = fontSize, HorizontalTextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.TailTruncation };
             TitlePopupLabelLayout1Column.Children.Add(labelPopup1Column, new Rectangle(.5, .5, AbsoluteLayout.AutoSize,
                              AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional);
             this.labelPopup1Column = labelPopup1Column;

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace PritaRo
+{
+    public partial class DocumentationListContentView : ContentView
+    {
+        public DocumentationListContentView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -201,7 +201,7 @@ namespace PritaRo
                                 newEvent = true;
                             }
 
-                            if (e.NavigationEvent == WebNavigationEvent.Refresh || e.NavigationEvent == WebNavigationEvent.Navigated || newEvent)
+                            if (e.NavigationEvent == WebNavigationEvent.Refresh || e.NavigationEvent == WebNavigationEvent.NewPage || newEvent)
                             {
                                 // Portal download links open in the PDF page using the subpath
                                 // after the prefix.
@@ -339,7 +339,7 @@ namespace PritaRo
                             }
                             return;
                         }
-                        if (e.NavigationEvent == WebNavigationEvent.Refresh || e.NavigationEvent == WebNavigationEvent.Navigated)
+                        if (e.NavigationEvent == WebNavigationEvent.Refresh || e.NavigationEvent == WebNavigationEvent.NewPage)
                         {
                             System.Console.WriteLine("Navigate event 1 :" + e.NavigationEvent.ToString() + " url:" + e.Url + " needInitialLogin:" + needInitialLogin);
                             if (e.Url.Contains("mn-login") && needInitialLogin)

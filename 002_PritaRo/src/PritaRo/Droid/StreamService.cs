@@ -18,6 +18,7 @@ using PdfSharpCore.Drawing;
 using PdfSharpCore.Drawing.Layout;
 using PdfSharpCore.Drawing.Layout.enums;
 using PdfSharpCore.Pdf;
+using PritaRo.SourceCode.AuditReport;
 
 [assembly: Xamarin.Forms.Dependency(typeof(PritaRo.Droid.StreamService))]
 

@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using PritaRo.SourceCode.Eula;
 using StandIn;
 using Xamarin.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PritaRo.Tests
 {
@@ -34,13 +38,31 @@ namespace PritaRo.Tests
             return MainLoop.Invoke(func);
         }
 
-        /// <summary>Waits until the page on screen is a T, and returns it.</summary>
-        public static T WaitFor<T>(int seconds = 20) where T : Page
+        /// <summary>Stops the app and starts it again, as Android does after the user closes it.</summary>
+        public static void Restart() => OnMain(() => Launcher.Start(typeof(PritaRo.Droid.MainActivity).Assembly));
+
+        /// <summary>The home page, past the EULA (accepted through its page when it is shown).</summary>
+        public static MainHomePage Home()
         {
-            for (var end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(50))
-                if (OnMain(() => HeadlessPlatform.CurrentPage) is T page)
+            if (OnMain(() => HeadlessPlatform.CurrentPage) is FirstAnimationPage || OnMain(() => HeadlessPlatform.CurrentPage) is EulaPage)
+            {
+                if (WaitFor(p => p is MainHomePage || p is EulaPage) is EulaPage eula)
+                    Tap(eula, "Accept");
+            }
+            else
+                OnMain(() => App.thisApp.MainPage.Navigation.PopToRootAsync());
+            return WaitFor<MainHomePage>();
+        }
+
+        /// <summary>Waits until the page on screen is a T, and returns it.</summary>
+        public static T WaitFor<T>() where T : Page => (T)WaitFor(p => p is T);
+
+        static Page WaitFor(Func<Page, bool> match)
+        {
+            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(50))
+                if (OnMain(() => HeadlessPlatform.CurrentPage) is Page page && match(page))
                     return page;
-            throw new TimeoutException($"{typeof(T).Name} did not appear; on screen: {OnMain(() => HeadlessPlatform.CurrentPage)?.GetType().Name}");
+            throw new TimeoutException($"the page did not appear; on screen: {OnMain(() => HeadlessPlatform.CurrentPage)?.GetType().Name}");
         }
 
         /// <summary>Taps the button with this text on the page, as a user would.</summary>
@@ -50,10 +72,17 @@ namespace PritaRo.Tests
             return 0;
         });
 
-        public static T Find<T>(Element root, Func<T, bool> match) where T : Element =>
-            Descendants(root).OfType<T>().First(match);
+        /// <summary>Taps a view through its tap gesture, as a user would.</summary>
+        public static void Tap(View view) => OnMain(() =>
+        {
+            view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+            return 0;
+        });
 
-        static System.Collections.Generic.IEnumerable<Element> Descendants(Element e) =>
+        public static T Find<T>(Element root, Func<T, bool> match) where T : Element =>
+            OnMain(() => Descendants(root).OfType<T>().First(match));
+
+        static IEnumerable<Element> Descendants(Element e) =>
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Descendants));
     }
 }

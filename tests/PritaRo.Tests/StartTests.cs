@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using PritaRo.SourceCode.Eula;
+using Xamarin.Forms;
 using Xunit;
 
 namespace PritaRo.Tests
@@ -6,17 +9,66 @@ namespace PritaRo.Tests
     public class StartTests
     {
         [Fact]
-        public void TheEulaIsAGateUntilAcceptedThenTheHomePageFollows()
+        public void TheEulaIsAGateUntilAcceptedAndAcceptedOnlyOnce()
         {
+            Phone.OnMain(() => { DatabaseHandler.EulaHandler.SetEulaVersion(0); return 0; });
+            Phone.Restart();
             var eula = Phone.WaitFor<EulaPage>();
             Phone.Tap(eula, "Decline");
             Assert.Same(eula, Phone.WaitFor<EulaPage>());
-            Assert.Equal(0, Phone.OnMain(() => DatabaseHandler.EulaHandler.GetEulaVersion()));
 
             Phone.Tap(eula, "Accept");
             Phone.WaitFor<MainHomePage>();
-            Assert.Equal(FirstAnimationPage.CurrentEulaVersion, Phone.OnMain(() => DatabaseHandler.EulaHandler.GetEulaVersion()));
             Assert.IsType<RootPage>(Phone.OnMain(() => App.thisApp.MainPage));
+
+            var shown = new List<string>();
+            System.Action<string> record = line => { lock (shown) shown.Add(line); };
+            StandIn.Log.Printed += record;
+            Phone.Restart();
+            Phone.WaitFor<MainHomePage>();
+            StandIn.Log.Printed -= record;
+            Assert.Contains("page: PritaRo.FirstAnimationPage", shown);
+            Assert.DoesNotContain(shown, line => line.Contains("EulaPage"));
+        }
+
+        [Fact]
+        public void APickedProductIsShownFiltersTheHomeListAndComesBackAfterARestart()
+        {
+            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(""); return 0; });
+            Phone.Restart();
+            var home = Phone.Home();
+            Assert.DoesNotContain("Express Ticket", MenuNames(home));
+
+            Phone.Tap(Phone.Find<CustomLabel>(home, l => l.GestureRecognizers.Count > 0));
+            Phone.Tap(Phone.WaitFor<ProductSelectionPage>(), "Product Selector");
+            var selector = Phone.WaitFor<ProductSelectorPage>();
+            Phone.Tap(Phone.OnMain(() => selector.FindByName<StackLayout>("RecorderLayout")));
+            Pick("8000 Series", p => p.productFamily);
+            Pick("8516", p => p.productModel);
+
+            home = Phone.WaitFor<MainHomePage>();
+            Assert.NotNull(Phone.Find<CustomLabel>(home, l => l.Text == "8516"));
+            Assert.Contains("Express Ticket", MenuNames(home));
+
+            Phone.Restart();
+            home = Phone.Home();
+            Assert.Equal("8000 Series", Phone.OnMain(() => App.SelectedProductType.family));
+            Assert.NotNull(Phone.Find<CustomLabel>(home, l => l.Text == "8516"));
+        }
+
+        static List<string> MenuNames(MainHomePage home) =>
+            Phone.OnMain(() => ((IEnumerable<FunctionsList>)Phone.Find<ListView>(home, l => true).ItemsSource).Select(f => f.Name).ToList());
+
+        static void Pick(string text, System.Func<ProductModelSelectorPage.ProductClass, string> shown)
+        {
+            var page = Phone.WaitFor<ProductModelSelectorPage>();
+            Phone.OnMain(() =>
+            {
+                var list = page.FindByName<ListView>("ProductModelList");
+                list.SelectedItem = list.ItemsSource.Cast<ProductModelSelectorPage.ProductClass>().First(p => shown(p) == text);
+                return 0;
+            });
+            Phone.Tap(page, "Select");
         }
     }
 }

@@ -38,8 +38,15 @@ namespace PritaRo.Tests
             return MainLoop.Invoke(func);
         }
 
-        /// <summary>Stops the app and starts it again, as Android does after the user closes it.</summary>
-        public static void Restart() => OnMain(() => Launcher.Start(typeof(PritaRo.Droid.MainActivity).Assembly));
+        /// <summary>
+        /// Starts the app again, as after the user closed it. A new start is a new process on a phone,
+        /// so the selected product, which the app keeps in a static, starts empty again.
+        /// </summary>
+        public static void Restart() => OnMain(() =>
+        {
+            App.SelectedProductType = new App.ProductType();
+            return Launcher.Start(typeof(PritaRo.Droid.MainActivity).Assembly);
+        });
 
         /// <summary>The home page, past the EULA (accepted through its page when it is shown).</summary>
         public static MainHomePage Home()

@@ -34,7 +34,7 @@ namespace PritaRo.Tests
         [Fact]
         public void APickedProductIsShownFiltersTheHomeListAndComesBackAfterARestart()
         {
-            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(""); return 0; });
+            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(new App.ProductType().GetProductLine()); return 0; });
             Phone.Restart();
             var home = Phone.Home();
             Assert.DoesNotContain("Express Ticket", MenuNames(home));

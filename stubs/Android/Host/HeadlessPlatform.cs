@@ -36,9 +36,10 @@ namespace StandIn
         public static void Init(Android.Content.Context activity)
         {
             Activity = activity as Android.App.Activity;
-            // The app's private folder (Environment.SpecialFolder.Personal) is the device's data folder.
+            // The app's private folders (SpecialFolder.Personal, LocalApplicationData) are in the device's data folder.
             System.Environment.SetEnvironmentVariable("HOME", DeviceSettings.DataDir);
             Directory.CreateDirectory(Path.Combine(DeviceSettings.DataDir, "Documents"));
+            Directory.CreateDirectory(Path.Combine(DeviceSettings.DataDir, ".local", "share"));
             MainLoop.Attach();
             Device.PlatformServices = new Services();
             Device.Info = new Info();

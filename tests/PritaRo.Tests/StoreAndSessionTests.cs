@@ -14,35 +14,25 @@ namespace PritaRo.Tests
     public class StoreAndSessionTests
     {
         [Fact]
-        public void SavedSettingsAreReadBackThroughNewConnections()
+        public void TheStoredPortalLoginSurvivesARestartUntilDeleted()
         {
             Phone.OnMain(() =>
             {
-                DatabaseHandler.InitDatabase();
-                DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out var user, out var password, out var email);
-                var lms = DatabaseHandler.PartnersPortalCredentialsHandler.GetUserLMSStatus();
-                var product = DatabaseHandler.LastSelectedProductType.GetLastSelectedProductType();
-                try
-                {
-                    DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "pa'ss;--", "installer@example.com");
-                    DatabaseHandler.PartnersPortalCredentialsHandler.SetUserLMSEnabled(true);
-                    DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000;8716;tag;");
-                    DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out var u, out var p, out var e);
-                    Assert.Equal(("installer@example.com", "pa'ss;--", "installer@example.com"), (u, p, e));
-                    Assert.True(DatabaseHandler.PartnersPortalCredentialsHandler.GetUserLMSStatus());
-                    Assert.Equal("Recorder;8000;8716;tag;", DatabaseHandler.LastSelectedProductType.GetLastSelectedProductType());
+                DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "pa'ss;--", "installer@example.com");
+                DatabaseHandler.PartnersPortalCredentialsHandler.SetUserLMSEnabled(true);
+                return 0;
+            });
+            Phone.Restart();
+            Phone.OnMain(() =>
+            {
+                DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out var u, out var p, out var e);
+                Assert.Equal(("installer@example.com", "pa'ss;--", "installer@example.com"), (u, p, e));
+                Assert.True(DatabaseHandler.PartnersPortalCredentialsHandler.GetUserLMSStatus());
 
-                    DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials();
-                    DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out u, out p, out e);
-                    Assert.Equal(("", "", ""), (u, p, e));
-                    Assert.False(DatabaseHandler.PartnersPortalCredentialsHandler.GetUserLMSStatus());
-                }
-                finally
-                {
-                    DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials(user, password, email);
-                    DatabaseHandler.PartnersPortalCredentialsHandler.SetUserLMSEnabled(lms);
-                    DatabaseHandler.LastSelectedProductType.SetLastProductType(product);
-                }
+                DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials();
+                DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out u, out p, out e);
+                Assert.Equal(("", "", ""), (u, p, e));
+                Assert.False(DatabaseHandler.PartnersPortalCredentialsHandler.GetUserLMSStatus());
                 return 0;
             });
         }

@@ -15,6 +15,9 @@ namespace PritaRo.Tests
     {
         static readonly Lazy<bool> started = new Lazy<bool>(() =>
         {
+            // The phone is on the recorder's Wi-Fi, and the recorder is the stand-in on loopback.
+            Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
+            Environment.SetEnvironmentVariable("PRITARO_NVR_ADDRESS", "127.0.0.20");
             Environment.SetEnvironmentVariable("PRITARO_DATA_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pritaro-tests-" + Guid.NewGuid().ToString("N")));
             var ready = new ManualResetEventSlim();
             Exception failure = null;
@@ -31,6 +34,16 @@ namespace PritaRo.Tests
                 throw failure;
             return true;
         });
+
+        static readonly Lazy<StandIn.Recorder.Recorder> recorder = new Lazy<StandIn.Recorder.Recorder>(() =>
+        {
+            var nvr = new StandIn.Recorder.Recorder("127.0.0.20", "Str0ng-pass");
+            nvr.Start();
+            return nvr;
+        });
+
+        /// <summary>The recorder the phone's Wi-Fi leads to (the stand-in, started once).</summary>
+        public static StandIn.Recorder.Recorder Recorder => recorder.Value;
 
         public static T OnMain<T>(Func<T> func)
         {

@@ -17,6 +17,26 @@ namespace PritaRo.Tests
             Assert.Equal(2, Phone.OnMain(() => App.SoftwareFamilyMap["Command"].Count));
         }
 
+        [Fact]
+        public void EveryHomeMenuOpensItsMenuFromItsFile()
+        {
+            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); return 0; });
+            Phone.Restart();
+            foreach (var name in new[] { "Troubleshooting", "Install and Upgrade", "Audit and Asset", "System Planning" })
+            {
+                var home = Phone.Home();
+                Phone.OnMain(() =>
+                {
+                    var list = Phone.Find<ListView>(home, l => true);
+                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == name);
+                    return 0;
+                });
+                var menu = Phone.WaitFor<MainBasePage>();
+                Assert.NotSame(home, menu);
+                Assert.NotEmpty(Phone.OnMain(() => (IEnumerable<FunctionsList>)Phone.Find<ListView>(menu, l => true).ItemsSource));
+            }
+        }
+
         [Theory]
         [InlineData("Recorder;4000 Series;4016;;", false)]
         [InlineData("Recorder;8000 Series;8516;;", true)]

@@ -70,7 +70,7 @@ namespace PritaRo.Tests
                     Tap(eula, "Accept");
             }
             else
-                OnMain(() => App.thisApp.MainPage.Navigation.PopToRootAsync());
+                OnMain(() => HeadlessPlatform.CurrentPage.Navigation.PopToRootAsync());
             return WaitFor<MainHomePage>();
         }
 

@@ -77,7 +77,7 @@ namespace PritaRo.Tests
         /// <summary>Waits until the page on screen is a T, and returns it.</summary>
         public static T WaitFor<T>() where T : Page => (T)WaitFor(p => p is T);
 
-        static Page WaitFor(Func<Page, bool> match)
+        public static Page WaitFor(Func<Page, bool> match)
         {
             for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(50))
                 if (OnMain(() => HeadlessPlatform.CurrentPage) is Page page && match(page))

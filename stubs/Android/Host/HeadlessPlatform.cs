@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms' Android platform: a headless host with no screen. Forms.Init installs the
-// platform services (main-thread queue, timers, URLs opened), a ticker with animations off, the system
+// platform services (main-thread queue, timers, URLs opened), a ticker whose animations complete at once, the system
 // styles, and answers for alerts, action sheets and prompts (by default the accept button or first
 // choice; a caller such as a test can queue other answers). LoadApplication makes the app current and
 // starts it. Each page that appears and each alert is printed on one line.
@@ -166,11 +166,18 @@ namespace StandIn
             public override double ScalingFactor => DeviceSettings.ScreenDensity;
         }
 
+        // Animations complete at once: the next turn of the main loop moves every running animation to
+        // its end, then its finished and repeat callbacks run as on a phone; a repeated one runs again
+        // each frame (16 ms).
         class NoAnimations : Ticker
         {
-            public override bool SystemEnabled => false;
-            protected override void EnableTimer() { }
-            protected override void DisableTimer() { }
+            System.Threading.Timer frames;
+            protected override void EnableTimer()
+            {
+                MainLoop.Post(() => SendSignals(1_000_000L));
+                frames = new System.Threading.Timer(_ => MainLoop.Post(() => SendSignals(1_000_000L)), null, 16, 16);
+            }
+            protected override void DisableTimer() { frames?.Dispose(); frames = null; }
         }
 
         class Resources : ISystemResourcesProvider

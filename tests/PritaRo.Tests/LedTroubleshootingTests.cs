@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PritaRo.Tests
+{
+    public class LedTroubleshootingTests
+    {
+        static T Open<T>(string product, params string[] rows) where T : Page
+        {
+            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(product); return 0; });
+            Phone.Restart();
+            Page page = Phone.Home();
+            foreach (var row in rows)
+            {
+                var current = page;
+                Phone.OnMain(() =>
+                {
+                    var list = Phone.Find<ListView>(current, l => true);
+                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == row);
+                    return 0;
+                });
+                page = Phone.WaitFor(p => p != current);
+            }
+            return (T)page;
+        }
+
+        [Fact]
+        public void ARedRecLedFindsTheDriveFaultAndItsSteps()
+        {
+            var leds = Open<FourLedsFilterPage>("Recorder;8000 Series;8516;;", "Troubleshooting", "LED Troubleshooting");
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<View>("RecTapLayout")));
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<AbsoluteLayout>("PopupLedRedSolidLayout1Column").Children[0]));
+            var faults = Phone.OnMain(() => ((IEnumerable<MainXMLHandler.Group>)leds.FindByName<ListView>("Leds8000TypeListView").ItemsSource).ToList());
+            Assert.Equal(new[] { "Hard drive failure" }, faults.Select(f => f.title));
+
+            Phone.OnMain(() => { leds.ListViewTapped(leds.FindByName<ListView>("Leds8000TypeListView"), new ItemTappedEventArgs(null, faults[0], 0)); return 0; });
+            var steps = Phone.WaitFor<TroubleshootingStepsPage>();
+            Assert.Contains("Check the hard drives", Phone.OnMain(() => ((IEnumerable<MainXMLHandler.Step>)steps.FindByName<ListView>("TSStepsListView").ItemsSource).Select(s => s.title).ToList()));
+        }
+    }
+}

@@ -31,8 +31,7 @@ namespace PritaRo.Tests
                     list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == name);
                     return 0;
                 });
-                var menu = Phone.WaitFor<MainBasePage>();
-                Assert.NotSame(home, menu);
+                var menu = Phone.WaitFor(p => p is MainBasePage && p != home);
                 Assert.NotEmpty(Phone.OnMain(() => (IEnumerable<FunctionsList>)Phone.Find<ListView>(menu, l => true).ItemsSource));
             }
         }

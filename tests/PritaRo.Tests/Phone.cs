@@ -13,12 +13,15 @@ namespace PritaRo.Tests
     /// <summary>The phone the tests run on: the app started through MainActivity on the Android stand-in, on its own main thread.</summary>
     public static class Phone
     {
+        static readonly List<string> printed = new List<string>();
+
         static readonly Lazy<bool> started = new Lazy<bool>(() =>
         {
             // The phone is on the recorder's Wi-Fi, and the recorder is the stand-in on loopback.
             Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
             Environment.SetEnvironmentVariable("PRITARO_NVR_ADDRESS", "127.0.0.20");
             Environment.SetEnvironmentVariable("PRITARO_DATA_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pritaro-tests-" + Guid.NewGuid().ToString("N")));
+            Log.Printed += line => { lock (printed) { printed.Add(line); if (printed.Count > 30) printed.RemoveAt(0); } };
             var ready = new ManualResetEventSlim();
             Exception failure = null;
             var main = new Thread(() =>
@@ -52,14 +55,19 @@ namespace PritaRo.Tests
         }
 
         /// <summary>
-        /// Starts the app again, as after the user closed it. A new start is a new process on a phone,
-        /// so the selected product, which the app keeps in a static, starts empty again.
+        /// Starts the app again, as after the user closed it once the splash was over. A new start is
+        /// a new process on a phone, so the selected product, which the app keeps in a static, starts
+        /// empty again.
         /// </summary>
-        public static void Restart() => OnMain(() =>
+        public static void Restart()
         {
-            App.SelectedProductType = new App.ProductType();
-            return Launcher.Start(typeof(PritaRo.Droid.MainActivity).Assembly);
-        });
+            WaitFor(p => !(p is FirstAnimationPage));
+            OnMain(() =>
+            {
+                App.SelectedProductType = new App.ProductType();
+                return Launcher.Start(typeof(PritaRo.Droid.MainActivity).Assembly);
+            });
+        }
 
         /// <summary>The home page, past the EULA (accepted through its page when it is shown).</summary>
         public static MainHomePage Home()
@@ -82,7 +90,8 @@ namespace PritaRo.Tests
             for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(50))
                 if (OnMain(() => HeadlessPlatform.CurrentPage) is Page page && match(page))
                     return page;
-            throw new TimeoutException($"the page did not appear; on screen: {OnMain(() => HeadlessPlatform.CurrentPage)?.GetType().Name}");
+            lock (printed)
+                throw new TimeoutException($"the page did not appear; on screen: {OnMain(() => HeadlessPlatform.CurrentPage)?.GetType().Name}; last lines:\n" + string.Join("\n", printed));
         }
 
         /// <summary>Taps the button with this text on the page, as a user would.</summary>

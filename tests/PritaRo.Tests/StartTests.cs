@@ -43,8 +43,8 @@ namespace PritaRo.Tests
             Phone.Tap(Phone.WaitFor<ProductSelectionPage>(), "Product Selector");
             var selector = Phone.WaitFor<ProductSelectorPage>();
             Phone.Tap(Phone.OnMain(() => selector.FindByName<StackLayout>("RecorderLayout")));
-            Pick("8000 Series", p => p.productFamily);
-            Pick("8516", p => p.productModel);
+            var families = Pick(null, "8000 Series", p => p.productFamily);
+            Pick(families, "8516", p => p.productModel);
 
             home = Phone.WaitFor<MainHomePage>();
             Assert.NotNull(Phone.Find<CustomLabel>(home, l => l.Text == "8516"));
@@ -59,9 +59,9 @@ namespace PritaRo.Tests
         static List<string> MenuNames(MainHomePage home) =>
             Phone.OnMain(() => ((IEnumerable<FunctionsList>)Phone.Find<ListView>(home, l => true).ItemsSource).Select(f => f.Name).ToList());
 
-        static void Pick(string text, System.Func<ProductModelSelectorPage.ProductClass, string> shown)
+        static Page Pick(Page before, string text, System.Func<ProductModelSelectorPage.ProductClass, string> shown)
         {
-            var page = Phone.WaitFor<ProductModelSelectorPage>();
+            var page = (ProductModelSelectorPage)Phone.WaitFor(p => p is ProductModelSelectorPage && p != before);
             Phone.OnMain(() =>
             {
                 var list = page.FindByName<ListView>("ProductModelList");
@@ -69,6 +69,7 @@ namespace PritaRo.Tests
                 return 0;
             });
             Phone.Tap(page, "Select");
+            return page;
         }
     }
 }

@@ -27,8 +27,8 @@ namespace StandIn
 
         public static Application Application { get; private set; }
 
-        /// <summary>The page on screen: the top modal page, else the current page inside the main page.</summary>
-        public static Page CurrentPage => Visible(Application?.MainPage);
+        /// <summary>The page on screen (it has been sent Appearing).</summary>
+        public static Page CurrentPage => shown;
 
         /// <summary>The next alert takes this answer: a bool for an alert, a string for an action sheet or a prompt (null cancels).</summary>
         public static void QueueAnswer(object answer) => answers.Enqueue(answer);
@@ -85,7 +85,8 @@ namespace StandIn
         /// <summary>Sends Disappearing/Appearing when the page on screen changes, as the screen would.</summary>
         public static void Refresh()
         {
-            var page = CurrentPage;
+            // The page on screen is the top modal page, else the current page inside the main page.
+            var page = Visible(Application?.MainPage);
             if (page == shown)
                 return;
             shown?.SendDisappearing();

@@ -13,6 +13,9 @@ namespace PritaRo.Tests
     /// <summary>The phone the tests run on: the app started through MainActivity on the Android stand-in, on its own main thread.</summary>
     public static class Phone
     {
+        [System.Runtime.InteropServices.DllImport("libc")]
+        static extern int setenv(string name, string value, int overwrite);
+
         static readonly List<string> printed = new List<string>();
 
         static readonly Lazy<bool> started = new Lazy<bool>(() =>
@@ -20,7 +23,16 @@ namespace PritaRo.Tests
             // The phone is on the recorder's Wi-Fi, and the recorder is the stand-in on loopback.
             Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
             Environment.SetEnvironmentVariable("PRITARO_NVR_ADDRESS", "127.0.0.20");
-            Environment.SetEnvironmentVariable("PRITARO_DATA_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pritaro-tests-" + Guid.NewGuid().ToString("N")));
+            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pritaro-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("PRITARO_DATA_DIR", dir);
+            // The web is the web-services stand-in, reached through its proxy and trusted through its CA.
+            Web.StateDir = System.IO.Path.Combine(dir, "web");
+            Web.Start();
+            foreach (var proxy in new[] { "http_proxy", "https_proxy" })
+                Environment.SetEnvironmentVariable(proxy, "http://127.0.0.1:" + Web.Port);
+            Environment.SetEnvironmentVariable("no_proxy", "127.0.0.20,127.0.0.1,localhost");
+            // OpenSSL reads SSL_CERT_FILE from the process's own environment, as if the tests were started with it.
+            setenv("SSL_CERT_FILE", Web.CaBundleFile, 1);
             Log.Printed += line => { lock (printed) { printed.Add(line); if (printed.Count > 30) printed.RemoveAt(0); } };
             var ready = new ManualResetEventSlim();
             Exception failure = null;
@@ -37,6 +49,9 @@ namespace PritaRo.Tests
                 throw failure;
             return true;
         });
+
+        /// <summary>The maker's web services (the stand-in, started with the phone).</summary>
+        public static readonly StandIn.WebServices.WebServer Web = new StandIn.WebServices.WebServer("Guru-1234") { Port = 0, Log = null };
 
         static readonly Lazy<StandIn.Recorder.Recorder> recorder = new Lazy<StandIn.Recorder.Recorder>(() =>
         {

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PritaRo.Tests
+{
+    public class PortalLoginTests
+    {
+        static List<string> LogIn(string user, string password)
+        {
+            var home = Phone.Home();
+            Phone.OnMain(() => { ((IMenuItemController)home.ToolbarItems.First(t => t.Text == "Login")).Activate(); return 0; });
+            var login = Phone.WaitFor<PartnersPortalLoginPage>();
+            var alerts = new List<string>();
+            System.Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
+            StandIn.Log.Printed += record;
+            Phone.OnMain(() =>
+            {
+                login.FindByName<Entry>("UserNameEntry").Text = user;
+                login.FindByName<Entry>("PasswordEntry").Text = password;
+                return 0;
+            });
+            Phone.Tap(login, "Login");
+            for (var end = System.DateTime.Now.AddSeconds(20); System.DateTime.Now < end && alerts.Count == 0; System.Threading.Thread.Sleep(50)) { }
+            StandIn.Log.Printed -= record;
+            return alerts;
+        }
+
+        [Fact]
+        public void TheSeededAccountLogsInAndAWrongPasswordIsRefused()
+        {
+            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+            var refused = LogIn("installer@example.com", "wrong-pass");
+            Assert.Single(refused);
+            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out var u, out _, out _); Assert.Equal("", u); return 0; });
+
+            Assert.Contains("incorrect", refused[0]);
+
+            var accepted = LogIn("installer@example.com", "Guru-1234");
+            Assert.Contains("Login Succesful", Assert.Single(accepted));
+            var home = Phone.WaitFor<MainHomePage>();
+            Assert.Contains(Phone.OnMain(() => home.ToolbarItems.Select(t => t.Text).ToList()), t => t == "installer");
+            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out var u, out _, out _); Assert.Equal("installer@example.com", u); return 0; });
+        }
+    }
+}

@@ -21,7 +21,7 @@ public partial class Recorder : IDisposable
     public IPAddress Address;
     public string User = "admin", Password;
 
-    public string Serial = "MN0001234", Model = "2", ModelName = "8516R", Family = "8000", Version = "5.7.10.0", FpgaVersion = "1.4.2", Build = "2.16.4.1";
+    public string Serial = "MN1234A566", Model = "2", ModelName = "8516R", Family = "8000", Version = "5.7.10.0", FpgaVersion = "1.4.2", Build = "2.16.4.1";
     public int SshPort = 23, RmpSshPort = 1124, HttpPort = 80, AgentHttpPort = 8000, HttpsPort = 443, AgentHttpsPort = 44300;
     public string SecondTcpPort = "";
 

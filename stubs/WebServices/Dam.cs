@@ -147,12 +147,12 @@ public partial class WebServer
         };
     }
 
-    // fLis.json lists the folders beside it; Products.json is the app's own.
+    // fLis.json lists the folders beside it; Products.json is the catalogue the server holds.
     byte[] Content(Asset x) => x.Type switch
     {
         "pdf" => Pdf(x.Title, "From the asset server: " + x.FileName + ", tags " + string.Join(", ", x.Tags) + "."),
         "upg" => Encoding.ASCII.GetBytes("PRITARO-UPG " + x.Title + "\n" + new string('\0', 4096)),
-        _ => Encoding.UTF8.GetBytes(x.FileName != "fLis.json" ? Resource(x.FileName) : ToJson(new
+        _ => Encoding.UTF8.GetBytes(x.FileName == "Products.json" ? ProductFile : x.FileName != "fLis.json" ? Resource(x.FileName) : ToJson(new
         {
             product_folders = new[]
             {

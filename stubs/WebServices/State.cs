@@ -22,6 +22,8 @@ public partial class WebServer
     public readonly Dictionary<string, string> DesignMembers = new(StringComparer.OrdinalIgnoreCase);
     public readonly Dictionary<string, JsonObject> Tickets = new(StringComparer.OrdinalIgnoreCase), Rmas = new(StringComparer.OrdinalIgnoreCase);
     public readonly List<string[]> Units = new();
+    // The product catalogue the asset server offers (the app's own Products.json to begin with).
+    public string ProductFile = Resource("Products.json");
     public readonly List<Asset> Assets = new();
     public readonly List<string> Mail = new();
     public int TokenSeconds = 3600;

@@ -18,7 +18,12 @@ namespace PritaRo.Tests
 
         static readonly List<string> printed = new List<string>();
 
-        static readonly Lazy<bool> started = new Lazy<bool>(() =>
+        /// <summary>
+        /// The phone's settings and the web, set before any test runs: TLS in this process then trusts the
+        /// web-services stand-in's CA from the start, as for a process started with SSL_CERT_FILE.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Settings()
         {
             // The phone is on the recorder's Wi-Fi, and the recorder is the stand-in on loopback.
             Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
@@ -33,6 +38,10 @@ namespace PritaRo.Tests
             Environment.SetEnvironmentVariable("no_proxy", "127.0.0.20,127.0.0.1,localhost");
             // OpenSSL reads SSL_CERT_FILE from the process's own environment, as if the tests were started with it.
             setenv("SSL_CERT_FILE", Web.CaBundleFile, 1);
+        }
+
+        static readonly Lazy<bool> started = new Lazy<bool>(() =>
+        {
             Log.Printed += line => { lock (printed) { printed.Add(line); if (printed.Count > 30) printed.RemoveAt(0); } };
             var ready = new ManualResetEventSlim();
             Exception failure = null;

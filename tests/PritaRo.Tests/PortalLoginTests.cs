@@ -31,6 +31,7 @@ namespace PritaRo.Tests
         public void TheSeededAccountLogsInAndAWrongPasswordIsRefused()
         {
             Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+            Phone.Restart();
             var refused = LogIn("installer@example.com", "wrong-pass");
             Assert.Single(refused);
             Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out var u, out _, out _); Assert.Equal("", u); return 0; });

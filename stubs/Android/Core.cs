@@ -120,6 +120,8 @@ namespace Android.App
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState) { }
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
+        protected virtual void OnStop() { }
+        protected virtual void OnRestart() { }
         protected virtual void OnDestroy() { }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }

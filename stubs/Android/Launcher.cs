@@ -34,6 +34,20 @@ namespace StandIn
             return activity;
         }
 
+        /// <summary>The user leaves the app (Home): Android pauses and stops its activity.</summary>
+        public static void Background(Android.App.Activity activity)
+        {
+            Call(activity, "OnPause", new object[0]);
+            Call(activity, "OnStop", new object[0]);
+        }
+
+        /// <summary>The user comes back to the app: Android restarts and resumes its activity.</summary>
+        public static void Foreground(Android.App.Activity activity)
+        {
+            Call(activity, "OnRestart", new object[0]);
+            Call(activity, "OnResume", new object[0]);
+        }
+
         static void Call(object target, string name, object[] args)
         {
             try

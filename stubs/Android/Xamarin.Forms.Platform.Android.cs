@@ -30,7 +30,13 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsApplicationActivity : global::Android.App.Activity
     {
-        protected void LoadApplication(Application application) => StandIn.HeadlessPlatform.LoadApplication(this, application);
+        Application application;
+
+        protected void LoadApplication(Application application) => StandIn.HeadlessPlatform.LoadApplication(this, this.application = application);
+
+        // The app sleeps when the activity is no longer seen, and resumes when it is seen again.
+        protected override void OnStop() { base.OnStop(); application?.SendSleep(); }
+        protected override void OnRestart() { base.OnRestart(); application?.SendResume(); }
     }
 
     public static class ColorExtensions

@@ -18,7 +18,7 @@ namespace PritaRo
         public string error = "";
         public string cancel = "";
         bool functionsDisabled = false;
-        public String sshUrl = "172.20.20.20";
+        public String sshUrl = SecurityAuditUtilities.NVRMainAddress;
         public String sshUser = "admin";
         public String sshPassword = "";
         public int sshPort = 23;

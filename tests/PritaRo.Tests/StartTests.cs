@@ -19,7 +19,8 @@ namespace PritaRo.Tests
 
             Phone.Tap(eula, "Accept");
             Phone.WaitFor<MainHomePage>();
-            Assert.IsType<RootPage>(Phone.OnMain(() => App.thisApp.MainPage));
+            var root = Assert.IsType<RootPage>(Phone.OnMain(() => App.thisApp.MainPage));
+            Assert.IsType<ManagePartnerPortalAccountPage>(Phone.OnMain(() => root.Flyout));
 
             var shown = new List<string>();
             System.Action<string> record = line => { lock (shown) shown.Add(line); };

@@ -19,7 +19,7 @@ namespace PritaRo.Tests
                 list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == name);
                 return 0;
             });
-            return Phone.WaitFor<T>();
+            return (T)Phone.WaitFor(p => p is T && p != home);
         }
 
         /// <summary>Acts, then waits until an alert is shown or the condition holds; returns the alerts.</summary>
@@ -78,6 +78,90 @@ namespace PritaRo.Tests
             for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && url == null; Thread.Sleep(50))
                 url = Phone.OnMain(() => (browser.Source as UrlWebViewSource)?.Url);
             Assert.Equal("https://www.fedex.com/apps/fedextrack/?action=track&cntry_code=ca_english&tracknumbers=794612345678", url);
+        }
+    
+        /// <summary>Opens a row of the menu on screen.</summary>
+        static void OpenMenuRow(Page menu, string name)
+        {
+            Phone.OnMain(() =>
+            {
+                var list = Phone.Find<ListView>(menu, l => true);
+                list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == name);
+                return 0;
+            });
+        }
+
+        /// <summary>Logs in through the login page the app opens when it asks for the partner portal credentials.</summary>
+        static T LogInWhenAsked<T>() where T : Page
+        {
+            var login = Phone.WaitFor<PartnersPortalLoginPage>();
+            var asking = Phone.OnMain(() => (T)login.Navigation.NavigationStack.Reverse().Skip(1).First());
+            Phone.OnMain(() =>
+            {
+                login.FindByName<Entry>("UserNameEntry").Text = "installer@example.com";
+                login.FindByName<Entry>("PasswordEntry").Text = "Guru-1234";
+                return 0;
+            });
+            Phone.Tap(login, "Login");
+            Phone.WaitFor(p => p == asking);
+            return asking;
+        }
+
+        [Fact]
+        public void AnExpressRmaIsCreatedFromTheMenu()
+        {
+            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+            Phone.Restart();
+            try
+            {
+                var troubleshooting = OpenRow<MainBasePage>("Troubleshooting");
+                OpenMenuRow(troubleshooting, "Express RMA");
+                var page = LogInWhenAsked<WarrantyCheckPage>();
+                var description = Phone.OnMain(() => page.FindByName<Editor>("Description"));
+                Assert.Empty(Alerts(() => { Phone.OnMain(() => page.FindByName<Entry>("SerialNumberEntry").Text = "MN2210B001"); Phone.Tap(page, "Check Warranty"); },
+                    () => Phone.OnMain(() => description.IsVisible)));
+                Phone.Tap(page, "Next");
+                var next = Phone.WaitFor(p => p != page);
+                var faults = Assert.IsType<MainTroubleshootingPage>(next);
+                Phone.OnMain(() => { faults.FindByName<ListView>("TSListView").NotifyRowTapped(0, null); return 0; });
+                var steps = Phone.WaitFor<TroubleshootingStepsPage>();
+                Phone.Tap(steps, "Continue with RMA");
+                var form = Phone.WaitFor<RMAExpressDescriptionPage>();
+                Assert.Contains("Please type a valid Fault", Assert.Single(Alerts(() => Phone.Tap(form, "Next"), () => false)));
+                Phone.OnMain(() =>
+                {
+                    form.FindByName<Editor>("TroubleshootinDescriptionEditor").Text = "Reboots every hour";
+                    form.FindByName<Entry>("CustomerReferenceNumberEntry").Text = "PO-77";
+                    return 0;
+                });
+                Phone.Tap(form, "Next");
+                var shipping = Phone.WaitFor<RMAExpressShippingPage>();
+                var city = Phone.OnMain(() => shipping.FindByName<Entry>("CityEntry"));
+                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && string.IsNullOrEmpty(Phone.OnMain(() => city.Text)); Thread.Sleep(50)) { }
+                Phone.OnMain(() => city.Text = "Lyon");
+                var lines = new List<string>();
+                Action<string> record = line => { lock (lines) lines.Add(line); };
+                StandIn.Log.Printed += record;
+                try
+                {
+                    Phone.Tap(shipping, "Submit");
+                    Phone.WaitFor<MainHomePage>();
+                }
+                finally { StandIn.Log.Printed -= record; }
+                var number = lines.Single(l => l.StartsWith("alert: Success")).Split('#')[1].Split(' ')[1];
+                Assert.Contains("outbox clipboard: " + number, lines);
+                Assert.Contains(lines, l => l.StartsWith("alert: RMA Pending Completion"));
+                var rma = Phone.Web.Rmas[number];
+                Assert.Equal("MN2210B001", (string)rma["serial"]);
+                Assert.Equal("Lyon", (string)rma["shippingDetails"]["shipToAddress"]["shipToCity"]);
+                Assert.Contains("Reboots every hour", (string)rma["productInformation"]["faultDescription"]);
+                Assert.Equal("PO-77", (string)rma["productInformation"]["customerReferenceNum"]);
+                Phone.Web.Rmas.Remove(number);
+            }
+            finally
+            {
+                Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+            }
         }
     }
 }

@@ -163,5 +163,62 @@ namespace PritaRo.Tests
                 Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
             }
         }
+    
+        [Fact]
+        public void AnExpressTicketWithTheRecordersLogsIsCreatedAndMailedToSupport()
+        {
+            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+            Phone.Restart();
+            var nvr = Phone.Recorder;
+            var (secure, securePassword) = (nvr.SecureActive, nvr.SecureAdminPassword);
+            (nvr.SecureActive, nvr.SecureAdminPassword) = (true, "Str0ng-pass");
+            // A new start is a new process: no password and no symptom from an earlier troubleshooting.
+            Phone.OnMain(() => App.provisioningPass = WarrantyCheckPage.issueFromTroubleshooting = "");
+            var lines = new List<string>();
+            Action<string> record = line => { lock (lines) lines.Add(line); };
+            StandIn.Log.Printed += record;
+            try
+            {
+                var troubleshooting = OpenRow<MainBasePage>("Troubleshooting");
+                OpenMenuRow(troubleshooting, "Express RMA");
+                var page = LogInWhenAsked<WarrantyCheckPage>();
+                Phone.Tap(Phone.Find<CustomLabel>(page, l => l.Text == "Express Ticket"));
+                Phone.OnMain(() =>
+                {
+                    page.FindByName<Entry>("TicketTitleEntry").Text = "No video on channel 3";
+                    page.FindByName<Editor>("TicketDescriptionEditor").Text = "Black since Monday";
+                    page.FindByName<CustomSelector>("PrioritySelector").Text = "Major Impact";
+                    page.FindByName<Entry>("TicketReferenceEntry").Text = "SITE-9";
+                    return 0;
+                });
+                Phone.Tap(page, "Get NVR Logs");
+                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !Phone.OnMain(() => page.FindByName<View>("PopupLayout").IsVisible); Thread.Sleep(50)) { }
+                Phone.OnMain(() => page.FindByName<Entry>("PasswordEntry").Text = "Str0ng-pass");
+                Phone.Tap(page, "OK");
+                var gathered = Phone.OnMain(() => page.FindByName<Label>("GatheredLogsFrom"));
+                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && Phone.OnMain(() => gathered.Text) == "No logs gathered"; Thread.Sleep(50)) { }
+                Assert.Equal("Gathered logs from NVR: " + nvr.Serial, Phone.OnMain(() => gathered.Text));
+                Phone.Tap(page, "Submit");
+                Phone.WaitFor(p => p != page);
+                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !lines.ToArray().Any(l => l.StartsWith("outbox intent")); Thread.Sleep(50)) { }
+                var number = lines.Single(l => l.StartsWith("alert: Success")).Split('#')[1].Split(' ')[1];
+                Assert.Contains("outbox clipboard: " + number, lines);
+                var mail = lines.Single(l => l.StartsWith("outbox intent"));
+                Assert.Contains("techsupport@vendor.example", mail);
+                Assert.Contains("SUBJECT: " + number + " - NVR Logs", mail);
+                Assert.True(new System.IO.FileInfo(mail.Split('[').Last().TrimEnd(']')).Length > 0);
+                var ticket = Phone.Web.Tickets[number]["ticket"];
+                Assert.Equal(("No video on channel 3", "8000 Series - Black since Monday", 2, "SITE-9"),
+                    ((string)ticket["title"], (string)ticket["description"], (int)ticket["priority"], (string)ticket["referenceNum"]));
+                Phone.Web.Tickets.Remove(number);
+            }
+            finally
+            {
+                StandIn.Log.Printed -= record;
+                (nvr.SecureActive, nvr.SecureAdminPassword) = (secure, securePassword);
+                Phone.OnMain(() => App.provisioningPass = "");
+                Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+            }
+        }
     }
 }

@@ -50,8 +50,25 @@ namespace PritaRo.Tests
             Assert.Contains("In Warranty", text);
         }
     
+        [Fact]
+        public void AScannedSerialGetsItsWarranty()
+        {
+            var page = OpenRow<WarrantyCheckPage>("Warranty Check");
+            var description = Phone.OnMain(() => page.FindByName<Editor>("Description"));
+            Environment.SetEnvironmentVariable("PRITARO_SCAN_TEXT", "MN2210B001");
+            try
+            {
+                Assert.Empty(Alerts(() => Phone.Tap(page, "Scan QR Code"), () => Phone.OnMain(() => description.IsVisible)));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PRITARO_SCAN_TEXT", null);
+            }
+            Assert.Contains("Out of Warranty", Phone.OnMain(() => description.Text));
+        }
+
         [Theory]
-        [InlineData("", "alert: Error | Please enter a correct serial number")]
+        [InlineData("", "alert: Error | Please scan QR code or enter a correct serial number")]
         [InlineData("MN9999Z999", "alert: Error | Serial number not found")]
         public void AnEmptyOrUnknownSerialGetsTheAppsMessage(string serial, string message)
         {

@@ -97,6 +97,22 @@ namespace PritaRo.Tests
             Assert.Equal("https://www.fedex.com/apps/fedextrack/?action=track&cntry_code=ca_english&tracknumbers=794612345678", url);
         }
     
+        [Theory]
+        [InlineData("RMA999999", "alert: Error | RMA not found")]
+        [InlineData("RMA104230", null)]
+        public void AnUnknownRmaGetsTheAppsMessageAndAnUnshippedOneHasNothingToTrack(string rma, string message)
+        {
+            var page = OpenRow<RMAShippingStatus>("RMA Status");
+            var description = Phone.OnMain(() => page.FindByName<Editor>("Description"));
+            var alerts = Alerts(() => { Phone.OnMain(() => page.FindByName<Entry>("RMAIDEntry").Text = rma); Phone.Tap(page, "Get Status"); },
+                () => Phone.OnMain(() => description.IsVisible));
+            if (message != null)
+                Assert.StartsWith(message, Assert.Single(alerts));
+            else
+                Assert.Contains("RMA Tracking:\nN/A", Phone.OnMain(() => description.Text));
+            Assert.Empty(Phone.OnMain(() => page.ToolbarItems.Where(t => t.Text == "Track").ToList()));
+        }
+
         /// <summary>Opens a row of the menu on screen.</summary>
         static void OpenMenuRow(Page menu, string name)
         {

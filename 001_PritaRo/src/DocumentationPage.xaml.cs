@@ -245,9 +245,9 @@ namespace PritaRo
                             activityIndicator.Hide();
                             if (errorMessage != "")
                             {
-                                // The literal "Generic Error" is the response text that is treated
+                                // The literal "Generic error" is the response text that is treated
                                 // as a connectivity failure, not as a message to display.
-                                if (errorMessage == "Generic Error")
+                                if (errorMessage == "Generic error")
                                 {
                                     await AlertsClass.AlertInternetConnection(this, product_model);
                                 }

@@ -33,9 +33,9 @@ namespace PritaRo
 				// as '+' or '&' reach the server as typed.
 				var resultForgot = await JsonTokenHandler.RequestToDamNoAuthSafe("/api/v1/contacts/forgot?email="+email, "0");
 				activityIndicator.Hide();
-				// A null result means the request succeeded; any non-null string is an error
+				// An empty result means the request succeeded; any other string is an error
 				// message shown to the user.
-				if(resultForgot == null)
+				if(string.IsNullOrEmpty(resultForgot))
 				{
 					await DisplayAlert("Success","An email with the reset code has been sent to the provided email address","OK");
 					await this.Navigation.PopAsync();

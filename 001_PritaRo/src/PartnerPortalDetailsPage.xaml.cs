@@ -159,9 +159,9 @@ namespace PritaRo
 
                 if (isDamError)
                 {
-                    // "Generic Error" closes the page with the connection alert; any other error
+                    // "Generic error" closes the page with the connection alert; any other error
                     // text is shown to the user and the page stays open for a retry.
-                    if (damResponse == "Generic Error")
+                    if (damResponse == "Generic error")
                     {
                         await AlertsClass.AlertInternetConnection(this, "", "");
                         await this.Navigation.PopAsync();

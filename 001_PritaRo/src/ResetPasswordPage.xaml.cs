@@ -91,7 +91,7 @@ namespace PritaRo
                     await this.Navigation.PopAsync();
                     return;
                 }
-                else if (requestResult == "Generic Error")
+                else if (requestResult == "Generic error")
                 {
                     await AlertsClass.AlertInternetConnection(this, "", "");
                     return;

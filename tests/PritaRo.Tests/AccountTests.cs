@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PritaRo.Tests
+{
+    /// <summary>The partner-portal account through the slide-over menu (#11).</summary>
+    public class AccountTests
+    {
+        /// <summary>The alert lines printed while the action runs, waiting until count have come.</summary>
+        static List<string> Alerts(Action action, int count = 1)
+        {
+            var alerts = new List<string>();
+            Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
+            StandIn.Log.Printed += record;
+            try
+            {
+                action();
+                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && alerts.Count < count; System.Threading.Thread.Sleep(50)) { }
+            }
+            finally { StandIn.Log.Printed -= record; }
+            lock (alerts) return alerts.ToList();
+        }
+
+        static ManagePartnerPortalAccountPage MenuPage => Phone.OnMain(() => ((RootPage)App.thisApp.MainPage).MainMenuPage);
+
+        static List<string> MenuRows() => Phone.OnMain(() =>
+            MenuPage.FindByName<ListView>("PPListView").ItemsSource.Cast<ManagePartnerPortalAccountPage.ForListClass>().Select(r => r.title).ToList());
+
+        /// <summary>Opens the slide-over menu and taps one of its rows.</summary>
+        static void Menu(string title)
+        {
+            Phone.OnMain(() => ((RootPage)App.thisApp.MainPage).IsPresented = true);
+            Phone.WaitFor<ManagePartnerPortalAccountPage>();
+            Phone.OnMain(() =>
+            {
+                var list = MenuPage.FindByName<ListView>("PPListView");
+                list.SelectedItem = list.ItemsSource.Cast<ManagePartnerPortalAccountPage.ForListClass>().First(r => r.title == title);
+                return 0;
+            });
+        }
+
+        static (string user, string email) Stored() => Phone.OnMain(() =>
+        {
+            DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out var u, out _, out var e);
+            return (u, e);
+        });
+
+        static void LogOut()
+        {
+            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); JsonTokenHandler.ResetToken(); return 0; });
+            Phone.Restart();
+            Phone.Home();
+        }
+
+        /// <summary>Logs in through the menu's Login row; returns the alerts of each tap.</summary>
+        static List<string> LogIn(string user, string password)
+        {
+            Menu("Login");
+            var login = Phone.WaitFor<PartnersPortalLoginPage>();
+            Phone.OnMain(() =>
+            {
+                login.FindByName<Entry>("UserNameEntry").Text = user;
+                login.FindByName<Entry>("PasswordEntry").Text = password;
+                return 0;
+            });
+            return Alerts(() => Phone.Tap(login, "Login"));
+        }
+
+        [Fact]
+        public void LogInFromTheMenuIsKeptOverARestartAndLogOutEndsIt()
+        {
+            LogOut();
+            try
+            {
+                Assert.Contains("must be not empty", Assert.Single(LogIn("installer@example.com", "")));
+                Assert.Equal("", Stored().user);
+                Assert.Contains("Login Succesful", Assert.Single(LogIn("installer@example.com", "Guru-1234")));
+                Phone.Restart();
+                Phone.Home();
+                Assert.Equal("installer@example.com", Stored().user);
+                Assert.Contains("Logout", MenuRows());
+                Assert.Contains("Logout Successful", Assert.Single(Alerts(() => Menu("Logout"))));
+                Assert.Equal("", Stored().user);
+                Assert.Contains("Login", MenuRows());
+            }
+            finally { LogOut(); }
+        }
+
+        static void Fill(Page page, params (string name, string text)[] fields) => Phone.OnMain(() =>
+        {
+            foreach (var (name, text) in fields)
+                page.FindByName<InputView>(name).Text = text;
+            return 0;
+        });
+
+        [Fact]
+        public void ForgotPasswordMailsAResetCode()
+        {
+            LogOut();
+            Menu("Forgot Password");
+            var forgot = Phone.WaitFor<ForgotPasswordRequestPage>();
+            Fill(forgot, ("ResetEmailAddress", "installer@example.com"));
+            int mails = Phone.Web.Mail.Count;
+            Assert.Contains("Success", Assert.Single(Alerts(() => Phone.Tap(forgot, "Request Reset Code"))));
+            Assert.Contains(Phone.Web.Accounts["installer@example.com"].ResetCode, Phone.Web.Mail.Skip(mails).Single());
+        }
+
+        [Fact]
+        public void ChangedPasswordLogsIn()
+        {
+            LogOut();
+            try
+            {
+                LogIn("installer@example.com", "Guru-1234");
+                Menu("Change Account Password");
+                var change = Phone.WaitFor<ResetPasswordRequestPage>();
+                Fill(change, ("ResetEmailEntry", "Guru-1234"), ("ResetCodeEntry", "Guru-5678"), ("ResetPasswordEntry", "Guru-5678"));
+                Assert.Contains("correctly changed", Assert.Single(Alerts(() => Phone.Tap(change, "Change Password"))));
+                Assert.Contains("Logout Successful", Assert.Single(Alerts(() => Menu("Logout"))));
+                Assert.Contains("Login Succesful", Assert.Single(LogIn("installer@example.com", "Guru-5678")));
+            }
+            finally
+            {
+                Phone.Web.Accounts["installer@example.com"].Password = "Guru-1234";
+                LogOut();
+            }
+        }
+
+        [Fact]
+        public void ProfileIsShownAndUpdated()
+        {
+            LogOut();
+            var profile = Phone.Web.Accounts["installer@example.com"].Profile;
+            string job = (string)profile["jobTitle"];
+            try
+            {
+                LogIn("installer@example.com", "Guru-1234");
+                Menu("Manage Account Information");
+                var details = Phone.WaitFor<PartnerPortalDetailsPage>();
+                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && Phone.OnMain(() => details.FindByName<Entry>("FirstNameEntry").Text) != (string)profile["firstName"]; System.Threading.Thread.Sleep(50)) { }
+                Assert.Equal((string)profile["lastName"], Phone.OnMain(() => details.FindByName<Entry>("LastNameEntry").Text));
+                Assert.NotEqual("Please select language", Phone.OnMain(() => details.FindByName<Label>("LanguageSelector").Text));
+                Fill(details, ("JobTitleEntry", "Site lead"));
+                Assert.Contains("Update succesful", Assert.Single(Alerts(() => Phone.OnMain(() => { details.FindByName<Button>("UpdateButton").SendClicked(); return 0; }))));
+                Assert.Equal("Site lead", (string)profile["jobTitle"]);
+            }
+            finally
+            {
+                profile["jobTitle"] = job;
+                LogOut();
+            }
+        }
+    }
+}

@@ -144,6 +144,35 @@ namespace PritaRo
                         }
                         break;
 
+                    case "Manage Alerts":
+                        // The alerts and the user's subscriptions come from the partner profile
+                        // service, in the json_main_class shape.
+                        DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out user, out password, out email);
+                        json_main_class alerts = null;
+                        try
+                        {
+                            string reply = await System.Threading.Tasks.Task.Run(() => (string)DependencyService.Get<IStreamService>().HttpGet("https://partners.example/api/profile.asmx/GetAlerts", "", "", "",
+                                "username=" + Uri.EscapeDataString(user) + "&password=" + Uri.EscapeDataString(password), 15000, false, "", "application/x-www-form-urlencoded", false));
+                            alerts = JsonConvert.DeserializeObject<json_main_class>(reply);
+                        }
+                        catch (Exception)
+                        {
+                        }
+                        ResetTappedStatus();
+                        if (alerts?.d?.Alerts == null)
+                        {
+                            await AlertsClass.AlertInternetConnection(this, "", "");
+                        }
+                        else if (ForMenuPage && App.savedMainPage is RootPage)
+                        {
+                            LaunchMenuPage(new ManageAlertsPartnerPortalPage(alerts.d.Alerts));
+                        }
+                        else
+                        {
+                            await Navigation.PushAsync(new ManageAlertsPartnerPortalPage(alerts.d.Alerts));
+                        }
+                        break;
+
                     case "Sign Up for Email List":
                         DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out user, out password, out email);
 
@@ -333,6 +362,10 @@ namespace PritaRo
             }
 
             source_list.Add(new ForListClass() { title = "Manage Account Information" });
+            if (loggedIn)
+            {
+                source_list.Add(new ForListClass() { title = "Manage Alerts" });
+            }
             source_list.Add(new ForListClass() { title = "Sign Up for Email List" });
 
             if (ForMenuPage)

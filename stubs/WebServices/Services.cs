@@ -189,7 +189,8 @@ public partial class WebServer
         return Json(200, new { isError = false, label = "", message = "A new password has been sent." });
     }
 
-    // Form posts (username, password, alertid) to Subscribe and UnSubscribe.
+    // Form posts (username, password, alertid) to Subscribe and UnSubscribe; GetAlerts (username, password)
+    // lists the alerts with the account's subscriptions as {"d":{"Alerts":[{Id,Name,Subscribed}]}}.
     Response PartnerProfile(Request r)
     {
         if (!r.Path.StartsWith("/api/profile.asmx/") || r.Method != "POST")
@@ -198,6 +199,8 @@ public partial class WebServer
         if (Login(form.GetValueOrDefault("username"), form.GetValueOrDefault("password")) is not { } a)
             return Json(401, new { d = "Invalid user name or password" });
         string method = r.Path.Split('/').Last();
+        if (method == "GetAlerts")
+            return Json(200, new { d = new { Alerts = portal["alerts"].AsArray().Select(x => new { Id = (int)x["Id"], Name = Str(x["Name"]), Subscribed = a.Alerts.Contains((int)x["Id"]) }) } });
         if (method is not ("Subscribe" or "UnSubscribe"))
             return null;
         if (!int.TryParse(form.GetValueOrDefault("alertid"), out int id) || !portal["alerts"].AsArray().Any(x => (int)x["Id"] == id))

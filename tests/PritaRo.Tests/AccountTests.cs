@@ -153,5 +153,28 @@ namespace PritaRo.Tests
                 LogOut();
             }
         }
+
+        [Fact]
+        public void AlertSubscriptionsAreShownAndUpdated()
+        {
+            LogOut();
+            var subscribed = Phone.Web.Accounts["installer@example.com"].Alerts;
+            try
+            {
+                LogIn("installer@example.com", "Guru-1234");
+                Menu("Manage Alerts");
+                var alerts = Phone.WaitFor<ManageAlertsPartnerPortalPage>();
+                Assert.Equal(4, Phone.OnMain(() => alerts.boxesForAlert.Count));
+                Assert.Equal(new[] { 1, 3 }, Phone.OnMain(() => alerts.boxesForAlert.Where(b => b.subscribed).Select(b => b.id).ToArray()));
+                Phone.Tap(Phone.Find<CustomLabel>(alerts, l => l.Text == "Software releases"));
+                Assert.Contains("updated", Assert.Single(Alerts(() => Phone.Tap(alerts, "Update"))));
+                Assert.Contains(2, subscribed);
+            }
+            finally
+            {
+                subscribed.Remove(2);
+                LogOut();
+            }
+        }
     }
 }

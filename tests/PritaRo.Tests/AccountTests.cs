@@ -176,5 +176,22 @@ namespace PritaRo.Tests
                 LogOut();
             }
         }
+
+        [Fact]
+        public void EmailListSignUpAboutAndEulaOpenFromTheMenu()
+        {
+            LogOut();
+            try
+            {
+                LogIn("installer@example.com", "Guru-1234");
+                Menu("Sign Up for Email List");
+                Assert.Equal("Email List Signup", Phone.WaitFor<GenericWebPage>().Title);
+                Menu("About");
+                var about = Phone.WaitFor(p => p is GenericWebPageNoRotation && p.Title == "About");
+                Menu("EULA");
+                Phone.WaitFor(p => p is GenericWebPageNoRotation && p != about);
+            }
+            finally { LogOut(); }
+        }
     }
 }

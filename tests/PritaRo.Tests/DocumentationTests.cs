@@ -75,5 +75,22 @@ namespace PritaRo.Tests
             }
             finally { LogOut(); }
         }
+
+        [Fact]
+        public void WithoutALoginThePageOffersTheLoginFirst()
+        {
+            LogOut();
+            var menu = MenuPageOf8516();
+            var alerts = new List<string>();
+            Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
+            Log.Printed += record;
+            try
+            {
+                Phone.Tap(Phone.Find<Label>(menu, l => l.Text == "Documentation"));
+                Phone.WaitFor<PartnersPortalLoginPage>();
+            }
+            finally { Log.Printed -= record; }
+            lock (alerts) Assert.StartsWith("alert: Missing Credentials", Assert.Single(alerts));
+        }
     }
 }

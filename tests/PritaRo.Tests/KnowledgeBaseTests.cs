@@ -69,5 +69,27 @@ namespace PritaRo.Tests
             }
             finally { Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; }); }
         }
+
+        [Fact]
+        public void TheFooterOpensThePortalKnowledgeBaseWithTheLogin()
+        {
+            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "Guru-1234", "installer@example.com"); return 0; });
+            try
+            {
+                Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); return 0; });
+                Phone.Restart();
+                var home = Phone.Home();
+                Phone.OnMain(() =>
+                {
+                    var list = Phone.Find<ListView>(home, l => true);
+                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == "Troubleshooting");
+                    return 0;
+                });
+                var menu = Phone.WaitFor(p => p is MainBasePage && p != home);
+                Phone.Tap(Phone.Find<Label>(menu, l => l.Text == "Knowledge Base"));
+                Assert.Equal("Knowledge Base", Phone.WaitFor<PortalKnowledgeBasePage>().Title);
+            }
+            finally { Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; }); }
+        }
     }
 }

@@ -92,5 +92,43 @@ namespace PritaRo.Tests
             finally { Log.Printed -= record; }
             lock (alerts) Assert.StartsWith("alert: Missing Credentials", Assert.Single(alerts));
         }
+
+        [Fact]
+        public void TheDocumentationRowListsFoldersAndAFolderOpensItsChildren()
+        {
+            LogIn();
+            try
+            {
+                Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); return 0; });
+                Phone.Restart();
+                var home = Phone.Home();
+                Phone.OnMain(() =>
+                {
+                    var list = Phone.Find<ListView>(home, l => true);
+                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == "Install and Upgrade");
+                    return 0;
+                });
+                var menu = Phone.WaitFor(p => p is MainBasePage && p != home);
+                Phone.OnMain(() =>
+                {
+                    var list = Phone.Find<ListView>(menu, l => true);
+                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == "Documentation");
+                    return 0;
+                });
+                var folders = Phone.WaitFor<DocumentationPage>();
+                Until(() => Phone.Find<CustomListView>(folders, l => true).ItemsSource?.Cast<object>().Any() == true);
+                TapRow(folders, null);
+                var children = Phone.WaitFor(p => p is DocumentationPage && p != folders);
+                Until(() => Phone.Find<CustomListView>(children, l => true).ItemsSource?.Cast<object>().Any() == true);
+            }
+            finally { LogOut(); }
+        }
+
+        static void Until(Func<bool> done)
+        {
+            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(50))
+                try { if (Phone.OnMain(done)) return; } catch (InvalidOperationException) { }
+            Assert.True(Phone.OnMain(done));
+        }
     }
 }

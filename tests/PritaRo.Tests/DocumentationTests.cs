@@ -62,6 +62,7 @@ namespace PritaRo.Tests
                 Log.Printed += record;
                 try
                 {
+                    Phone.OnMain(() => App.targetUri = null);
                     TapRow(manuals, null);
                     Phone.WaitFor<PDFPage>();
                     for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && Phone.OnMain(() => App.targetUri) == null; Thread.Sleep(50)) { }

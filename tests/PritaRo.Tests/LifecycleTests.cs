@@ -44,6 +44,7 @@ namespace PritaRo.Tests
             Assert.True(granted());
             for (var end = DateTime.Now.AddSeconds(10); DateTime.Now < end && granted(); Thread.Sleep(100)) { }
             Assert.False(granted());
+            Phone.OnMain(() => { App.targetUri = null; App.targetType = ""; return 0; });
         }
     }
 }

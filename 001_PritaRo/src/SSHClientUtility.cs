@@ -53,7 +53,7 @@ namespace PritaRo
         }
         public static SshErrorType GetSSHClientError(string errorMessage)
         {
-            if (errorMessage.Contains("username"))
+            if (errorMessage.Contains("username") || errorMessage.StartsWith("Permission denied"))
             {
                 return SshErrorType.CredentialError;
             }

@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using StandIn;
+using Xamarin.Forms;
+using Xunit;
+
+namespace PritaRo.Tests
+{
+    public class IssueAndAlertTroubleshootingTests
+    {
+        static readonly List<string> lines = new List<string>();
+        static IssueAndAlertTroubleshootingTests() => Log.Printed += line => { lock (lines) lines.Add(line); };
+
+        // Home, Troubleshooting, Troubleshooting Guide, with an 8000 recorder selected.
+        static MainTroubleshootingPage Guide()
+        {
+            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); return 0; });
+            Phone.Restart();
+            Page page = Phone.Home();
+            foreach (var row in new[] { "Troubleshooting", "Troubleshooting Guide" })
+            {
+                var current = page;
+                Phone.OnMain(() =>
+                {
+                    var list = Phone.Find<ListView>(current, l => true);
+                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == row);
+                    return 0;
+                });
+                page = Phone.WaitFor(p => p != current);
+            }
+            return (MainTroubleshootingPage)page;
+        }
+
+        static List<MainXMLHandler.Group> Items(Page page, string list) =>
+            Phone.OnMain(() => ((IEnumerable<MainXMLHandler.Group>)page.FindByName<ListView>(list).ItemsSource).ToList());
+
+        static void TapRow(Page page, string list, MainXMLHandler.Group item) => Phone.OnMain(() =>
+        {
+            var view = page.FindByName<ListView>(list);
+            view.NotifyRowTapped(((IEnumerable<MainXMLHandler.Group>)view.ItemsSource).ToList().IndexOf(item), null);
+            return 0;
+        });
+
+        static void Until(Func<bool> done)
+        {
+            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !done();)
+                System.Threading.Thread.Sleep(50);
+            lock (lines)
+                Assert.True(done(), string.Join("\n", lines.TakeLast(20)));
+        }
+
+        // Types the password once the page asks for it, and taps OK.
+        static void Password(AgentAlertsFilterPage alerts, string password)
+        {
+            Until(() => Phone.OnMain(() => alerts.FindByName<View>("PopupLayout").IsVisible));
+            Phone.OnMain(() => { alerts.FindByName<Entry>("PasswordEntry").Text = password; return 0; });
+            Phone.Tap(alerts, "OK");
+        }
+
+        [Fact]
+        public void TheIssueListOpensAnIssuesStepsAndTheLedPage()
+        {
+            var guide = Guide();
+            var issues = Items(guide, "TSListView");
+            Assert.Contains("Overheating", issues.Select(i => i.title));
+            TapRow(guide, "TSListView", issues.First(i => i.title == "Hard drive failure"));
+            var steps = Phone.WaitFor<TroubleshootingStepsPage>();
+            Assert.Contains("Check the hard drives", Phone.OnMain(() => ((IEnumerable<MainXMLHandler.Step>)steps.FindByName<ListView>("TSStepsListView").ItemsSource).Select(s => s.title).ToList()));
+
+            Phone.OnMain(() => steps.Navigation.PopAsync());
+            Phone.WaitFor<MainTroubleshootingPage>();
+            Phone.Tap(guide, "LED Filter");
+            var leds = Phone.WaitFor<FourLedsFilterPage>();
+            Phone.OnMain(() => leds.Navigation.PopAsync());
+            Phone.WaitFor<MainTroubleshootingPage>();
+        }
+
+        [Fact]
+        public void TheStepsPageOpensTheWarrantyPageAndTheKnowledgeBase()
+        {
+            var guide = Guide();
+            TapRow(guide, "TSListView", Items(guide, "TSListView").First(i => i.title == "Hard drive failure"));
+            var steps = Phone.WaitFor<TroubleshootingStepsPage>();
+            Phone.Tap(steps, "Knowledge Base");
+            var kb = Phone.WaitFor<PortalKnowledgeBasePage>();
+            Phone.OnMain(() => kb.Navigation.PopAsync());
+            Phone.WaitFor<TroubleshootingStepsPage>();
+
+            Phone.Tap(steps, "Express RMA/Ticket");
+            // The warranty page then asks for the portal login (#11), so it is looked for under the page on top.
+            var top = Phone.WaitFor(p => Phone.OnMain(() => p.Navigation.NavigationStack.OfType<WarrantyCheckPage>().Any()));
+            var warranty = Phone.OnMain(() => top.Navigation.NavigationStack.OfType<WarrantyCheckPage>().First());
+            Assert.True(warranty.fromTroubleshooting);
+            Assert.Equal("Hard drive failure", WarrantyCheckPage.issueFromTroubleshooting);
+        }
+
+        [Fact]
+        public void TheRecorderAlertsListTheFaultsTheyMatch()
+        {
+            var nvr = Phone.Recorder;
+            try
+            {
+                nvr.SecureActive = true;
+                nvr.SecureAdminPassword = nvr.Password;
+                App.provisioningPass = "";
+                var guide = Guide();
+                Phone.Tap(guide, "Symptom Filter");
+                var alerts = Phone.WaitFor<AgentAlertsFilterPage>();
+                Password(alerts, "Str0ng-pass");
+                Until(() => Phone.OnMain(() => alerts.FindByName<ListView>("DescriptionListView").ItemsSource) != null);
+                Assert.Equal(new[] { "Hard drive failure", "Camera offline", "Overheating" }, Items(alerts, "FaultsListView").Select(g => g.title));
+            }
+            finally
+            {
+                nvr.SecureActive = false;
+                nvr.SecureAdminPassword = "";
+                App.provisioningPass = "";
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordAsksForItAgain()
+        {
+            var nvr = Phone.Recorder;
+            try
+            {
+                nvr.SecureActive = true;
+                nvr.SecureAdminPassword = nvr.Password;
+                App.provisioningPass = "";
+                Phone.Tap(Guide(), "Symptom Filter");
+                var alerts = Phone.WaitFor<AgentAlertsFilterPage>();
+                Password(alerts, "wrong");
+                Until(() => Phone.OnMain(() => alerts.FindByName<View>("PopupLayout").IsVisible && alerts.FindByName<Label>("PasswordLabel").Text == "Password incorrect. Please retry."));
+                Password(alerts, "Str0ng-pass");
+                Until(() => Phone.OnMain(() => alerts.FindByName<ListView>("DescriptionListView").ItemsSource) != null);
+                Assert.Contains("Hard drive failure", Items(alerts, "FaultsListView").Select(g => g.title));
+            }
+            finally
+            {
+                nvr.SecureActive = false;
+                nvr.SecureAdminPassword = "";
+                App.provisioningPass = "";
+            }
+        }
+
+        [Fact]
+        public void AnOldRecorderGetsTheAppsMessage()
+        {
+            var nvr = Phone.Recorder;
+            var version = nvr.Version;
+            try
+            {
+                nvr.Version = "5.7.2.0";
+                App.provisioningPass = "";
+                var guide = Guide();
+                int seen;
+                lock (lines) seen = lines.Count;
+                Phone.Tap(guide, "Symptom Filter");
+                Password(Phone.WaitFor<AgentAlertsFilterPage>(), "Str0ng-pass");
+                Until(() => { lock (lines) return lines.Skip(seen).Any(l => l.Contains("supported only for NVR software 5.7.8 and greater")); });
+                Phone.WaitFor<MainTroubleshootingPage>();
+            }
+            finally
+            {
+                nvr.Version = version;
+                App.provisioningPass = "";
+            }
+        }
+
+        [Fact]
+        public void WithoutTheRecordersWifiTheConnectionWizardOpens()
+        {
+            try
+            {
+                Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "HomeNet");
+                Phone.Tap(Guide(), "Symptom Filter");
+                // The wizard shows its first step.
+                Phone.WaitFor(p => p is CustomWizardPage);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
+            }
+        }
+    }
+}

@@ -13,9 +13,9 @@ namespace PritaRo.Tests
         static IssueAndAlertTroubleshootingTests() => Log.Printed += line => { lock (lines) lines.Add(line); };
 
         // Home, Troubleshooting, Troubleshooting Guide, with an 8000 recorder selected.
-        static MainTroubleshootingPage Guide()
+        static MainTroubleshootingPage Guide(string product = "Recorder;8000 Series;8516;;")
         {
-            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); return 0; });
+            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(product); return 0; });
             Phone.Restart();
             Page page = Phone.Home();
             foreach (var row in new[] { "Troubleshooting", "Troubleshooting Guide" })
@@ -72,6 +72,17 @@ namespace PritaRo.Tests
             Phone.WaitFor<MainTroubleshootingPage>();
             Phone.Tap(guide, "LED Filter");
             var leds = Phone.WaitFor<FourLedsFilterPage>();
+            Phone.OnMain(() => leds.Navigation.PopAsync());
+            Phone.WaitFor<MainTroubleshootingPage>();
+        }
+
+        [Theory]
+        [InlineData("Recorder;4000 Series;4016;;", typeof(Leds4000FilterPage))]
+        [InlineData("Recorder;EL Series;EL16;;", typeof(ELRecorderLedsFilterPage))]
+        public void TheLedFilterOpensTheFamilysLedPage(string product, Type page)
+        {
+            Phone.Tap(Guide(product), "LED Filter");
+            var leds = Phone.WaitFor(p => p.GetType() == page);
             Phone.OnMain(() => leds.Navigation.PopAsync());
             Phone.WaitFor<MainTroubleshootingPage>();
         }

@@ -88,6 +88,19 @@ namespace PritaRo.Tests
         }
 
         [Fact]
+        public void ARedHddLedOnAnElRecorderFindsTheDriveFault()
+        {
+            Phone.Tap(Guide("Recorder;EL Series;EL16;;"), "LED Filter");
+            var leds = Phone.WaitFor<ELRecorderLedsFilterPage>();
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<View>("HDDTapLayout")));
+            var popup = Phone.OnMain(() => leds.FindByName<View>("PopupLayout1Column").IsVisible) ? "PopupLedRedSolidLayout1Column" : "PopupLedRedSolidLayout";
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<AbsoluteLayout>(popup).Children[0]));
+            Assert.Equal(new[] { "Hard drive failure" }, Items(leds, "LedsELRecorderTypeListView").Select(g => g.title));
+            Phone.OnMain(() => leds.Navigation.PopAsync());
+            Phone.WaitFor<MainTroubleshootingPage>();
+        }
+
+        [Fact]
         public void TheStepsPageOpensTheWarrantyPageAndTheKnowledgeBase()
         {
             var guide = Guide();

@@ -101,6 +101,22 @@ namespace PritaRo.Tests
         }
 
         [Fact]
+        public void ARedUnitLedOnA4000RecorderFindsTheDriveFault()
+        {
+            Phone.Tap(Guide("Recorder;4000 Series;4016;;"), "LED Filter");
+            var leds = Phone.WaitFor<Leds4000FilterPage>();
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<View>("UnitTapLayout")));
+            // The zoomed Unit LED shows green, amber and red: the red one is tapped once, to solid.
+            var zoom = Phone.OnMain(() => leds.FindByName<AbsoluteLayout>("MainLayout").Children.OfType<ZoomedBoxLayout>().First(z => z.IsVisible));
+            Phone.Tap(Phone.OnMain(() => zoom.zoomedBoxGrid.zoomedLedBoxLayout.ledBoxes.Last(b => b != null).BoxFlashing));
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<View>("DisableBackgroundLayout")));
+            // The Network LED, left off, still matches "No network".
+            Assert.Equal(new[] { "Hard drive failure", "No network" }, Items(leds, "Leds4000ListView").Select(g => g.title));
+            Phone.OnMain(() => leds.Navigation.PopAsync());
+            Phone.WaitFor<MainTroubleshootingPage>();
+        }
+
+        [Fact]
         public void TheStepsPageOpensTheWarrantyPageAndTheKnowledgeBase()
         {
             var guide = Guide();

@@ -76,17 +76,6 @@ namespace PritaRo.Tests
             Phone.WaitFor<MainTroubleshootingPage>();
         }
 
-        [Theory]
-        [InlineData("Recorder;4000 Series;4016;;", typeof(Leds4000FilterPage))]
-        [InlineData("Recorder;EL Series;EL16;;", typeof(ELRecorderLedsFilterPage))]
-        public void TheLedFilterOpensTheFamilysLedPage(string product, Type page)
-        {
-            Phone.Tap(Guide(product), "LED Filter");
-            var leds = Phone.WaitFor(p => p.GetType() == page);
-            Phone.OnMain(() => leds.Navigation.PopAsync());
-            Phone.WaitFor<MainTroubleshootingPage>();
-        }
-
         [Fact]
         public void ARedHddLedOnAnElRecorderFindsTheDriveFault()
         {

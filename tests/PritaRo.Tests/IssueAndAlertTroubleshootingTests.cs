@@ -108,20 +108,29 @@ namespace PritaRo.Tests
         [Fact]
         public void TheStepsPageOpensTheWarrantyPageAndTheKnowledgeBase()
         {
-            var guide = Guide();
-            TapRow(guide, "TSListView", Items(guide, "TSListView").First(i => i.title == "Hard drive failure"));
-            var steps = Phone.WaitFor<TroubleshootingStepsPage>();
-            Phone.Tap(steps, "Knowledge Base");
-            var kb = Phone.WaitFor<PortalKnowledgeBasePage>();
-            Phone.OnMain(() => kb.Navigation.PopAsync());
-            Phone.WaitFor<TroubleshootingStepsPage>();
+            // The knowledge-base page is opened for a user logged in to the portal.
+            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "Guru-1234", "installer@example.com"); return 0; });
+            try
+            {
+                var guide = Guide();
+                TapRow(guide, "TSListView", Items(guide, "TSListView").First(i => i.title == "Hard drive failure"));
+                var steps = Phone.WaitFor<TroubleshootingStepsPage>();
+                Phone.Tap(steps, "Knowledge Base");
+                var kb = Phone.WaitFor<PortalKnowledgeBasePage>();
+                Phone.OnMain(() => kb.Navigation.PopAsync());
+                Phone.WaitFor<TroubleshootingStepsPage>();
 
-            Phone.Tap(steps, "Express RMA/Ticket");
-            // The warranty page then asks for the portal login (#11), so it is looked for under the page on top.
-            var top = Phone.WaitFor(p => Phone.OnMain(() => p.Navigation.NavigationStack.OfType<WarrantyCheckPage>().Any()));
-            var warranty = Phone.OnMain(() => top.Navigation.NavigationStack.OfType<WarrantyCheckPage>().First());
-            Assert.True(warranty.fromTroubleshooting);
-            Assert.Equal("Hard drive failure", WarrantyCheckPage.issueFromTroubleshooting);
+                Phone.Tap(steps, "Express RMA/Ticket");
+                // The warranty page then asks for the portal login (#11), so it is looked for under the page on top.
+                var top = Phone.WaitFor(p => Phone.OnMain(() => p.Navigation.NavigationStack.OfType<WarrantyCheckPage>().Any()));
+                var warranty = Phone.OnMain(() => top.Navigation.NavigationStack.OfType<WarrantyCheckPage>().First());
+                Assert.True(warranty.fromTroubleshooting);
+                Assert.Equal("Hard drive failure", WarrantyCheckPage.issueFromTroubleshooting);
+            }
+            finally
+            {
+                Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+            }
         }
 
         [Fact]

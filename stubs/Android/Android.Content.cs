@@ -97,7 +97,7 @@ namespace Android.Content.PM
     {
         /// <summary>One app answers every intent: a PDF viewer.</summary>
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) =>
-            new List<ResolveInfo> { new ResolveInfo { ActivityInfo = new ActivityInfo { PackageName = "com.adobe.reader" } } };
+            new List<ResolveInfo> { new ResolveInfo { ActivityInfo = new ActivityInfo { PackageName = "com.example.pdfviewer" } } };
     }
 }
 

@@ -50,7 +50,7 @@ namespace PritaRo.Tests
 
         static void LogOut()
         {
-            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); JsonTokenHandler.ResetToken(); return 0; });
+            Phone.ForgetLogin();
             Phone.Restart();
             Phone.Home();
         }

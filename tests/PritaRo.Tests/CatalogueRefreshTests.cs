@@ -18,7 +18,7 @@ namespace PritaRo.Tests
             Phone.Web.ProductFile = catalogue;
             try
             {
-                Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "Guru-1234", "installer@example.com"); return 0; });
+                Phone.StoreLogin();
 
                 Phone.Tap(Phone.Find<CustomLabel>(home, l => l.GestureRecognizers.Count > 0));
                 for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !File.Exists(saved); Thread.Sleep(50)) { }
@@ -37,7 +37,7 @@ namespace PritaRo.Tests
             {
                 Phone.Web.ProductFile = original;
                 File.Delete(saved);
-                Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+                Phone.ForgetLogin();
             }
         }
     }

@@ -25,12 +25,7 @@ namespace PritaRo.Tests
             foreach (var name in new[] { "Troubleshooting", "Install and Upgrade", "Audit and Asset", "System Planning" })
             {
                 var home = Phone.Home();
-                Phone.OnMain(() =>
-                {
-                    var list = Phone.Find<ListView>(home, l => true);
-                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == name);
-                    return 0;
-                });
+                Phone.SelectRow(home, name);
                 var menu = Phone.WaitFor(p => p is MainBasePage && p != home);
                 Assert.NotEmpty(Phone.OnMain(() => (IEnumerable<FunctionsList>)Phone.Find<ListView>(menu, l => true).ItemsSource));
             }
@@ -44,7 +39,7 @@ namespace PritaRo.Tests
             Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(product); return 0; });
             Phone.Restart();
             var home = Phone.Home();
-            var names = Phone.OnMain(() => ((IEnumerable<FunctionsList>)Phone.Find<ListView>(home, l => true).ItemsSource).Select(f => f.Name).ToList());
+            var names = Phone.MenuNames(home);
             Assert.Equal(shown, names.Contains("Audit and Asset"));
             Assert.Contains("Troubleshooting", names);
         }

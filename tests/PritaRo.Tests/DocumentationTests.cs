@@ -20,12 +20,7 @@ namespace PritaRo.Tests
             Phone.OnMain(() => selection.FindByName<Entry>("SerialNumberEntry").Text = "MN1234A566");
             Phone.Tap(selection, "OK");
             home = Phone.WaitFor<MainHomePage>();
-            Phone.OnMain(() =>
-            {
-                var list = Phone.Find<ListView>(home, l => true);
-                list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == "Troubleshooting");
-                return 0;
-            });
+            Phone.SelectRow(home, "Troubleshooting");
             return (MainBasePage)Phone.WaitFor(p => p is MainBasePage && p != home);
         }
 
@@ -37,17 +32,10 @@ namespace PritaRo.Tests
             return 0;
         });
 
-        static void LogIn()
-        {
-            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "Guru-1234", "installer@example.com"); JsonTokenHandler.ResetToken(); return 0; });
-        }
-
-        static void LogOut() => Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); JsonTokenHandler.ResetToken(); return 0; });
-
         [Fact]
         public void AManualOfTheProductOpensInAViewerAndClosesOnReturn()
         {
-            LogIn();
+            Phone.StoreLogin();
             try
             {
                 var menu = MenuPageOf8516();
@@ -74,13 +62,13 @@ namespace PritaRo.Tests
                 Phone.OnMain(() => { Launcher.Background(PritaRo.Droid.MainActivity.mainActivity); Launcher.Foreground(PritaRo.Droid.MainActivity.mainActivity); return 0; });
                 Assert.Same(manuals, Phone.WaitFor(p => p == manuals));
             }
-            finally { LogOut(); }
+            finally { Phone.ForgetLogin(); }
         }
 
         [Fact]
         public void WithoutALoginThePageOffersTheLoginFirst()
         {
-            LogOut();
+            Phone.ForgetLogin();
             var menu = MenuPageOf8516();
             var alerts = new List<string>();
             Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
@@ -97,32 +85,16 @@ namespace PritaRo.Tests
         [Fact]
         public void TheDocumentationRowListsFoldersAndAFolderOpensItsChildren()
         {
-            LogIn();
+            Phone.StoreLogin();
             try
             {
-                Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); return 0; });
-                Phone.Restart();
-                var home = Phone.Home();
-                Phone.OnMain(() =>
-                {
-                    var list = Phone.Find<ListView>(home, l => true);
-                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == "Install and Upgrade");
-                    return 0;
-                });
-                var menu = Phone.WaitFor(p => p is MainBasePage && p != home);
-                Phone.OnMain(() =>
-                {
-                    var list = Phone.Find<ListView>(menu, l => true);
-                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == "Documentation");
-                    return 0;
-                });
-                var folders = Phone.WaitFor<DocumentationPage>();
+                var folders = (DocumentationPage)Phone.Open("Recorder;8000 Series;8516;;", "Install and Upgrade", "Documentation");
                 Until(() => Phone.Find<CustomListView>(folders, l => true).ItemsSource?.Cast<object>().Any() == true);
                 TapRow(folders, null);
                 var children = Phone.WaitFor(p => p is DocumentationPage && p != folders);
                 Until(() => Phone.Find<CustomListView>(children, l => true).ItemsSource?.Cast<object>().Any() == true);
             }
-            finally { LogOut(); }
+            finally { Phone.ForgetLogin(); }
         }
 
         static void Until(Func<bool> done)

@@ -13,24 +13,8 @@ namespace PritaRo.Tests
         static IssueAndAlertTroubleshootingTests() => Log.Printed += line => { lock (lines) lines.Add(line); };
 
         // Home, Troubleshooting, Troubleshooting Guide, with an 8000 recorder selected.
-        static MainTroubleshootingPage Guide(string product = "Recorder;8000 Series;8516;;")
-        {
-            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(product); return 0; });
-            Phone.Restart();
-            Page page = Phone.Home();
-            foreach (var row in new[] { "Troubleshooting", "Troubleshooting Guide" })
-            {
-                var current = page;
-                Phone.OnMain(() =>
-                {
-                    var list = Phone.Find<ListView>(current, l => true);
-                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == row);
-                    return 0;
-                });
-                page = Phone.WaitFor(p => p != current);
-            }
-            return (MainTroubleshootingPage)page;
-        }
+        static MainTroubleshootingPage Guide(string product = "Recorder;8000 Series;8516;;") =>
+            (MainTroubleshootingPage)Phone.Open(product, "Troubleshooting", "Troubleshooting Guide");
 
         static List<MainXMLHandler.Group> Items(Page page, string list) =>
             Phone.OnMain(() => ((IEnumerable<MainXMLHandler.Group>)page.FindByName<ListView>(list).ItemsSource).ToList());
@@ -109,7 +93,7 @@ namespace PritaRo.Tests
         public void TheStepsPageOpensTheWarrantyPageAndTheKnowledgeBase()
         {
             // The knowledge-base page is opened for a user logged in to the portal.
-            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "Guru-1234", "installer@example.com"); return 0; });
+            Phone.StoreLogin();
             try
             {
                 var guide = Guide();
@@ -129,7 +113,7 @@ namespace PritaRo.Tests
             }
             finally
             {
-                Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+                Phone.ForgetLogin();
             }
         }
 

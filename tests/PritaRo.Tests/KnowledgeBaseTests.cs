@@ -32,26 +32,10 @@ namespace PritaRo.Tests
         [Fact]
         public void ASearchListsTheIssuesAndOneOpensWithItsFields()
         {
-            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "Guru-1234", "installer@example.com"); return 0; });
+            Phone.StoreLogin();
             try
             {
-                Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); return 0; });
-                Phone.Restart();
-                var home = Phone.Home();
-                Phone.OnMain(() =>
-                {
-                    var list = Phone.Find<ListView>(home, l => true);
-                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == "Troubleshooting");
-                    return 0;
-                });
-                var menu = Phone.WaitFor(p => p is MainBasePage && p != home);
-                Phone.OnMain(() =>
-                {
-                    var list = Phone.Find<ListView>(menu, l => true);
-                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == "Knowledge Base");
-                    return 0;
-                });
-                var search = Phone.WaitFor<KnowledgeBaseSearch>();
+                var search = (KnowledgeBaseSearch)Phone.Open("Recorder;8000 Series;8516;;", "Troubleshooting", "Knowledge Base");
                 Until(() => Filled(search, "ProductSelector"));
                 Pick(search, "ProductSelector", "SelectionProductPopupLayout", "8000 Series");
                 Until(() => Filled(search, "ReleaseSelector"));
@@ -67,29 +51,20 @@ namespace PritaRo.Tests
                 Assert.Contains("second PoE switch", Phone.OnMain(() => details.FindByName<Editor>("DescriptionEntry").Text));
                 Assert.Contains("Power-cycle", Phone.OnMain(() => details.FindByName<Editor>("WorkaroundEntry").Text));
             }
-            finally { Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; }); }
+            finally { Phone.ForgetLogin(); }
         }
 
         [Fact]
         public void TheFooterOpensThePortalKnowledgeBaseWithTheLogin()
         {
-            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "Guru-1234", "installer@example.com"); return 0; });
+            Phone.StoreLogin();
             try
             {
-                Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType("Recorder;8000 Series;8516;;"); return 0; });
-                Phone.Restart();
-                var home = Phone.Home();
-                Phone.OnMain(() =>
-                {
-                    var list = Phone.Find<ListView>(home, l => true);
-                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == "Troubleshooting");
-                    return 0;
-                });
-                var menu = Phone.WaitFor(p => p is MainBasePage && p != home);
+                var menu = Phone.Open("Recorder;8000 Series;8516;;", "Troubleshooting");
                 Phone.Tap(Phone.Find<Label>(menu, l => l.Text == "Knowledge Base"));
                 Assert.Equal("Knowledge Base", Phone.WaitFor<PortalKnowledgeBasePage>().Title);
             }
-            finally { Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; }); }
+            finally { Phone.ForgetLogin(); }
         }
     }
 }

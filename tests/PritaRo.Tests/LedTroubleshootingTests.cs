@@ -7,29 +7,10 @@ namespace PritaRo.Tests
 {
     public class LedTroubleshootingTests
     {
-        static T Open<T>(string product, params string[] rows) where T : Page
-        {
-            Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(product); return 0; });
-            Phone.Restart();
-            Page page = Phone.Home();
-            foreach (var row in rows)
-            {
-                var current = page;
-                Phone.OnMain(() =>
-                {
-                    var list = Phone.Find<ListView>(current, l => true);
-                    list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == row);
-                    return 0;
-                });
-                page = Phone.WaitFor(p => p != current);
-            }
-            return (T)page;
-        }
-
         [Fact]
         public void ARedRecLedFindsTheDriveFaultAndItsSteps()
         {
-            var leds = Open<FourLedsFilterPage>("Recorder;8000 Series;8516;;", "Troubleshooting", "LED Troubleshooting");
+            var leds = (FourLedsFilterPage)Phone.Open("Recorder;8000 Series;8516;;", "Troubleshooting", "LED Troubleshooting");
             Phone.Tap(Phone.OnMain(() => leds.FindByName<View>("RecTapLayout")));
             Phone.Tap(Phone.OnMain(() => leds.FindByName<AbsoluteLayout>("PopupLedRedSolidLayout1Column").Children[0]));
             var faults = Phone.OnMain(() => ((IEnumerable<MainXMLHandler.Group>)leds.FindByName<ListView>("Leds8000TypeListView").ItemsSource).ToList());

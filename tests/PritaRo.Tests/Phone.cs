@@ -118,6 +118,39 @@ namespace PritaRo.Tests
                 throw new TimeoutException($"the page did not appear; on screen: {OnMain(() => HeadlessPlatform.CurrentPage)?.GetType().Name}; last lines:\n" + string.Join("\n", printed));
         }
 
+        /// <summary>Selects the menu row with this name on the page, as a user taps it.</summary>
+        public static void SelectRow(Page menu, string name) => OnMain(() =>
+        {
+            var list = Find<ListView>(menu, l => true);
+            list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == name);
+            return 0;
+        });
+
+        /// <summary>The names of the menu rows the page shows.</summary>
+        public static List<string> MenuNames(Page menu) =>
+            OnMain(() => ((IEnumerable<FunctionsList>)Find<ListView>(menu, l => true).ItemsSource).Select(f => f.Name).ToList());
+
+        /// <summary>Starts the app with this product selected (null keeps the stored one) and opens these menu rows from home.</summary>
+        public static Page Open(string product, params string[] rows)
+        {
+            if (product != null)
+                OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(product); return 0; });
+            Restart();
+            Page page = Home();
+            foreach (var row in rows)
+            {
+                var current = page;
+                SelectRow(current, row);
+                page = WaitFor(p => p != current);
+            }
+            return page;
+        }
+
+        /// <summary>The seeded partner-portal login, stored as after a login; ForgetLogin removes it.</summary>
+        public static void StoreLogin() => OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "Guru-1234", "installer@example.com"); JsonTokenHandler.ResetToken(); return 0; });
+
+        public static void ForgetLogin() => OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); JsonTokenHandler.ResetToken(); return 0; });
+
         /// <summary>Taps the button with this text on the page, as a user would.</summary>
         public static void Tap(Page page, string text) => OnMain(() =>
         {

@@ -30,7 +30,7 @@ namespace PritaRo.Tests
         [Fact]
         public void TheSeededAccountLogsInAndAWrongPasswordIsRefused()
         {
-            Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+            Phone.ForgetLogin();
             Phone.Restart();
             var refused = LogIn("installer@example.com", "wrong-pass");
             Assert.Single(refused);

@@ -38,7 +38,7 @@ namespace PritaRo.Tests
             Phone.OnMain(() => { DatabaseHandler.LastSelectedProductType.SetLastProductType(new App.ProductType().GetProductLine()); return 0; });
             Phone.Restart();
             var home = Phone.Home();
-            Assert.DoesNotContain("Express Ticket", MenuNames(home));
+            Assert.DoesNotContain("Express Ticket", Phone.MenuNames(home));
 
             Phone.Tap(Phone.Find<CustomLabel>(home, l => l.GestureRecognizers.Count > 0));
             Phone.Tap(Phone.WaitFor<ProductSelectionPage>(), "Product Selector");
@@ -49,16 +49,13 @@ namespace PritaRo.Tests
 
             home = Phone.WaitFor<MainHomePage>();
             Assert.NotNull(Phone.Find<CustomLabel>(home, l => l.Text == "8516"));
-            Assert.Contains("Express Ticket", MenuNames(home));
+            Assert.Contains("Express Ticket", Phone.MenuNames(home));
 
             Phone.Restart();
             home = Phone.Home();
             Assert.Equal("8000 Series", Phone.OnMain(() => App.SelectedProductType.family));
             Assert.NotNull(Phone.Find<CustomLabel>(home, l => l.Text == "8516"));
         }
-
-        static List<string> MenuNames(MainHomePage home) =>
-            Phone.OnMain(() => ((IEnumerable<FunctionsList>)Phone.Find<ListView>(home, l => true).ItemsSource).Select(f => f.Name).ToList());
 
         static Page Pick(Page before, string text, System.Func<ProductModelSelectorPage.ProductClass, string> shown)
         {

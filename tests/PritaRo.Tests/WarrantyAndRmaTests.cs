@@ -13,12 +13,7 @@ namespace PritaRo.Tests
         static T OpenRow<T>(string name) where T : Page
         {
             var home = Phone.Home();
-            Phone.OnMain(() =>
-            {
-                var list = Phone.Find<ListView>(home, l => true);
-                list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == name);
-                return 0;
-            });
+            Phone.SelectRow(home, name);
             return (T)Phone.WaitFor(p => p is T && p != home);
         }
 
@@ -113,17 +108,6 @@ namespace PritaRo.Tests
             Assert.Empty(Phone.OnMain(() => page.ToolbarItems.Where(t => t.Text == "Track").ToList()));
         }
 
-        /// <summary>Opens a row of the menu on screen.</summary>
-        static void OpenMenuRow(Page menu, string name)
-        {
-            Phone.OnMain(() =>
-            {
-                var list = Phone.Find<ListView>(menu, l => true);
-                list.SelectedItem = ((IEnumerable<FunctionsList>)list.ItemsSource).First(f => f.Name == name);
-                return 0;
-            });
-        }
-
         /// <summary>Logs in through the login page the app opens when it asks for the partner portal credentials.</summary>
         static T LogInWhenAsked<T>() where T : Page
         {
@@ -148,7 +132,7 @@ namespace PritaRo.Tests
             try
             {
                 var troubleshooting = OpenRow<MainBasePage>("Troubleshooting");
-                OpenMenuRow(troubleshooting, "Express RMA");
+                Phone.SelectRow(troubleshooting, "Express RMA");
                 var page = LogInWhenAsked<WarrantyCheckPage>();
                 var description = Phone.OnMain(() => page.FindByName<Editor>("Description"));
                 Assert.Empty(Alerts(() => { Phone.OnMain(() => page.FindByName<Entry>("SerialNumberEntry").Text = "MN2210B001"); Phone.Tap(page, "Check Warranty"); },
@@ -193,7 +177,7 @@ namespace PritaRo.Tests
             }
             finally
             {
-                Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+                Phone.ForgetLogin();
             }
         }
     
@@ -213,7 +197,7 @@ namespace PritaRo.Tests
             try
             {
                 var troubleshooting = OpenRow<MainBasePage>("Troubleshooting");
-                OpenMenuRow(troubleshooting, "Express RMA");
+                Phone.SelectRow(troubleshooting, "Express RMA");
                 var page = LogInWhenAsked<WarrantyCheckPage>();
                 Phone.Tap(Phone.Find<CustomLabel>(page, l => l.Text == "Express Ticket"));
                 Phone.OnMain(() =>
@@ -250,7 +234,7 @@ namespace PritaRo.Tests
                 StandIn.Log.Printed -= record;
                 (nvr.SecureActive, nvr.SecureAdminPassword) = (secure, securePassword);
                 Phone.OnMain(() => App.provisioningPass = "");
-                Phone.OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); return 0; });
+                Phone.ForgetLogin();
             }
         }
     }

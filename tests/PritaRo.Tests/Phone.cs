@@ -27,7 +27,8 @@ namespace PritaRo.Tests
         {
             // The phone is on the recorder's Wi-Fi, and the recorder is the stand-in on loopback.
             Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
-            Environment.SetEnvironmentVariable("PRITARO_NVR_ADDRESS", "127.0.0.20");
+            // (another loopback address may be given, so that two test runs on one machine don't share the recorder's ports)
+            Environment.SetEnvironmentVariable("PRITARO_NVR_ADDRESS", Environment.GetEnvironmentVariable("PRITARO_NVR_ADDRESS") ?? "127.0.0.20");
             var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pritaro-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("PRITARO_DATA_DIR", dir);
             // The web is the web-services stand-in, reached through its proxy and trusted through its CA.
@@ -35,7 +36,7 @@ namespace PritaRo.Tests
             Web.Start();
             foreach (var proxy in new[] { "http_proxy", "https_proxy" })
                 Environment.SetEnvironmentVariable(proxy, "http://127.0.0.1:" + Web.Port);
-            Environment.SetEnvironmentVariable("no_proxy", "127.0.0.20,127.0.0.1,localhost");
+            Environment.SetEnvironmentVariable("no_proxy", Environment.GetEnvironmentVariable("PRITARO_NVR_ADDRESS") + ",127.0.0.1,localhost");
             // OpenSSL reads SSL_CERT_FILE from the process's own environment, as if the tests were started with it.
             setenv("SSL_CERT_FILE", Web.CaBundleFile, 1);
         }
@@ -64,7 +65,7 @@ namespace PritaRo.Tests
 
         static readonly Lazy<StandIn.Recorder.Recorder> recorder = new Lazy<StandIn.Recorder.Recorder>(() =>
         {
-            var nvr = new StandIn.Recorder.Recorder("127.0.0.20", "Str0ng-pass");
+            var nvr = new StandIn.Recorder.Recorder(Environment.GetEnvironmentVariable("PRITARO_NVR_ADDRESS"), "Str0ng-pass");
             nvr.Start();
             return nvr;
         });

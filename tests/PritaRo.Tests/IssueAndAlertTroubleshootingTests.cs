@@ -61,6 +61,20 @@ namespace PritaRo.Tests
         }
 
         [Fact]
+        public void AStepWithAPictureShowsThePackagedPicture()
+        {
+            var guide = Guide("Camera;All IP Cameras;;;");
+            TapRow(guide, "TSListView", Items(guide, "TSListView").First(i => i.title == "No video"));
+            var steps = Phone.WaitFor<TroubleshootingStepsPage>();
+            Phone.OnMain(() => { steps.FindByName<ListView>("TSStepsListView").NotifyRowTapped(1, null); return 0; });
+            var picture = Phone.WaitFor<GenericWebPage>();
+            var html = Phone.OnMain(() => ((HtmlWebViewSource)picture.FindByName<WebView>("WebBrowser").Source).Html);
+            var src = System.Text.RegularExpressions.Regex.Match(html, "src=\"file:///android_asset/([^\"]+)\"").Groups[1].Value;
+            Assert.Equal("troubleshooting/camerastream.jpg", src);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(DeviceSettings.AssetsDir, src)));
+        }
+
+        [Fact]
         public void ARedHddLedOnAnElRecorderFindsTheDriveFault()
         {
             Phone.Tap(Guide("Recorder;EL Series;EL16;;"), "LED Filter");

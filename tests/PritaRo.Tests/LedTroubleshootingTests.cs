@@ -23,5 +23,14 @@ namespace PritaRo.Tests
             Phone.OnMain(() => { steps.FindByName<ListView>("TSStepsListView").NotifyRowTapped(0, null); return 0; });
             Phone.WaitFor<TroubleshootingSubStepsPage>();
         }
+
+        [Fact]
+        public void APatternThatMatchesNothingShowsAnEmptyList()
+        {
+            var leds = (FourLedsFilterPage)Phone.Open("Recorder;8000 Series;8516;;", "Troubleshooting", "LED Troubleshooting");
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<View>("RecTapLayout")));
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<AbsoluteLayout>("PopupLedGreenSolidLayout1Column").Children[0]));
+            Assert.Empty(Phone.OnMain(() => (IEnumerable<MainXMLHandler.Group>)leds.FindByName<ListView>("Leds8000TypeListView").ItemsSource));
+        }
     }
 }

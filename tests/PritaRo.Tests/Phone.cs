@@ -114,7 +114,11 @@ namespace PritaRo.Tests
         {
             for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end; Thread.Sleep(50))
                 if (OnMain(() => HeadlessPlatform.CurrentPage) is Page page && match(page))
+                {
+                    // The animations the page started as it appeared end on the next frames, before a user could tap.
+                    Thread.Sleep(50);
                     return page;
+                }
             lock (printed)
                 throw new TimeoutException($"the page did not appear; on screen: {OnMain(() => HeadlessPlatform.CurrentPage)?.GetType().Name}; last lines:\n" + string.Join("\n", printed));
         }

@@ -9,7 +9,7 @@ namespace PritaRo
         string urlSource = "";
 
         public StorageToolBasePage(string title, string url)
-            : base(title, "")
+            : base(title, url)
         {
             urlSource = url;
         }

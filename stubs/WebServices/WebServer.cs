@@ -129,6 +129,7 @@ public partial class WebServer
                 "webservices.lumenar.example" or "webservices.rma-portal.example" => Rma(r),
                 "webservices.lms.example" => Lms(r),
                 "design-service.example" => DesignService(r),
+                "storagetool.example" => r.Path == "/app.html" ? Text(200, "<!doctype html><title>System Design Tool</title>", "text/html") : null,
                 "partners.example" => PartnerProfile(r),
                 "www.google.com" or "www.google.ca" => r.Path == "/" ? Text(200, "<!doctype html><title>Google</title>", "text/html") : null,
                 "maps.googleapis.com" => r.Path == "/maps/api/staticmap" ? StaticMap(r) : null,

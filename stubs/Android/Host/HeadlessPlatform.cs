@@ -97,6 +97,7 @@ namespace StandIn
             for (Element e = page; e != null; e = e.Parent)
                 if (e is VisualElement v)
                     v.IsPlatformEnabled = true;
+            WebViews.Attach(page);
             page.SendAppearing();
         }
 

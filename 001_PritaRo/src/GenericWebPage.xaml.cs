@@ -96,11 +96,11 @@ namespace PritaRo
                 }
                 else if (family.StartsWith("8724 V Tribrid"))
                 {
-                    url += "/enduser/recordingplatforms/8724vtribridrecorder&fromGuru=true&gurutitle=8724%20V%20Tribrid%20Recorder";
+                    url += "/enduser/recordingplatforms/8724vtribridrecorder?fromGuru=true&gurutitle=8724%20V%20Tribrid%20Recorder";
                 }
                 else if (family.StartsWith("4000"))
                 {
-                    url += "/enduser/recordingplatforms/4000series&fromGuru=true&gurutitle=4000%20C%20Series%20Hybri%20NVRs";
+                    url += "/enduser/recordingplatforms/4000series?fromGuru=true&gurutitle=4000%20C%20Series%20Hybri%20NVRs";
                 }
                 else if (family.StartsWith("6000"))
                 {
@@ -139,7 +139,7 @@ namespace PritaRo
                     }
                     else
                     {
-                        url += "/enduser/applications&fromGuru=true&gurusearch=command&gurutitle=Command%20Software";
+                        url += "/enduser/applications?fromGuru=true&gurusearch=command&gurutitle=Command%20Software";
                     }
                 }
                 else if (family.StartsWith("RideSafe"))
@@ -163,7 +163,7 @@ namespace PritaRo
                     }
                     else
                     {
-                        url += "/enduser/applications&fromGuru=true&gurusearch=searchlight&gurutitle=SearchLight%20Software";
+                        url += "/enduser/applications?fromGuru=true&gurusearch=searchlight&gurutitle=SearchLight%20Software";
                     }
                 }
                 else if (family.StartsWith("Visual Intelligence"))

@@ -90,7 +90,7 @@ namespace PritaRo
                 {
                     string emailStr = WebUtility.UrlEncode(user);
                     string restUri = string.Format("https://design-service.example/membership/MembershipService.svc/User/" + emailStr + "/Login");
-                    string jsonRequest = "\"" + pass + "\"";
+                    string jsonRequest = Newtonsoft.Json.JsonConvert.SerializeObject(pass);
                     string responseText = "";
                     bool OK = false;
                     var resultData = DependencyService.Get<IStreamService>().HttpGet(restUri, "", "", "", jsonRequest, 15000, false, "", "application/json", false);

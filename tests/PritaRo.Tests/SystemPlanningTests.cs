@@ -105,7 +105,12 @@ namespace PritaRo.Tests
             using var printed = new Printed();
             Type(signUp, "UserNameEntry", "Ana Reyes");
             Type(signUp, "EmailEntry", "installer@example.com");
-            Type(signUp, "PasswordEntry", "Plan-5678");
+            Type(signUp, "PasswordEntry", "Plan");
+            Phone.Tap(signUp, "Create User");
+            Assert.Contains("5 characters or more", printed.WaitFor("alert: Error"));
+
+            // (a quote in the password goes to the login as JSON)
+            Type(signUp, "PasswordEntry", "Plan\"5678");
             Phone.Tap(signUp, "Create User");
             Assert.Contains("The e-mail address is already registered.", printed.WaitFor("alert: Registration Failed"));
 

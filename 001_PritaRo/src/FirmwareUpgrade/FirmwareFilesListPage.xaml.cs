@@ -46,7 +46,7 @@ namespace PritaRo.FirmwareUpgrade
                 if (App.SelectedProductType.model != "")
                     this.recorderType = App.SelectedProductType.family;
             }
-            UseWifiDongle = ProvisioningUtilities.UseWifiDongle(recorderType);
+            UseWifiDongle = ProvisioningUtilities.UseWifiDongle(this.recorderType);
         }
 
         public async Task MissingCredentialsError()

@@ -4,13 +4,22 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using PritaRo.FirmwareUpgrade;
+using StandIn;
 using Xamarin.Forms;
 using Xunit;
 
 namespace PritaRo.Tests
 {
-    public class FirmwareTests
+    public class FirmwareTests : IDisposable
     {
+        /// <summary>The phone back on the recorder's Wi-Fi, with no portal login and no recorder password kept.</summary>
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
+            Phone.ForgetLogin();
+            Phone.OnMain(() => App.provisioningPass = "");
+        }
+
         const string Product = "Recorder;8000 Series;8516;;";
 
         static string Folder => Phone.OnMain(() => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
@@ -59,6 +68,8 @@ namespace PritaRo.Tests
         /// <summary>Downloads this upgrade through the list page, then joins the recorder's Wi-Fi again.</summary>
         static void Download(string title, string product = Product)
         {
+            if (ListLines().Any(l => l.Contains("&" + title + "&")))
+                return;
             try
             {
                 var page = OpenList(product);
@@ -96,29 +107,143 @@ namespace PritaRo.Tests
         public void TheFamilysUpgradesAreListedAndOneIsDownloadedThenUpgraded()
         {
             Phone.Recorder.ToString();
+            // Nothing downloaded yet.
+            foreach (var file in Directory.GetFiles(Folder, "*.upg").Append(Path.Combine(Folder, "firmwares_list.txt")))
+                File.Delete(file);
+            Phone.OnMain(() => App.provisioningPass = "");
+            var page = OpenList();
+            var list = List(page);
+            Assert.Equal(new[] { "8000 Series 5.7.10.0", "8000 Series 5.7.12.0" }, Titles(list).OrderBy(t => t));
+            Select(list, "8000 Series 5.7.12.0");
+            Assert.True(Enabled(page, "DownloadButton"));
+            Phone.Tap(page, "Download");
+            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !Enabled(page, "UpgradeButton"); Thread.Sleep(50)) { }
+            Assert.False(Enabled(page, "DownloadButton"));
+            Assert.StartsWith("PRITARO-UPG 8000 Series 5.7.12.0", File.ReadAllText(Path.Combine(Folder, "5.7.12.0_8000.upg")));
+            Assert.Contains("5.7.12.0_8000.upg&8000 Series 5.7.12.0&8000 Series", ListLines());
+            Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
+            Phone.Tap(page, "Upgrade");
+            var upgrade = Phone.WaitFor<FirmwareUpgradePage>();
+            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !Phone.OnMain(() => upgrade.FindByName<View>("PopupLayout").IsVisible); Thread.Sleep(50)) { }
+            Assert.True(Phone.OnMain(() => upgrade.FindByName<View>("PopupLayout").IsVisible));
+        }
+
+        [Fact]
+        public void ADownloadedFileIsDeletedWithItsLine()
+        {
+            Download("8000 Series 5.7.10.0");
+            Download("8000 Series 5.7.12.0");
+            var page = OpenDownloaded();
+            var list = List(page);
+            Assert.Contains("8000 Series 5.7.10.0", Titles(list));
+            Select(list, "8000 Series 5.7.10.0");
+            Phone.Tap(page, "Delete");
+            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && Titles(list).Contains("8000 Series 5.7.10.0"); Thread.Sleep(50)) { }
+            Assert.Equal(new[] { "8000 Series 5.7.12.0" }, Titles(list));
+            Assert.False(File.Exists(Path.Combine(Folder, "5.7.10.0_8000.upg")));
+            Assert.DoesNotContain(ListLines(), l => l.StartsWith("5.7.10.0_8000.upg&"));
+        }
+
+        [Fact]
+        public void AFailedDeleteSaysSoAndKeepsTheLine()
+        {
+            Download("8000 Series 5.7.10.0");
+            string file = Path.Combine(Folder, "5.7.10.0_8000.upg");
             try
             {
-                var page = OpenList();
+                // Something the app can't delete now stands under the file's name.
+                File.Delete(file);
+                Directory.CreateDirectory(file);
+                var page = OpenDownloaded();
                 var list = List(page);
-                Assert.Equal(new[] { "8000 Series 5.7.10.0", "8000 Series 5.7.12.0" }, Titles(list).OrderBy(t => t));
-                Select(list, "8000 Series 5.7.12.0");
-                Assert.True(Enabled(page, "DownloadButton"));
-                Phone.Tap(page, "Download");
-                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !Enabled(page, "UpgradeButton"); Thread.Sleep(50)) { }
-                Assert.False(Enabled(page, "DownloadButton"));
-                Assert.StartsWith("PRITARO-UPG 8000 Series 5.7.12.0", File.ReadAllText(Path.Combine(Folder, "5.7.12.0_8000.upg")));
-                Assert.Contains("5.7.12.0_8000.upg&8000 Series 5.7.12.0&8000 Series", ListLines());
-                Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
-                Phone.Tap(page, "Upgrade");
-                var upgrade = Phone.WaitFor<FirmwareUpgradePage>();
-                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !Phone.OnMain(() => upgrade.FindByName<View>("PopupLayout").IsVisible); Thread.Sleep(50)) { }
-                Assert.True(Phone.OnMain(() => upgrade.FindByName<View>("PopupLayout").IsVisible));
+                Select(list, "8000 Series 5.7.10.0");
+                var alerts = Printed(() => Phone.Tap(page, "Delete"), () => false).Where(l => l.StartsWith("alert:")).ToList();
+                Assert.StartsWith("alert: Error | Problems while deleting the software upgrade", alerts[0]);
+                Assert.Contains("could not be deleted", alerts[1]);
+                Assert.Contains("8000 Series 5.7.10.0", Titles(list));
+                Assert.Contains(ListLines(), l => l.StartsWith("5.7.10.0_8000.upg&"));
             }
             finally
             {
-                Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "MN66");
-                Phone.ForgetLogin();
+                Directory.Delete(file);
             }
+        }
+
+        [Fact]
+        public void ANewerUpgradeIsUploadedAndTheRecorderReportsItsVersion()
+        {
+            var nvr = Phone.Recorder;
+            string version = nvr.Version;
+            Download("8000 Series 5.7.12.0");
+            try
+            {
+                FirmwareUpgradePage page = null;
+                var loading = Printed(() => page = OpenUpgrade("8000 Series 5.7.12.0"), () => Phone.OnMain(() => page.FindByName<View>("BottomLayout").IsVisible));
+                // Every loading dialog is gone once the recorder's details are shown.
+                Assert.Equal(loading.Count(l => l.StartsWith("loading shown:")), loading.Count(l => l.StartsWith("loading hidden:")));
+                Assert.Equal("Current software version: 5.7.10.0", Phone.OnMain(() => page.FindByName<Label>("CurrentFirmwareVersion").Text));
+                Assert.Equal("Upgrade to version: 5.7.12.0", Phone.OnMain(() => page.FindByName<Label>("FirmwareToUpgrade").Text));
+                Assert.Contains(nvr.Serial, Phone.OnMain(() => page.FindByName<Label>("SerialNumber").Text));
+                var lines = Printed(() => Phone.OnMain(() => { page.FindByName<Button>("UpgradeButton").SendClicked(); return 0; }),
+                    () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is MainHomePage);
+                Assert.Contains("loading hidden: Uploading software upgrade (0 MB)...", lines);
+                Assert.Contains(lines, l => l.StartsWith("alert: Upload Success"));
+                Assert.Equal("5.7.12.0", nvr.Version);
+                Assert.Equal("5.7.12.0_8000.upg", nvr.LastUpgrade);
+            }
+            finally
+            {
+                nvr.Version = version;
+            }
+        }
+
+        [Theory]
+        [InlineData("5.7.12.0", "2", "alert: Wrong software version | The software version to upgrade must be higher than the recorder one - Current version on recorder: 5.7.12.0 - Software to upgrade: 5.7.12.0")]
+        [InlineData("5.7.0.0", "21", "alert: Wrong software recorder family | The software version to upgrade must be for the same recorder family - recorder family: 9000 - Software family: 8000")]
+        public void ANotNewerOrOtherFamilysFileIsRefused(string version, string model, string message)
+        {
+            var nvr = Phone.Recorder;
+            var (oldVersion, oldModel) = (nvr.Version, nvr.Model);
+            Download("8000 Series 5.7.12.0");
+            try
+            {
+                (nvr.Version, nvr.Model) = (version, model);
+                FirmwareUpgradePage page = null;
+                var lines = Printed(() => page = OpenUpgrade("8000 Series 5.7.12.0"), () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is DownloadedFirmwareUpgradeFiles);
+                Assert.StartsWith(message, Assert.Single(lines, l => l.StartsWith("alert:")));
+                Assert.False(Phone.OnMain(() => page.FindByName<View>("BottomLayout").IsVisible));
+                Assert.Equal(version, nvr.Version);
+            }
+            finally
+            {
+                (nvr.Version, nvr.Model) = (oldVersion, oldModel);
+            }
+        }
+
+        [Fact]
+        public void AWrongAdminPasswordIsAskedAgain()
+        {
+            Phone.Recorder.ToString();
+            Download("8000 Series 5.7.12.0");
+            var page = OpenUpgrade("8000 Series 5.7.12.0", "wrong");
+            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !Phone.OnMain(() => page.FindByName<Label>("PasswordLabel").Text).StartsWith("Credential Error"); Thread.Sleep(50)) { }
+            Assert.Equal("Credential Error - Incorrect admin password - Please retry", Phone.OnMain(() => page.FindByName<Label>("PasswordLabel").Text));
+            Assert.True(Phone.OnMain(() => page.FindByName<View>("PopupLayout").IsVisible));
+            Assert.False(Phone.OnMain(() => page.FindByName<View>("BottomLayout").IsVisible));
+        }
+
+        [Theory]
+        [InlineData("MN66", true, "alert: Alert | Your Wi-Fi is still connected to the recorder", typeof(MainBasePage))]
+        [InlineData("Office", false, "alert: Missing Credentials | Please log into the Partner Portal to continue", typeof(PartnersPortalLoginPage))]
+        public void TheListNeedsTheInternetAndAPortalLogin(string ssid, bool login, string message, Type next)
+        {
+            Phone.Recorder.ToString();
+            if (login)
+                Phone.StoreLogin();
+            Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", ssid);
+            var lines = Printed(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), () => next.IsInstanceOfType(Phone.OnMain(() => HeadlessPlatform.CurrentPage)));
+            Assert.StartsWith(message, Assert.Single(lines, l => l.StartsWith("alert:")));
+            Assert.IsType(next, Phone.OnMain(() => HeadlessPlatform.CurrentPage));
         }
     }
 }

@@ -73,7 +73,7 @@ namespace PritaRo.FirmwareUpgrade
             };
 
             var errorMessageDownloading = "Error";
-            var userMessage = "Problems while downloading the software upgrade - please check your internet connection";
+            var userMessage = "Problems while deleting the software upgrade";
 
             DeleteFiles.Clicked += async (sender, e) =>
             {

@@ -235,8 +235,6 @@ namespace PritaRo.FirmwareUpgrade
                 return;
             }
 
-            ActivityIndicatorEnabled(ActivityIndicatorStatus.enabled, "Loading Recorder Info...");
-
             // GET SSH port
             sshClient = SSHClientUtility.GetSSHClient(SecurityAuditUtilities.NVRMainAddress, 23, App.provisioningUser, App.provisioningPass);
             try

@@ -232,18 +232,31 @@ namespace PritaRo.Tests
             Assert.False(Phone.OnMain(() => page.FindByName<View>("BottomLayout").IsVisible));
         }
 
-        [Theory]
-        [InlineData("MN66", true, "alert: Alert | Your Wi-Fi is still connected to the recorder", typeof(MainBasePage))]
-        [InlineData("Office", false, "alert: Missing Credentials | Please log into the Partner Portal to continue", typeof(PartnersPortalLoginPage))]
-        public void TheListNeedsTheInternetAndAPortalLogin(string ssid, bool login, string message, Type next)
+        [Fact]
+        public void OnTheRecordersWifiTheListIsLeft()
         {
             Phone.Recorder.ToString();
-            if (login)
-                Phone.StoreLogin();
-            Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", ssid);
-            var lines = Printed(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), () => next.IsInstanceOfType(Phone.OnMain(() => HeadlessPlatform.CurrentPage)));
-            Assert.StartsWith(message, Assert.Single(lines, l => l.StartsWith("alert:")));
-            Assert.IsType(next, Phone.OnMain(() => HeadlessPlatform.CurrentPage));
+            Phone.StoreLogin();
+            var lines = Printed(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is MainBasePage);
+            Assert.StartsWith("alert: Alert | Your Wi-Fi is still connected to the recorder", Assert.Single(lines, l => l.StartsWith("alert:")));
+            Assert.IsType<MainBasePage>(Phone.OnMain(() => HeadlessPlatform.CurrentPage));
+        }
+
+        [Fact]
+        public void WithoutAPortalLoginTheListAsksForOneThenLoads()
+        {
+            Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "Office");
+            var lines = Printed(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is PartnersPortalLoginPage);
+            Assert.StartsWith("alert: Missing Credentials | Please log into the Partner Portal to continue", Assert.Single(lines, l => l.StartsWith("alert:")));
+            var login = Phone.WaitFor<PartnersPortalLoginPage>();
+            Phone.OnMain(() =>
+            {
+                login.FindByName<Entry>("UserNameEntry").Text = "installer@example.com";
+                login.FindByName<Entry>("PasswordEntry").Text = "Guru-1234";
+                return 0;
+            });
+            Phone.Tap(login, "Login");
+            Assert.Contains("8000 Series 5.7.12.0", Titles(List(Phone.WaitFor<FirmwareFilesListPage>())));
         }
     }
 }

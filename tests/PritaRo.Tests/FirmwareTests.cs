@@ -58,21 +58,21 @@ namespace PritaRo.Tests
         static bool Enabled(Page page, string button) => Phone.OnMain(() => page.FindByName<Button>(button).IsEnabled);
 
         /// <summary>Opens the software upgrades from the product's menu, the phone on the office Wi-Fi and logged in to the portal.</summary>
-        static FirmwareFilesListPage OpenList(string product = Product)
+        static FirmwareFilesListPage OpenList()
         {
             Phone.StoreLogin();
             Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "Office");
-            return (FirmwareFilesListPage)Phone.Open(product, "Install and Upgrade", "Firmware Upgrade");
+            return (FirmwareFilesListPage)Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade");
         }
 
         /// <summary>Downloads this upgrade through the list page, then joins the recorder's Wi-Fi again.</summary>
-        static void Download(string title, string product = Product)
+        static void Download(string title)
         {
-            if (ListLines().Any(l => l.Contains("&" + title + "&")))
+            if (ListLines().Any(l => l.Contains("&" + title + "&") && File.Exists(Path.Combine(Folder, l.Split('&')[0]))))
                 return;
             try
             {
-                var page = OpenList(product);
+                var page = OpenList();
                 var list = List(page);
                 Select(list, title);
                 Phone.Tap(page, "Download");
@@ -230,6 +230,20 @@ namespace PritaRo.Tests
             Assert.Equal("Credential Error - Incorrect admin password - Please retry", Phone.OnMain(() => page.FindByName<Label>("PasswordLabel").Text));
             Assert.True(Phone.OnMain(() => page.FindByName<View>("PopupLayout").IsVisible));
             Assert.False(Phone.OnMain(() => page.FindByName<View>("BottomLayout").IsVisible));
+        }
+
+        [Fact]
+        public void AwayFromTheRecordersWifiTheUpgradeOffersTheConnectionWizard()
+        {
+            Phone.Recorder.ToString();
+            Download("8000 Series 5.7.12.0");
+            var downloaded = OpenDownloaded();
+            Select(List(downloaded), "8000 Series 5.7.12.0");
+            Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "Office");
+            var lines = Printed(() => Phone.Tap(downloaded, "Upgrade"), () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is CustomWizardPage);
+            Assert.StartsWith("alert: Recorder Connection Required", Assert.Single(lines, l => l.StartsWith("alert:")));
+            // An 8000 Series recorder joins the phone through its Wi-Fi dongle.
+            Assert.IsType<PlugInDongleWarningPage>(Phone.OnMain(() => HeadlessPlatform.CurrentPage));
         }
 
         [Fact]

@@ -143,8 +143,8 @@ namespace PritaRo.Droid
 				Task<bool> R5checkTask = DependencyService.Get<IWifiSettingsService>().CheckConnectionPort(NVRAddress, ProvisioningUtilities.GetWifiConnectionPort(""), 6);
 				Task<bool> RMPcheckTask = DependencyService.Get<IWifiSettingsService>().CheckConnectionPort(NVRAddress, ProvisioningUtilities.GetWifiConnectionPort("x-series"),6);
 
-				// Whichever probe finishes first decides; the other is awaited only if the first
-				// one failed, so a success on the R5 port wins when both would succeed.
+				// The R5 probe is always awaited, so a success on the R5 port wins when both
+				// succeed; the RMP probe is awaited only if the R5 one failed.
 				Task.WaitAny(R5checkTask, RMPcheckTask);
 				if (R5checkTask.IsCompleted)
 				{
@@ -158,11 +158,8 @@ namespace PritaRo.Droid
 				else if (RMPcheckTask.IsCompleted)
 				{
 					checkPortRMP = RMPcheckTask.Result;
-					if (!checkPortRMP)
-					{
-						Task.WaitAll(R5checkTask);
-						checkPortR5 = R5checkTask.Result;
-					}
+					Task.WaitAll(R5checkTask);
+					checkPortR5 = R5checkTask.Result;
 				}
 				if (checkPortR5)
 				{

@@ -397,9 +397,7 @@ namespace PritaRo
             if (networkInfo.dnsServer2 != DNS2Entry.Text)
                 isDNSServer2 = true;
 
-            // isForceIpv4 is missing from this no-change test. A change to only the DHCP-DNS
-            // switch therefore returns "" and is never written.
-            if (!isNetworkName && !isDHCPEnabled && !isCardAddress && !isCardNetmask && !isCardGateway && !isDNSServer1 && !isDNSServer2)
+            if (!isNetworkName && !isDHCPEnabled && !isCardAddress && !isCardNetmask && !isCardGateway && !isForceIpv4 && !isDNSServer1 && !isDNSServer2)
                 return "";
 
             try

@@ -393,6 +393,7 @@ namespace PritaRo
                                 // The same input is sent a second time with the auditProv prefix,
                                 // so the sequence is also passed through that path.
                                 sshClient.RunCommand("echo -e \"auditProv ./setsecure\nAUTH_ACTIVE=y\nAUTH_REQUIREPASSWORD=y\nDEACTIVATEIN=1\nADMINPASS1=admin\nADMINPASS2=admin\nVIEWERPASS1=admin\nVIEWERPASS2=admin\" > /admin/bin/infifo; cat /admin/bin/outfifo;");
+                                setSecureDisabled = !GetSetSecureStatus(sshClient);
                                 sshClient.Disconnect();
                             }
                         }
@@ -406,8 +407,11 @@ namespace PritaRo
 
                     activityIndicator.Hide();
 
-                    
-                    await DisplayAlert("Setsecure Enabled", "Setsecure is now enabled for 1 hour", "OK");
+                    // Enabled only when the recorder reads it back as active after the command.
+                    if (setSecureDisabled)
+                        await DisplayAlert("Connection Error!", "Problems while connecting to the NVR, please verify the connection status", "OK");
+                    else
+                        await DisplayAlert("Setsecure Enabled", "Setsecure is now enabled for 1 hour", "OK");
                 }
             }
             else

@@ -100,6 +100,17 @@ namespace StandIn
             page.SendAppearing();
         }
 
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<NavigationPage, object> hooked = new System.Runtime.CompilerServices.ConditionalWeakTable<NavigationPage, object>();
+
+        // As a renderer does, a push shows the new page (Disappearing, then Appearing) before the push's task completes.
+        static void Hook(NavigationPage navigation)
+        {
+            if (hooked.TryGetValue(navigation, out _))
+                return;
+            hooked.Add(navigation, null);
+            ((INavigationPageController)navigation).PushRequested += (sender, e) => Refresh();
+        }
+
         static Page Visible(Page page)
         {
             if (page == null)
@@ -112,6 +123,7 @@ namespace StandIn
                 case FlyoutPage flyout:
                     return flyout.IsPresented ? flyout.Flyout : Visible(flyout.Detail);
                 case NavigationPage navigation:
+                    Hook(navigation);
                     return Visible(navigation.CurrentPage);
                 case TabbedPage tabbed:
                     return Visible(tabbed.CurrentPage);

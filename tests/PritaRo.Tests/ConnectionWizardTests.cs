@@ -102,5 +102,77 @@ namespace PritaRo.Tests
                 Restart(nvr => nvr.SshPort = 23);
             }
         }
+
+        static List<string> Steps(ConnectionWizardMainPage wizard) => Phone.OnMain(() => wizard.Children.Select(c => c.GetType().Name).ToList());
+
+        [Fact]
+        public void TheSeriesAndTheAndroidVersionChooseTheSteps()
+        {
+            Phone.Recorder.ToString();
+            Wifi(null);
+            try
+            {
+                // An RMP recorder's Wi-Fi is turned on at its front panel, and it needs no static address.
+                Phone.Open("Recorder;X-Series;X1216R;;", "Install and Upgrade", "Provisioning");
+                var power = (PowerOnWarning2Page)Phone.WaitFor(p => p is PowerOnWarning2Page);
+                var wizard = Phone.OnMain(() => (ConnectionWizardMainPage)power.Parent);
+                Assert.Equal("Enable the Wi-Fi by pushing the Wi-Fi button on the recorder's front panel.", Phone.OnMain(() => power.FindByName<Label>("Label2").Text));
+                var first = Phone.OnMain(() => (ConnectionWizardFirstPage)wizard.Children[1]);
+                Phone.OnMain(() => first.FindByName<Entry>("SerialEntry").Text = "MN1234A566");
+                Assert.Equal(new[] { "PowerOnWarning2Page", "ConnectionWizardFirstPage", "ConnectionWizardSecondPage", "ConnectionWizardLastPage" }, Steps(wizard));
+
+                // Before Android 10 GURU joins the recorder's Wi-Fi itself: two steps, and Connect.
+                Environment.SetEnvironmentVariable("PRITARO_SDK_INT", "28");
+                Phone.Open("Recorder;8000 Series;8516;;", "Install and Upgrade", "Provisioning");
+                var dongle = (PlugInDongleWarningPage)Phone.WaitFor(p => p is PlugInDongleWarningPage);
+                wizard = Phone.OnMain(() => (ConnectionWizardMainPage)dongle.Parent);
+                Phone.Tap(Phone.Find<Image>(dongle, i => i.StyleId == "RightArrow"));
+                first = (ConnectionWizardFirstPage)Phone.WaitFor(p => p is ConnectionWizardFirstPage);
+                var connect = Phone.Find<Button>(first, b => b.Text == "Connect");
+                Assert.True(Phone.OnMain(() => connect.IsVisible));
+                Phone.OnMain(() => first.FindByName<Entry>("SerialEntry").Text = "MN1234A566");
+                Assert.True(Phone.OnMain(() => connect.IsEnabled));
+                Assert.Equal(new[] { "PlugInDongleWarningPage", "ConnectionWizardFirstPage" }, Steps(wizard));
+                Wifi("MN66");
+                var lines = Printed(() => Phone.Tap(first, "Connect"), l => l.Any(x => x.StartsWith("alert:")));
+                Assert.Contains(lines, l => l.StartsWith("alert: Connection OK | Connected to the recorder. The Connection Wizard will now exit."));
+                Phone.WaitFor(p => p is ProvisioningMain);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PRITARO_SDK_INT", null);
+                Wifi("MN66");
+            }
+        }
+
+        [Fact]
+        public void WithoutInternetTheWizardLeadsOffTheRecordersWifiUntilTheInternetAnswers()
+        {
+            Phone.StoreLogin();
+            var ticket = (WarrantyCheckPage)Phone.Open("Recorder;8000 Series;8516;;", "Express Ticket");
+            // The phone's Internet probe finds no way out.
+            var internet = System.Net.WebRequest.DefaultWebProxy;
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9");
+            try
+            {
+                Phone.Tap(ticket, "Submit");
+                var dongle = (PlugInDongleWarningPage)Phone.WaitFor(p => p is PlugInDongleWarningPage);
+                Assert.Equal("Unplug the Wi-Fi dongle from the Recorder.", Phone.OnMain(() => dongle.FindByName<Label>("Label2").Text));
+                Phone.Tap(Phone.Find<Image>(dongle, i => i.StyleId == "RightArrow"));
+                var unplug = (ConnectionUnplugPage)Phone.WaitFor(p => p is ConnectionUnplugPage);
+                Assert.Contains(Printed(() => Phone.Tap(unplug, "Verify Connection"), l => l.Any(x => x.StartsWith("alert:"))),
+                    l => l.StartsWith("alert: Connection Error | The Internet connection does not work correctly"));
+
+                System.Net.WebRequest.DefaultWebProxy = internet;
+                Assert.Contains(Printed(() => Phone.Tap(unplug, "Verify Connection"), l => l.Any(x => x.StartsWith("alert:"))),
+                    l => l.StartsWith("alert: Connection OK | The Internet connection works correctly"));
+                Assert.Same(ticket, Phone.WaitFor(p => p is WarrantyCheckPage));
+            }
+            finally
+            {
+                System.Net.WebRequest.DefaultWebProxy = internet;
+                Phone.ForgetLogin();
+            }
+        }
     }
 }

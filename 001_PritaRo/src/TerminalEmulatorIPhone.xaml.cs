@@ -310,7 +310,7 @@ namespace PritaRo
                         {
                             // Without a question, the output starts on a new line. If the output
                             // is empty, a bare prompt is shown.
-                            if (text.Length > 4 && text.Substring(4) != "<BR>")
+                            if (text.Length > 4 && text.Substring(0, 4) != "<BR>")
                             {
                                 text = "<BR>" + text;
                             }

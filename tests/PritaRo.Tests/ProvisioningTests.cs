@@ -269,6 +269,7 @@ namespace PritaRo.Tests
             lock (shown)
             {
                 var answer = shown.Last(s => s.Contains("Unit Software"));
+                Assert.StartsWith("addText('<BR>Command Agent      " + nvr.Build, answer);
                 Assert.Contains("Unit Software      " + nvr.Version, answer);
                 Assert.Contains("Serial Number      " + nvr.Serial, answer);
                 Assert.EndsWith("~ $ ')", answer);

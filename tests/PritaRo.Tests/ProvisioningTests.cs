@@ -19,6 +19,7 @@ namespace PritaRo.Tests
             nvr.SecureActive = false;
             nvr.SecureAdminPassword = nvr.SecureViewerPassword = "";
             nvr.SecureUntil = null;
+            nvr.HostName = "NVR-0001234";
             nvr.Ip = "192.168.1.50";
             nvr.Dhcp = nvr.DnsFromDhcp = false;
             nvr.Dns = new List<string> { "192.168.1.1" };
@@ -140,6 +141,19 @@ namespace PritaRo.Tests
             Assert.Contains("Unit Software: " + nvr.Version, alert);
             Assert.Contains("Serial Number: " + nvr.Serial, alert);
             Assert.Contains("First TCP port: " + nvr.HttpPort, alert);
+        }
+
+        [Fact]
+        public void AnRmpRecordersInformationComesFromItsInfoPageAndDetails()
+        {
+            nvr.SecureActive = true;
+            nvr.SecureAdminPassword = nvr.Password;
+            var page = Provisioning("Recorder;X-Series;X1216R;;");
+            Assert.Equal("NVR Serial: " + nvr.Serial, Text<Label>(page, "NVRSerialLabel"));
+            var alert = Row(page, "NVR Information", l => l.Any(x => x.StartsWith("alert:"))).Last(l => l.StartsWith("alert:"));
+            Assert.StartsWith("alert: NVR Information | ", alert);
+            Assert.Matches(@"Command Agent \t" + nvr.Build + @"\s+Unit Software\s+\t" + nvr.Version + @"\s+Unit Model\s+\t" + nvr.ModelName, alert);
+            Assert.Contains("Command HttpsPort: " + nvr.AgentHttpsPort, alert);
         }
 
         [Fact]

@@ -129,7 +129,7 @@ namespace PritaRo
 					// pages start higher and hold three entries. For example, with five entries,
 					// entries one and two go on page one and entries three to five go on page two.
 					int maxPageCount = 1;
-					int pageNumber = 0;
+					int pageNumber = 1;
 					bool isFirst = true;
 
 					foreach (KeyValuePair<string, forSecurityAuditMainList> entry in statusList)
@@ -142,6 +142,7 @@ namespace PritaRo
 							if (pageCount++ == maxPageCount)
 							{
 								graph = PdfSharpCore.Drawing.XGraphics.FromPdfPage(pdfDocument.Pages.Add());
+								pageNumber++;
 								defaultFont = new PdfSharpCore.Drawing.XFont("Roboto", 12, PdfSharpCore.Drawing.XFontStyle.BoldItalic);
 								graph.DrawString("Item", defaultFont, PdfSharpCore.Drawing.XBrushes.Black, new PdfSharpCore.Drawing.XPoint(0, 20));
 								graph.DrawString("Status", defaultFont, PdfSharpCore.Drawing.XBrushes.Black, new PdfSharpCore.Drawing.XPoint(440, 20));
@@ -210,7 +211,7 @@ namespace PritaRo
 					}
 
 					defaultFont = new PdfSharpCore.Drawing.XFont("Roboto", 6);
-					// Only one page number is drawn, on the last page created.
+					// Only one page number is drawn, on the last page created: the page count.
 					graph.DrawString(pageNumber.ToString(), defaultFont, PdfSharpCore.Drawing.XBrushes.Black, new PdfSharpCore.Drawing.XPoint(300, 770));
 
 					// GetStream supplies both the writable stream and the file path that the
@@ -252,7 +253,7 @@ namespace PritaRo
 						.To("")
 						.Subject(subject)
 						.Body("")
-						.WithAttachment(path, "application/x-gzip")
+						.WithAttachment(path, "application/pdf")
 						.Build();
 
 					emailMessenger.SendEmail(email);

@@ -36,7 +36,7 @@ namespace PritaRo.Tests
         }
 
         /// <summary>The text of a PDF's pages: glyph codes read back to characters through each font's ToUnicode map.</summary>
-        static string PdfText(string path)
+        internal static string PdfText(string path)
         {
             var document = PdfReader.Open(path, PdfDocumentOpenMode.Import);
             var glyphs = new Dictionary<string, char>();

@@ -379,8 +379,8 @@ namespace PritaRo.SourceCode.AuditReport
             return document;
         }
 
-        // Writes audit_report.pdf: the recorder data and warnings, and with the site part the
-        // location, notes, map and the three photos.
+        // Writes AuditReport.pdf (the file GenericWebPagePdf shows): the recorder data and warnings,
+        // and with the site part the location, notes, map and the three photos.
         public static void CreateReport(ForPdfDocument document, byte[] logo, out string path, out int size, string createdBy, string nvrSeries, bool withSite, bool dhcpOff)
         {
             if (!pdfGlobalFontSet)
@@ -519,7 +519,7 @@ namespace PritaRo.SourceCode.AuditReport
             {
                 pdf.Save(buffer, false);
                 size = (int)buffer.Length;
-                using (var stream = Http.GetStream("audit_report.pdf", out path))
+                using (var stream = Http.GetStream("AuditReport.pdf", out path))
                     buffer.WriteTo(stream);
             }
         }

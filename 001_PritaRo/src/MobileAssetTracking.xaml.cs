@@ -77,9 +77,8 @@ namespace PritaRo
                     // pdfPath is read only after the await, once the build has finished.
                     await Task.Run(() =>
                     {
-                        // This reads position.Latitude directly, so it depends on a fix having
-                        // been stored by OnAppearing.
-                        pdfPath = DependencyService.Get<IStreamService>().SavePdf(stream1, stream2, stream3, "file.pdf", position.Latitude, position.Longitude, parameters.ToArray(), screenshotImage);
+                        // Without a fix stored by OnAppearing the position is 0, 0.
+                        pdfPath = DependencyService.Get<IStreamService>().SavePdf(stream1, stream2, stream3, "file.pdf", position?.Latitude ?? 0, position?.Longitude ?? 0, parameters.ToArray(), screenshotImage);
                     });
 
                     // The dialog is hidden before any mail UI opens so it does not cover the

@@ -153,7 +153,7 @@ namespace PritaRo.Tests
         }
 
         /// <summary>The photos a PDF holds: its images of the camera's size.</summary>
-        static int Photos(string path) =>
+        internal static int Photos(string path) =>
             PdfReader.Open(path, PdfDocumentOpenMode.Import).Internals.GetAllObjects().OfType<PdfDictionary>()
                 .Count(o => o.Elements.GetName("/Subtype") == "/Image" && o.Elements.GetInteger("/Width") == 1600);
     }

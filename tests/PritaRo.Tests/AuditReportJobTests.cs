@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Pdf.IO;
+using PritaRo.SourceCode.AuditReport;
 using StandIn;
 using Xamarin.Forms;
 using Xunit;
@@ -13,15 +14,23 @@ namespace PritaRo.Tests
     public class AuditReportJobTests
     {
         /// <summary>
-        /// Opens the installation audit from its menu row, types the admin password when asked,
-        /// taps Generate Report with these answers queued for its alerts, and waits until the audit
-        /// is over: Setsecure switched off again when it was off, else the warnings shown.
+        /// Opens the installation audit from its menu row with the recorder's Setsecure on or off,
+        /// types the admin password when asked, taps Generate Report with these answers queued for
+        /// its alerts, and waits until the audit is over: Setsecure switched off again when it was
+        /// off, else the warnings shown.
         /// </summary>
-        static AuditPage Generate(params bool[] answers)
+        static AuditPage Generate(bool setsecure, params bool[] answers)
         {
             var nvr = Phone.Recorder;
-            bool restores = !nvr.SetsecureOn;
+            lock (nvr)
+            {
+                nvr.SecureActive = setsecure;
+                nvr.SecureAdminPassword = setsecure ? "Str0ng-pass" : "";
+                nvr.SecureUntil = null;
+            }
+            bool restores = !setsecure;
             Phone.StoreLogin();
+            NewStart();
             var page = (AuditPage)Phone.Open("Recorder;8000 Series;8516;;", "Audit and Asset", "Installation Audit");
             var serial = Phone.OnMain(() => page.FindByName<Label>("NVRSerialLabel"));
             for (var end = DateTime.Now.AddSeconds(20); Phone.OnMain(() => serial.Text) == null; Thread.Sleep(50))
@@ -43,6 +52,13 @@ namespace PritaRo.Tests
             return page;
         }
 
+        /// <summary>The app as started anew: no recorder session or password from an earlier run.</summary>
+        internal static void NewStart()
+        {
+            AuditUtilities.MainDeviceSession = "";
+            App.provisioningPass = "";
+        }
+
         [Fact]
         public void TheAuditGathersTheRecorderWithSetsecureForAWhileAndMailsTheSiteReport()
         {
@@ -51,7 +67,7 @@ namespace PritaRo.Tests
             {
                 var nvr = Phone.Recorder;
                 int audited = nvr.AuditLog.Count;
-                var page = Generate(true);
+                var page = Generate(false, true);
                 // Setsecure was switched on for the audit and off again, each step in the recorder's audit log
                 Assert.False(nvr.SetsecureOn);
                 Assert.Equal(new[] { "AUTH_ACTIVE=y", "AUTH_ACTIVE=n" }, nvr.AuditLog.Skip(audited).Select(l => l.Contains("AUTH_ACTIVE=y") ? "AUTH_ACTIVE=y" : "AUTH_ACTIVE=n"));
@@ -116,7 +132,7 @@ namespace PritaRo.Tests
             int logged = nvr.Log.Count;
             try
             {
-                var page = Generate(false);
+                var page = Generate(false, false);
                 Assert.Contains(alerts, a => a.StartsWith("alert: Audit Report Aborted | The Audit Report cannot continue with Setsecure disabled."));
                 Assert.False(Phone.OnMain(() => page.FindByName<Button>("SendReportButton").IsEnabled));
             }
@@ -129,15 +145,10 @@ namespace PritaRo.Tests
         public void SetsecureFoundOnIsUsedWithoutAskingAndLeftOn()
         {
             var nvr = Phone.Recorder;
-            lock (nvr)
-            {
-                nvr.SecureActive = true;
-                nvr.SecureAdminPassword = "Str0ng-pass";
-            }
             int logged = nvr.Log.Count;
             try
             {
-                var page = Generate();
+                var page = Generate(true);
                 Assert.True(Phone.OnMain(() => page.FindByName<Button>("ReviewReportButton").IsEnabled));
                 Assert.True(nvr.SetsecureOn);
                 Assert.DoesNotContain(nvr.Log.Skip(logged).ToList(), l => l.Contains("./setsecure"));

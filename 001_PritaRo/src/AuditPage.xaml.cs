@@ -114,7 +114,7 @@ async (sender, e) =>
 			ReviewReportButton.Clicked +=
 				async (sender, e) =>
 				{
-                    await Navigation.PushAsync(new GenericWebPage("AuditReportPdf", "pdf.pdf") { pdfPath = AuditUtilities.pdfReport, EnableBackground = false, disablePrev = true });
+                    await Navigation.PushAsync(new GenericWebPagePdf() { pdfPath = AuditUtilities.pdfReport, EnableBackground = false });
                 };
 
 			GenerateReportButton.Clicked +=

@@ -73,6 +73,11 @@ namespace PritaRo.Tests
                 Assert.Equal(new[] { "AUTH_ACTIVE=y", "AUTH_ACTIVE=n" }, nvr.AuditLog.Skip(audited).Select(l => l.Contains("AUTH_ACTIVE=y") ? "AUTH_ACTIVE=y" : "AUTH_ACTIVE=n"));
                 Assert.Equal("Data Collected from Recorder with Serial #: MN1234A566", Phone.OnMain(() => page.FindByName<Label>("DataCollected").Text));
                 Assert.Contains("Disks not working: 2 (missing)", Phone.OnMain(() => page.FindByName<Editor>("EditorWarnings").Text));
+                Phone.Tap(page, "Review Report");
+                var gathered = Phone.WaitFor<GenericWebPagePdf>();
+                Assert.Contains("Disks not working: 2 (missing)", AuditReportTests.PdfText(((UrlWebViewSource)Phone.OnMain(() => gathered.FindByName<WebView>("WebBrowser").Source)).Url));
+                Phone.OnMain(() => gathered.Navigation.PopAsync());
+                Phone.WaitFor(p => p == page);
 
                 Phone.Tap(page, "Send Report");
                 var report = Phone.WaitFor<AuditReportMain>();

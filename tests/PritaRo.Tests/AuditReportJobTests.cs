@@ -47,9 +47,16 @@ namespace PritaRo.Tests
             int logged = nvr.Log.Count;
             Phone.Tap(page, "Generate Report");
             var warnings = Phone.OnMain(() => page.FindByName<Editor>("EditorWarnings"));
-            for (var end = DateTime.Now.AddSeconds(40); restores ? !nvr.Log.Skip(logged).ToList().Any(l => l.Contains("auditProv ./setsecure\\nAUTH_ACTIVE=n")) : Phone.OnMain(() => warnings.Text) == null; Thread.Sleep(50))
+            for (var end = DateTime.Now.AddSeconds(40); restores ? !Logged(logged).Any(l => l.Contains("auditProv ./setsecure\\nAUTH_ACTIVE=n")) : Phone.OnMain(() => warnings.Text) == null; Thread.Sleep(50))
                 Assert.True(DateTime.Now < end, "the audit did not end");
             return page;
+        }
+
+        /// <summary>The recorder's log lines after the first ones.</summary>
+        static string[] Logged(int skip)
+        {
+            lock (Phone.Recorder.Log)
+                return Phone.Recorder.Log.Skip(skip).ToArray();
         }
 
         /// <summary>The app as started anew: no recorder session or password from an earlier run.</summary>
@@ -143,7 +150,7 @@ namespace PritaRo.Tests
             }
             finally { Log.Printed -= record; }
             Assert.False(nvr.SetsecureOn);
-            Assert.DoesNotContain(nvr.Log.Skip(logged).ToList(), l => l.Contains("AUTH_ACTIVE=y"));
+            Assert.DoesNotContain(Logged(logged), l => l.Contains("AUTH_ACTIVE=y"));
         }
 
         [Fact]
@@ -156,7 +163,7 @@ namespace PritaRo.Tests
                 var page = Generate(true);
                 Assert.True(Phone.OnMain(() => page.FindByName<Button>("ReviewReportButton").IsEnabled));
                 Assert.True(nvr.SetsecureOn);
-                Assert.DoesNotContain(nvr.Log.Skip(logged).ToList(), l => l.Contains("./setsecure"));
+                Assert.DoesNotContain(Logged(logged), l => l.Contains("./setsecure"));
             }
             finally
             {

@@ -9,21 +9,6 @@ namespace PritaRo.Tests
     /// <summary>The partner-portal account through the slide-over menu (#11).</summary>
     public class AccountTests
     {
-        /// <summary>The alert lines printed while the action runs, waiting until count have come.</summary>
-        static List<string> Alerts(Action action, int count = 1)
-        {
-            var alerts = new List<string>();
-            Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
-            StandIn.Log.Printed += record;
-            try
-            {
-                action();
-                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && alerts.Count < count; System.Threading.Thread.Sleep(50)) { }
-            }
-            finally { StandIn.Log.Printed -= record; }
-            lock (alerts) return alerts.ToList();
-        }
-
         static ManagePartnerPortalAccountPage MenuPage => Phone.OnMain(() => ((RootPage)App.thisApp.MainPage).MainMenuPage);
 
         static List<string> MenuRows() => Phone.OnMain(() =>
@@ -66,7 +51,7 @@ namespace PritaRo.Tests
                 login.FindByName<Entry>("PasswordEntry").Text = password;
                 return 0;
             });
-            return Alerts(() => Phone.Tap(login, "Login"));
+            return Phone.Alerts(() => Phone.Tap(login, "Login"));
         }
 
         [Fact]
@@ -82,7 +67,7 @@ namespace PritaRo.Tests
                 Phone.Home();
                 Assert.Equal("installer@example.com", Stored().user);
                 Assert.Contains("Logout", MenuRows());
-                Assert.Contains("Logout Successful", Assert.Single(Alerts(() => Menu("Logout"))));
+                Assert.Contains("Logout Successful", Assert.Single(Phone.Alerts(() => Menu("Logout"))));
                 Assert.Equal("", Stored().user);
                 Assert.Contains("Login", MenuRows());
             }
@@ -104,7 +89,7 @@ namespace PritaRo.Tests
             var forgot = Phone.WaitFor<ForgotPasswordRequestPage>();
             Fill(forgot, ("ResetEmailAddress", "installer@example.com"));
             int mails = Phone.Web.Mail.Count;
-            Assert.Contains("Success", Assert.Single(Alerts(() => Phone.Tap(forgot, "Request Reset Code"))));
+            Assert.Contains("Success", Assert.Single(Phone.Alerts(() => Phone.Tap(forgot, "Request Reset Code"))));
             Assert.Contains(Phone.Web.Accounts["installer@example.com"].ResetCode, Phone.Web.Mail.Skip(mails).Single());
         }
 
@@ -118,8 +103,8 @@ namespace PritaRo.Tests
                 Menu("Change Account Password");
                 var change = Phone.WaitFor<ResetPasswordRequestPage>();
                 Fill(change, ("ResetEmailEntry", "Guru-1234"), ("ResetCodeEntry", "Guru-5678"), ("ResetPasswordEntry", "Guru-5678"));
-                Assert.Contains("correctly changed", Assert.Single(Alerts(() => Phone.Tap(change, "Change Password"))));
-                Assert.Contains("Logout Successful", Assert.Single(Alerts(() => Menu("Logout"))));
+                Assert.Contains("correctly changed", Assert.Single(Phone.Alerts(() => Phone.Tap(change, "Change Password"))));
+                Assert.Contains("Logout Successful", Assert.Single(Phone.Alerts(() => Menu("Logout"))));
                 Assert.Contains("Login Succesful", Assert.Single(LogIn("installer@example.com", "Guru-5678")));
             }
             finally
@@ -144,7 +129,7 @@ namespace PritaRo.Tests
                 Assert.Equal((string)profile["lastName"], Phone.OnMain(() => details.FindByName<Entry>("LastNameEntry").Text));
                 Assert.NotEqual("Please select language", Phone.OnMain(() => details.FindByName<Label>("LanguageSelector").Text));
                 Fill(details, ("JobTitleEntry", "Site lead"));
-                Assert.Contains("Update succesful", Assert.Single(Alerts(() => Phone.OnMain(() => { details.FindByName<Button>("UpdateButton").SendClicked(); return 0; }))));
+                Assert.Contains("Update succesful", Assert.Single(Phone.Alerts(() => Phone.OnMain(() => { details.FindByName<Button>("UpdateButton").SendClicked(); return 0; }))));
                 Assert.Equal("Site lead", (string)profile["jobTitle"]);
             }
             finally
@@ -167,7 +152,7 @@ namespace PritaRo.Tests
                 Assert.Equal(4, Phone.OnMain(() => alerts.boxesForAlert.Count));
                 Assert.Equal(new[] { 1, 3 }, Phone.OnMain(() => alerts.boxesForAlert.Where(b => b.subscribed).Select(b => b.id).ToArray()));
                 Phone.Tap(Phone.Find<CustomLabel>(alerts, l => l.Text == "Software releases"));
-                Assert.Contains("updated", Assert.Single(Alerts(() => Phone.Tap(alerts, "Update"))));
+                Assert.Contains("updated", Assert.Single(Phone.Alerts(() => Phone.Tap(alerts, "Update"))));
                 Assert.Contains(2, subscribed);
             }
             finally

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using StandIn;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xunit;
@@ -14,22 +13,16 @@ namespace PritaRo.Tests
         /// <summary>Opens asset tracking from its menu row with a RideSafe recorder selected, at this GPS position (none: no fix); returns it and the alerts shown on opening.</summary>
         static (MobileAssetTracking page, List<string> alerts) OpenAt(string gps)
         {
-            var alerts = new List<string>();
-            Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
             Environment.SetEnvironmentVariable("PRITARO_GPS", gps);
-            Log.Printed += record;
             try
             {
-                var page = (MobileAssetTracking)Phone.Open("Recorder;RideSafe XT Series;RideSafe XT;;", "Audit and Asset", "Mobile Asset Tracking");
-                for (var end = DateTime.Now.AddSeconds(20); !alerts.Any(a => a.StartsWith(gps == null ? "alert: Error While Getting Coordinates | Too many retries" : "alert: Note")) || Phone.OnMain(() => page.FindByName<Layout<View>>("layoutMap").Children.Count) == 0 && gps != null; Thread.Sleep(50))
-                    Assert.True(DateTime.Now < end, "the page did not get ready");
+                MobileAssetTracking page = null;
+                bool ready(List<string> alerts) => alerts.Any(a => a.StartsWith(gps == null ? "alert: Error While Getting Coordinates | Too many retries" : "alert: Note")) && (gps == null || Phone.OnMain(() => page.FindByName<Layout<View>>("layoutMap").Children.Count) > 0);
+                var alerts = Phone.Alerts(() => page = (MobileAssetTracking)Phone.Open("Recorder;RideSafe XT Series;RideSafe XT;;", "Audit and Asset", "Mobile Asset Tracking"), ready);
+                Assert.True(ready(alerts), "the page did not get ready");
                 return (page, alerts);
             }
-            finally
-            {
-                Log.Printed -= record;
-                Environment.SetEnvironmentVariable("PRITARO_GPS", null);
-            }
+            finally { Environment.SetEnvironmentVariable("PRITARO_GPS", null); }
         }
 
         /// <summary>Taps the scan button of the field while the scanner sees this text (null: the scan is cancelled), and waits for the field to take it.</summary>

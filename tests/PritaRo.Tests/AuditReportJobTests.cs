@@ -138,17 +138,11 @@ namespace PritaRo.Tests
         public void WithoutConsentToSetsecureTheAuditStopsAndTheRecorderIsLeftAsItWas()
         {
             var nvr = Phone.Recorder;
-            var alerts = new System.Collections.Generic.List<string>();
-            Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
-            Log.Printed += record;
             int logged = nvr.Log.Count;
-            try
-            {
-                var page = Generate(false, false);
-                Assert.Contains(alerts, a => a.StartsWith("alert: Audit Report Aborted | The Audit Report cannot continue with Setsecure disabled."));
-                Assert.False(Phone.OnMain(() => page.FindByName<Button>("SendReportButton").IsEnabled));
-            }
-            finally { Log.Printed -= record; }
+            AuditPage page = null;
+            const string aborted = "alert: Audit Report Aborted | The Audit Report cannot continue with Setsecure disabled.";
+            Assert.Contains(Phone.Alerts(() => page = Generate(false, false), a => a.Any(x => x.StartsWith(aborted))), a => a.StartsWith(aborted));
+            Assert.False(Phone.OnMain(() => page.FindByName<Button>("SendReportButton").IsEnabled));
             Assert.False(nvr.SetsecureOn);
             Assert.DoesNotContain(Logged(logged), l => l.Contains("AUTH_ACTIVE=y"));
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Xamarin.Forms;
 using Xunit;
 
@@ -9,25 +8,6 @@ namespace PritaRo.Tests
 {
     public class ConnectionWizardTests
     {
-        /// <summary>The lines printed (pages, alerts, outbox) while the action runs and until the condition holds.</summary>
-        internal static List<string> Printed(Action act, Func<List<string>, bool> done)
-        {
-            var lines = new List<string>();
-            Action<string> record = line => { lock (lines) lines.Add(line); };
-            StandIn.Log.Printed += record;
-            try
-            {
-                act();
-                for (var end = DateTime.Now.AddSeconds(30); DateTime.Now < end; Thread.Sleep(50))
-                    lock (lines)
-                        if (done(lines))
-                            break;
-                lock (lines)
-                    return lines.ToList();
-            }
-            finally { StandIn.Log.Printed -= record; }
-        }
-
         static void Wifi(string ssid) => Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", ssid);
 
         static void Restart(Action<StandIn.Recorder.Recorder> change)
@@ -55,19 +35,19 @@ namespace PritaRo.Tests
                 Assert.Equal(2, Phone.OnMain(() => wizard.Children.Count));
                 Phone.OnMain(() => first.FindByName<Entry>("SerialEntry").Text = "mn1234a566");
                 Assert.Equal(5, Phone.OnMain(() => wizard.Children.Count));
-                var lines = Printed(() => Phone.Tap(Phone.Find<Image>(first, i => i.StyleId == "RightArrow")), l => l.Any(x => x.StartsWith("outbox clipboard")));
+                var lines = Phone.Printed(() => Phone.Tap(Phone.Find<Image>(first, i => i.StyleId == "RightArrow")), l => l.Any(x => x.StartsWith("outbox clipboard")));
                 var second = (ConnectionWizardSecondPage)Phone.WaitFor(p => p is ConnectionWizardSecondPage);
                 Assert.Contains("outbox clipboard: MNMN1234A566", lines);
                 Assert.Contains("select the MN66 network", Phone.OnMain(() => second.FindByName<Label>("ConnectionLabel1").Text));
-                Assert.Contains("outbox intent: android.settings.SETTINGS", Printed(() => Phone.Tap(second, "Go to Settings"), l => l.Any(x => x.StartsWith("outbox intent"))));
-                lines = Printed(() => Phone.Tap(Phone.Find<Image>(second, i => i.StyleId == "RightArrow")), l => l.Any(x => x.StartsWith("outbox clipboard")));
+                Assert.Contains("outbox intent: android.settings.SETTINGS", Phone.Printed(() => Phone.Tap(second, "Go to Settings"), l => l.Any(x => x.StartsWith("outbox intent"))));
+                lines = Phone.Printed(() => Phone.Tap(Phone.Find<Image>(second, i => i.StyleId == "RightArrow")), l => l.Any(x => x.StartsWith("outbox clipboard")));
                 var third = (ConnectionWizardThirdPage)Phone.WaitFor(p => p is ConnectionWizardThirdPage);
                 Assert.Contains("outbox clipboard: 172.20.20.21", lines);
                 Assert.Equal("Select the MN66 network connection.", Phone.OnMain(() => third.FindByName<Label>("ConnectionLabel").Text));
                 Phone.Tap(Phone.Find<Image>(third, i => i.StyleId == "RightArrow"));
                 var last = (ConnectionWizardLastPage)Phone.WaitFor(p => p is ConnectionWizardLastPage);
                 Wifi("MN66");
-                lines = Printed(() => Phone.Tap(last, "Verify Connection"), l => l.Any(x => x.StartsWith("alert:")));
+                lines = Phone.Alerts(() => Phone.Tap(last, "Verify Connection"));
                 Assert.Contains(lines, l => l.StartsWith("alert: Connection OK | GURU is correctly connected to the recorder"));
                 Assert.Equal("8000 Series", wizard.NVRSeries);
                 var provisioning = (ProvisioningMain)Phone.WaitFor(p => p is ProvisioningMain);
@@ -90,7 +70,7 @@ namespace PritaRo.Tests
                 var wizard = Phone.OnMain(() => (ConnectionWizardMainPage)warning.Parent);
                 Phone.Tap(Phone.Find<Image>(warning, i => i.StyleId == "RightArrow"));
                 var first = (ConnectionWizardFirstPage)Phone.WaitFor(p => p is ConnectionWizardFirstPage);
-                var lines = Printed(() => Phone.Tap(first, "Scan"), l => l.Any(x => x.StartsWith("alert:")));
+                var lines = Phone.Alerts(() => Phone.Tap(first, "Scan"));
                 Assert.Contains(lines, l => l.StartsWith("alert: Connection OK | Connected to the recorder."));
                 Assert.Equal("x-series", wizard.NVRSeries);
                 Phone.WaitFor(p => p is MainBasePage);
@@ -134,7 +114,7 @@ namespace PritaRo.Tests
                 Assert.True(Phone.OnMain(() => connect.IsEnabled));
                 Assert.Equal(new[] { "PlugInDongleWarningPage", "ConnectionWizardFirstPage" }, Steps(wizard));
                 Wifi("MN66");
-                var lines = Printed(() => Phone.Tap(first, "Connect"), l => l.Any(x => x.StartsWith("alert:")));
+                var lines = Phone.Alerts(() => Phone.Tap(first, "Connect"));
                 Assert.Contains(lines, l => l.StartsWith("alert: Connection OK | Connected to the recorder. The Connection Wizard will now exit."));
                 Phone.WaitFor(p => p is ProvisioningMain);
             }
@@ -160,11 +140,11 @@ namespace PritaRo.Tests
                 Assert.Equal("Unplug the Wi-Fi dongle from the Recorder.", Phone.OnMain(() => dongle.FindByName<Label>("Label2").Text));
                 Phone.Tap(Phone.Find<Image>(dongle, i => i.StyleId == "RightArrow"));
                 var unplug = (ConnectionUnplugPage)Phone.WaitFor(p => p is ConnectionUnplugPage);
-                Assert.Contains(Printed(() => Phone.Tap(unplug, "Verify Connection"), l => l.Any(x => x.StartsWith("alert:"))),
+                Assert.Contains(Phone.Alerts(() => Phone.Tap(unplug, "Verify Connection")),
                     l => l.StartsWith("alert: Connection Error | The Internet connection does not work correctly"));
 
                 System.Net.WebRequest.DefaultWebProxy = internet;
-                Assert.Contains(Printed(() => Phone.Tap(unplug, "Verify Connection"), l => l.Any(x => x.StartsWith("alert:"))),
+                Assert.Contains(Phone.Alerts(() => Phone.Tap(unplug, "Verify Connection")),
                     l => l.StartsWith("alert: Connection OK | The Internet connection works correctly"));
                 Assert.Same(ticket, Phone.WaitFor(p => p is WarrantyCheckPage));
             }

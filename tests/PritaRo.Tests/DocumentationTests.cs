@@ -45,20 +45,11 @@ namespace PritaRo.Tests
                 TapRow(folders, "Manuals");
                 var manuals = Phone.WaitFor(p => p is DocumentationTagPage && p != folders);
                 for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && Phone.OnMain(() => manuals.FindByName<StackLayout>("ListLayout").Children.Count == 0); Thread.Sleep(50)) { }
-                var sent = new List<string>();
-                Action<string> record = line => { lock (sent) sent.Add(line); };
-                Log.Printed += record;
-                try
-                {
-                    Phone.OnMain(() => App.targetUri = null);
-                    TapRow(manuals, null);
-                    Phone.WaitFor<PDFPage>();
-                    for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && Phone.OnMain(() => App.targetUri) == null; Thread.Sleep(50)) { }
-                }
-                finally { Log.Printed -= record; }
+                Phone.OnMain(() => App.targetUri = null);
+                var sent = Phone.Printed(() => { TapRow(manuals, null); Phone.WaitFor<PDFPage>(); }, _ => Phone.OnMain(() => App.targetUri) != null);
                 var pdf = System.IO.Directory.GetFiles(Phone.OnMain(() => Android.App.Application.Context.GetExternalFilesDir(null).AbsolutePath), "guru_downloaded.pdf", System.IO.SearchOption.AllDirectories).Single();
                 Assert.StartsWith("%PDF", System.IO.File.ReadAllText(pdf));
-                lock (sent) Assert.Contains(sent, l => l.Contains("pdf"));
+                Assert.Contains(sent, l => l.Contains("pdf"));
                 Phone.OnMain(() => { Launcher.Background(PritaRo.Droid.MainActivity.mainActivity); Launcher.Foreground(PritaRo.Droid.MainActivity.mainActivity); return 0; });
                 Assert.Same(manuals, Phone.WaitFor(p => p == manuals));
             }
@@ -70,16 +61,7 @@ namespace PritaRo.Tests
         {
             Phone.ForgetLogin();
             var menu = MenuPageOf8516();
-            var alerts = new List<string>();
-            Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
-            Log.Printed += record;
-            try
-            {
-                Phone.Tap(Phone.Find<Label>(menu, l => l.Text == "Documentation"));
-                Phone.WaitFor<PartnersPortalLoginPage>();
-            }
-            finally { Log.Printed -= record; }
-            lock (alerts) Assert.StartsWith("alert: Missing Credentials", Assert.Single(alerts));
+            Assert.StartsWith("alert: Missing Credentials", Assert.Single(Phone.Alerts(() => { Phone.Tap(Phone.Find<Label>(menu, l => l.Text == "Documentation")); Phone.WaitFor<PartnersPortalLoginPage>(); })));
         }
 
         [Fact]

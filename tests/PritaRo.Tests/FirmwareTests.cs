@@ -26,23 +26,6 @@ namespace PritaRo.Tests
 
         static List<string> ListLines() => File.Exists(Path.Combine(Folder, "firmwares_list.txt")) ? File.ReadAllLines(Path.Combine(Folder, "firmwares_list.txt")).ToList() : new List<string>();
 
-        /// <summary>Acts, then waits until the condition holds (or 20 s); returns the lines printed meanwhile.</summary>
-        static List<string> Printed(Action act, Func<bool> done)
-        {
-            var lines = new List<string>();
-            Action<string> record = line => { lock (lines) lines.Add(line); };
-            StandIn.Log.Printed += record;
-            try
-            {
-                act();
-                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !done(); Thread.Sleep(50)) { }
-                Thread.Sleep(200);
-            }
-            finally { StandIn.Log.Printed -= record; }
-            lock (lines)
-                return lines.ToList();
-        }
-
         static ListView List(Page page)
         {
             ListView list = null;
@@ -157,7 +140,7 @@ namespace PritaRo.Tests
                 var page = OpenDownloaded();
                 var list = List(page);
                 Select(list, "8000 Series 5.7.10.0");
-                var alerts = Printed(() => Phone.Tap(page, "Delete"), () => false).Where(l => l.StartsWith("alert:")).ToList();
+                var alerts = Phone.Alerts(() => Phone.Tap(page, "Delete"), a => a.Count >= 2);
                 Assert.StartsWith("alert: Error | Problems while deleting the software upgrade", alerts[0]);
                 Assert.Contains("could not be deleted", alerts[1]);
                 Assert.Contains("8000 Series 5.7.10.0", Titles(list));
@@ -178,14 +161,14 @@ namespace PritaRo.Tests
             try
             {
                 FirmwareUpgradePage page = null;
-                var loading = Printed(() => page = OpenUpgrade("8000 Series 5.7.12.0"), () => Phone.OnMain(() => page.FindByName<View>("BottomLayout").IsVisible));
+                var loading = Phone.Printed(() => page = OpenUpgrade("8000 Series 5.7.12.0"), l => Phone.OnMain(() => page.FindByName<View>("BottomLayout").IsVisible) && l.Count(x => x.StartsWith("loading shown:")) == l.Count(x => x.StartsWith("loading hidden:")));
                 // Every loading dialog is gone once the recorder's details are shown.
                 Assert.Equal(loading.Count(l => l.StartsWith("loading shown:")), loading.Count(l => l.StartsWith("loading hidden:")));
                 Assert.Equal("Current software version: 5.7.10.0", Phone.OnMain(() => page.FindByName<Label>("CurrentFirmwareVersion").Text));
                 Assert.Equal("Upgrade to version: 5.7.12.0", Phone.OnMain(() => page.FindByName<Label>("FirmwareToUpgrade").Text));
                 Assert.Contains(nvr.Serial, Phone.OnMain(() => page.FindByName<Label>("SerialNumber").Text));
-                var lines = Printed(() => Phone.OnMain(() => { page.FindByName<Button>("UpgradeButton").SendClicked(); return 0; }),
-                    () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is MainHomePage);
+                var lines = Phone.Printed(() => Phone.OnMain(() => { page.FindByName<Button>("UpgradeButton").SendClicked(); return 0; }),
+                    l => l.Any(x => x.StartsWith("alert: Upload Success")) && Phone.OnMain(() => HeadlessPlatform.CurrentPage) is MainHomePage);
                 Assert.Contains("loading hidden: Uploading software upgrade (0 MB)...", lines);
                 Assert.Contains(lines, l => l.StartsWith("alert: Upload Success"));
                 Assert.Equal("5.7.12.0", nvr.Version);
@@ -209,8 +192,8 @@ namespace PritaRo.Tests
             {
                 (nvr.Version, nvr.Model) = (version, model);
                 FirmwareUpgradePage page = null;
-                var lines = Printed(() => page = OpenUpgrade("8000 Series 5.7.12.0"), () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is DownloadedFirmwareUpgradeFiles);
-                Assert.StartsWith(message, Assert.Single(lines, l => l.StartsWith("alert:")));
+                var alerts = Phone.Alerts(() => page = OpenUpgrade("8000 Series 5.7.12.0"), a => a.Count > 0 && Phone.OnMain(() => HeadlessPlatform.CurrentPage) is DownloadedFirmwareUpgradeFiles);
+                Assert.StartsWith(message, Assert.Single(alerts));
                 Assert.False(Phone.OnMain(() => page.FindByName<View>("BottomLayout").IsVisible));
                 Assert.Equal(version, nvr.Version);
             }
@@ -240,8 +223,8 @@ namespace PritaRo.Tests
             var downloaded = OpenDownloaded();
             Select(List(downloaded), "8000 Series 5.7.12.0");
             Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "Office");
-            var lines = Printed(() => Phone.Tap(downloaded, "Upgrade"), () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is CustomWizardPage);
-            Assert.StartsWith("alert: Recorder Connection Required", Assert.Single(lines, l => l.StartsWith("alert:")));
+            var alerts = Phone.Alerts(() => Phone.Tap(downloaded, "Upgrade"), a => a.Count > 0 && Phone.OnMain(() => HeadlessPlatform.CurrentPage) is CustomWizardPage);
+            Assert.StartsWith("alert: Recorder Connection Required", Assert.Single(alerts));
             // An 8000 Series recorder joins the phone through its Wi-Fi dongle.
             Assert.IsType<PlugInDongleWarningPage>(Phone.OnMain(() => HeadlessPlatform.CurrentPage));
         }
@@ -251,8 +234,8 @@ namespace PritaRo.Tests
         {
             Phone.Recorder.ToString();
             Phone.StoreLogin();
-            var lines = Printed(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is MainBasePage);
-            Assert.StartsWith("alert: Alert | Your Wi-Fi is still connected to the recorder", Assert.Single(lines, l => l.StartsWith("alert:")));
+            var alerts = Phone.Alerts(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), a => a.Count > 0 && Phone.OnMain(() => HeadlessPlatform.CurrentPage) is MainBasePage);
+            Assert.StartsWith("alert: Alert | Your Wi-Fi is still connected to the recorder", Assert.Single(alerts));
             Assert.IsType<MainBasePage>(Phone.OnMain(() => HeadlessPlatform.CurrentPage));
         }
 
@@ -260,8 +243,8 @@ namespace PritaRo.Tests
         public void WithoutAPortalLoginTheListAsksForOneThenLoads()
         {
             Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "Office");
-            var lines = Printed(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), () => Phone.OnMain(() => HeadlessPlatform.CurrentPage) is PartnersPortalLoginPage);
-            Assert.StartsWith("alert: Missing Credentials | Please log into the Partner Portal to continue", Assert.Single(lines, l => l.StartsWith("alert:")));
+            var alerts = Phone.Alerts(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), a => a.Count > 0 && Phone.OnMain(() => HeadlessPlatform.CurrentPage) is PartnersPortalLoginPage);
+            Assert.StartsWith("alert: Missing Credentials | Please log into the Partner Portal to continue", Assert.Single(alerts));
             var login = Phone.WaitFor<PartnersPortalLoginPage>();
             Phone.OnMain(() =>
             {

@@ -9,9 +9,6 @@ namespace PritaRo.Tests
 {
     public class IssueAndAlertTroubleshootingTests
     {
-        static readonly List<string> lines = new List<string>();
-        static IssueAndAlertTroubleshootingTests() => Log.Printed += line => { lock (lines) lines.Add(line); };
-
         // Home, Troubleshooting, Troubleshooting Guide, with an 8000 recorder selected.
         static MainTroubleshootingPage Guide(string product = "Recorder;8000 Series;8516;;") =>
             (MainTroubleshootingPage)Phone.Open(product, "Troubleshooting", "Troubleshooting Guide");
@@ -26,13 +23,7 @@ namespace PritaRo.Tests
             return 0;
         });
 
-        static void Until(Func<bool> done)
-        {
-            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !done();)
-                System.Threading.Thread.Sleep(50);
-            lock (lines)
-                Assert.True(done(), string.Join("\n", lines.TakeLast(20)));
-        }
+        static void Until(Func<bool> done) => Phone.WaitFor(_ => done());
 
         // Types the password once the page asks for it, and taps OK.
         static void Password(AgentAlertsFilterPage alerts, string password)
@@ -190,11 +181,8 @@ namespace PritaRo.Tests
                 nvr.Version = "5.7.2.0";
                 App.provisioningPass = "";
                 var guide = Guide();
-                int seen;
-                lock (lines) seen = lines.Count;
-                Phone.Tap(guide, "Symptom Filter");
-                Password(Phone.WaitFor<AgentAlertsFilterPage>(), "Str0ng-pass");
-                Until(() => { lock (lines) return lines.Skip(seen).Any(l => l.Contains("supported only for NVR software 5.7.8 and greater")); });
+                Func<List<string>, bool> told = l => l.Any(x => x.Contains("supported only for NVR software 5.7.8 and greater"));
+                Assert.True(told(Phone.Printed(() => { Phone.Tap(guide, "Symptom Filter"); Password(Phone.WaitFor<AgentAlertsFilterPage>(), "Str0ng-pass"); }, told)));
                 Phone.WaitFor<MainTroubleshootingPage>();
             }
             finally

@@ -123,6 +123,25 @@ namespace PritaRo.Tests
                 throw new TimeoutException($"the page did not appear; on screen: {OnMain(() => HeadlessPlatform.CurrentPage)?.GetType().Name}; last lines:\n" + string.Join("\n", printed));
         }
 
+        /// <summary>The lines printed (pages, alerts, outbox) while the action runs and until the condition holds on them (at most 30 s); only those starting with start, if given.</summary>
+        public static List<string> Printed(Action act, Func<List<string>, bool> done, string start = "")
+        {
+            var lines = new List<string>();
+            Action<string> record = line => { if (line.StartsWith(start)) lock (lines) lines.Add(line); };
+            List<string> seen() { lock (lines) return lines.ToList(); }
+            Log.Printed += record;
+            try
+            {
+                act();
+                for (var end = DateTime.Now.AddSeconds(30); DateTime.Now < end && !done(seen()); Thread.Sleep(50)) { }
+            }
+            finally { Log.Printed -= record; }
+            return seen();
+        }
+
+        /// <summary>The alerts ("alert: Title | text") shown while the action runs and until the condition holds on them (by default until one is shown).</summary>
+        public static List<string> Alerts(Action act, Func<List<string>, bool> done = null) => Printed(act, done ?? (a => a.Count > 0), "alert:");
+
         /// <summary>Selects the menu row with this name on the page, as a user taps it.</summary>
         public static void SelectRow(Page menu, string name) => OnMain(() =>
         {

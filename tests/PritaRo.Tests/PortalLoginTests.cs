@@ -12,19 +12,13 @@ namespace PritaRo.Tests
             var home = Phone.Home();
             Phone.OnMain(() => { ((IMenuItemController)home.ToolbarItems.First(t => t.Text == "Login")).Activate(); return 0; });
             var login = Phone.WaitFor<PartnersPortalLoginPage>();
-            var alerts = new List<string>();
-            System.Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
-            StandIn.Log.Printed += record;
             Phone.OnMain(() =>
             {
                 login.FindByName<Entry>("UserNameEntry").Text = user;
                 login.FindByName<Entry>("PasswordEntry").Text = password;
                 return 0;
             });
-            Phone.Tap(login, "Login");
-            for (var end = System.DateTime.Now.AddSeconds(20); System.DateTime.Now < end && alerts.Count == 0; System.Threading.Thread.Sleep(50)) { }
-            StandIn.Log.Printed -= record;
-            return alerts;
+            return Phone.Alerts(() => Phone.Tap(login, "Login"));
         }
 
         [Fact]

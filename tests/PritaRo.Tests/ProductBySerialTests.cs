@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Xamarin.Forms;
 using Xunit;
 
@@ -15,13 +14,7 @@ namespace PritaRo.Tests
             var home = Phone.Home();
             Phone.Tap(Phone.Find<CustomLabel>(home, l => l.GestureRecognizers.Count > 0));
             var page = Phone.WaitFor<ProductSelectionPage>();
-            var alerts = new List<string>();
-            Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
-            StandIn.Log.Printed += record;
-            act(page);
-            for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && alerts.Count == 0 && Phone.OnMain(() => StandIn.HeadlessPlatform.CurrentPage) == page; Thread.Sleep(50)) { }
-            StandIn.Log.Printed -= record;
-            return alerts;
+            return Phone.Alerts(() => act(page), a => a.Count > 0 || Phone.OnMain(() => StandIn.HeadlessPlatform.CurrentPage) != page);
         }
 
         static void Type(ProductSelectionPage page, string serial)

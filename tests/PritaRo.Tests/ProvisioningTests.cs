@@ -4,7 +4,6 @@ using System.Linq;
 using PritaRo.SourceCode.AuditReport;
 using Xamarin.Forms;
 using Xunit;
-using static PritaRo.Tests.ConnectionWizardTests;
 
 namespace PritaRo.Tests
 {
@@ -42,7 +41,7 @@ namespace PritaRo.Tests
         {
             var popup = Phone.OnMain(() => page.FindByName<View>("PopupLayout"));
             Phone.WaitFor(p => Phone.OnMain(() => popup.IsVisible && popup.Opacity == 1));
-            Printed(() =>
+            Phone.Printed(() =>
             {
                 Phone.OnMain(() => page.FindByName<Entry>("PasswordEntry").Text = password);
                 Phone.Tap(page, "OK");
@@ -50,7 +49,7 @@ namespace PritaRo.Tests
         }
 
         /// <summary>Taps the Provisioning menu row with this name; returns what was printed until the condition holds.</summary>
-        static List<string> Row(ProvisioningMain page, string name, Func<List<string>, bool> done) => Printed(() => Phone.OnMain(() =>
+        static List<string> Row(ProvisioningMain page, string name, Func<List<string>, bool> done) => Phone.Printed(() => Phone.OnMain(() =>
         {
             var list = page.FindByName<OptionList>("SelectionListView");
             list.SelectedItem = ((IEnumerable<SourceListObject>)list.ItemsSource).First(o => o.text == name);
@@ -71,7 +70,7 @@ namespace PritaRo.Tests
         /// and Provisioning has read the recorder again.
         /// </summary>
         static string Tap(Page page, string button, int count = 1) =>
-            Printed(() => Phone.Tap(page, button), l => l.Count(x => x.StartsWith("alert:")) >= count && l.Count(x => x.StartsWith("loading hidden: Gathering")) >= 2)
+            Phone.Printed(() => Phone.Tap(page, button), l => l.Count(x => x.StartsWith("alert:")) >= count && l.Count(x => x.StartsWith("loading hidden: Gathering")) >= 2)
                 .Where(x => x.StartsWith("alert:")).Last();
 
         static string Text<T>(Page page, string name) where T : Element => Phone.OnMain(() => page.FindByName<T>(name) switch

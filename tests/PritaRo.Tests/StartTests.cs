@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using PritaRo.SourceCode.Eula;
 using Xamarin.Forms;
@@ -22,12 +21,7 @@ namespace PritaRo.Tests
             var root = Assert.IsType<RootPage>(Phone.OnMain(() => App.thisApp.MainPage));
             Assert.IsType<ManagePartnerPortalAccountPage>(Phone.OnMain(() => root.Flyout));
 
-            var shown = new List<string>();
-            System.Action<string> record = line => { lock (shown) shown.Add(line); };
-            StandIn.Log.Printed += record;
-            Phone.Restart();
-            Phone.WaitFor<MainHomePage>();
-            StandIn.Log.Printed -= record;
+            var shown = Phone.Printed(() => { Phone.Restart(); Phone.WaitFor<MainHomePage>(); }, _ => true);
             Assert.Contains("page: PritaRo.FirstAnimationPage", shown);
             Assert.DoesNotContain(shown, line => line.Contains("EulaPage"));
         }

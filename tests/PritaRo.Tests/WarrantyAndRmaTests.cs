@@ -18,19 +18,7 @@ namespace PritaRo.Tests
         }
 
         /// <summary>Acts, then waits until an alert is shown or the condition holds; returns the alerts.</summary>
-        static List<string> Alerts(Action act, Func<bool> done)
-        {
-            var alerts = new List<string>();
-            Action<string> record = line => { if (line.StartsWith("alert:")) lock (alerts) alerts.Add(line); };
-            StandIn.Log.Printed += record;
-            try
-            {
-                act();
-                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && alerts.Count == 0 && !done(); Thread.Sleep(50)) { }
-            }
-            finally { StandIn.Log.Printed -= record; }
-            return alerts;
-        }
+        static List<string> Alerts(Action act, Func<bool> done) => Phone.Alerts(act, a => a.Count > 0 || done());
 
         [Fact]
         public void ATypedSerialGetsItsWarranty()
@@ -68,7 +56,7 @@ namespace PritaRo.Tests
         public void AnEmptyOrUnknownSerialGetsTheAppsMessage(string serial, string message)
         {
             var page = OpenRow<WarrantyCheckPage>("Warranty Check");
-            var alerts = Alerts(() => { Phone.OnMain(() => page.FindByName<Entry>("SerialNumberEntry").Text = serial); Phone.Tap(page, "Check Warranty"); }, () => false);
+            var alerts = Phone.Alerts(() => { Phone.OnMain(() => page.FindByName<Entry>("SerialNumberEntry").Text = serial); Phone.Tap(page, "Check Warranty"); });
             Assert.StartsWith(message, Assert.Single(alerts));
             Assert.False(Phone.OnMain(() => page.FindByName<Editor>("Description").IsVisible));
         }
@@ -144,7 +132,7 @@ namespace PritaRo.Tests
                 var steps = Phone.WaitFor<TroubleshootingStepsPage>();
                 Phone.Tap(steps, "Continue with RMA");
                 var form = Phone.WaitFor<RMAExpressDescriptionPage>();
-                Assert.Contains("Please type a valid Fault", Assert.Single(Alerts(() => Phone.Tap(form, "Next"), () => false)));
+                Assert.Contains("Please type a valid Fault", Assert.Single(Phone.Alerts(() => Phone.Tap(form, "Next"))));
                 Phone.OnMain(() =>
                 {
                     form.FindByName<Editor>("TroubleshootinDescriptionEditor").Text = "Reboots every hour";
@@ -156,15 +144,7 @@ namespace PritaRo.Tests
                 var city = Phone.OnMain(() => shipping.FindByName<Entry>("CityEntry"));
                 for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && string.IsNullOrEmpty(Phone.OnMain(() => city.Text)); Thread.Sleep(50)) { }
                 Phone.OnMain(() => city.Text = "Lyon");
-                var lines = new List<string>();
-                Action<string> record = line => { lock (lines) lines.Add(line); };
-                StandIn.Log.Printed += record;
-                try
-                {
-                    Phone.Tap(shipping, "Submit");
-                    Phone.WaitFor<MainHomePage>();
-                }
-                finally { StandIn.Log.Printed -= record; }
+                var lines = Phone.Printed(() => { Phone.Tap(shipping, "Submit"); Phone.WaitFor<MainHomePage>(); }, _ => true);
                 var number = lines.Single(l => l.StartsWith("alert: Success")).Split('#')[1].Split(' ')[1];
                 Assert.Contains("outbox clipboard: " + number, lines);
                 Assert.Contains(lines, l => l.StartsWith("alert: RMA Pending Completion"));
@@ -191,9 +171,6 @@ namespace PritaRo.Tests
             (nvr.SecureActive, nvr.SecureAdminPassword) = (true, "Str0ng-pass");
             // A new start is a new process: no password and no symptom from an earlier troubleshooting.
             Phone.OnMain(() => App.provisioningPass = WarrantyCheckPage.issueFromTroubleshooting = "");
-            var lines = new List<string>();
-            Action<string> record = line => { lock (lines) lines.Add(line); };
-            StandIn.Log.Printed += record;
             try
             {
                 var troubleshooting = OpenRow<MainBasePage>("Troubleshooting");
@@ -215,9 +192,7 @@ namespace PritaRo.Tests
                 var gathered = Phone.OnMain(() => page.FindByName<Label>("GatheredLogsFrom"));
                 for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && Phone.OnMain(() => gathered.Text) == "No logs gathered"; Thread.Sleep(50)) { }
                 Assert.Equal("Gathered logs from NVR: " + nvr.Serial, Phone.OnMain(() => gathered.Text));
-                Phone.Tap(page, "Submit");
-                Phone.WaitFor(p => p != page);
-                for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !lines.ToArray().Any(l => l.StartsWith("outbox intent")); Thread.Sleep(50)) { }
+                var lines = Phone.Printed(() => { Phone.Tap(page, "Submit"); Phone.WaitFor(p => p != page); }, l => l.Any(x => x.StartsWith("outbox intent")));
                 var number = lines.Single(l => l.StartsWith("alert: Success")).Split('#')[1].Split(' ')[1];
                 Assert.Contains("outbox clipboard: " + number, lines);
                 var mail = lines.Single(l => l.StartsWith("outbox intent"));
@@ -231,7 +206,6 @@ namespace PritaRo.Tests
             }
             finally
             {
-                StandIn.Log.Printed -= record;
                 (nvr.SecureActive, nvr.SecureAdminPassword) = (secure, securePassword);
                 Phone.OnMain(() => App.provisioningPass = "");
                 Phone.ForgetLogin();

@@ -242,6 +242,7 @@ namespace PritaRo.Tests
         [Fact]
         public void WithoutAPortalLoginTheListAsksForOneThenLoads()
         {
+            Phone.ForgetLogin();
             Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "Office");
             var alerts = Phone.Alerts(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), a => a.Count > 0 && Phone.OnMain(() => HeadlessPlatform.CurrentPage) is PartnersPortalLoginPage);
             Assert.StartsWith("alert: Missing Credentials | Please log into the Partner Portal to continue", Assert.Single(alerts));

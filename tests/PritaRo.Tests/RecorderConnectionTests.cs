@@ -10,6 +10,7 @@ namespace PritaRo.Tests
         {
             var nvr = Phone.Recorder;
             Phone.Home();
+            AuditReportJobTests.NewStart();
             using var ssh = SSHClientUtility.GetSSHClient(SecurityAuditUtilities.NVRMainAddress, 23, "admin", "Str0ng-pass");
             ssh.Connect();
             Assert.Equal(nvr.Version, SecurityAuditUtilities.GetVersionInfo(ssh, "Str0ng-pass", out string model));

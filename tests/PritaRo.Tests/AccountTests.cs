@@ -44,14 +44,7 @@ namespace PritaRo.Tests
         static List<string> LogIn(string user, string password)
         {
             Menu("Login");
-            var login = Phone.WaitFor<PartnersPortalLoginPage>();
-            Phone.OnMain(() =>
-            {
-                login.FindByName<Entry>("UserNameEntry").Text = user;
-                login.FindByName<Entry>("PasswordEntry").Text = password;
-                return 0;
-            });
-            return Phone.Alerts(() => Phone.Tap(login, "Login"));
+            return Phone.LogIn(Phone.WaitFor<PartnersPortalLoginPage>(), user, password);
         }
 
         [Fact]

@@ -246,14 +246,7 @@ namespace PritaRo.Tests
             Environment.SetEnvironmentVariable("PRITARO_WIFI_SSID", "Office");
             var alerts = Phone.Alerts(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), a => a.Count > 0 && Phone.OnMain(() => HeadlessPlatform.CurrentPage) is PartnersPortalLoginPage);
             Assert.StartsWith("alert: Missing Credentials | Please log into the Partner Portal to continue", Assert.Single(alerts));
-            var login = Phone.WaitFor<PartnersPortalLoginPage>();
-            Phone.OnMain(() =>
-            {
-                login.FindByName<Entry>("UserNameEntry").Text = "installer@example.com";
-                login.FindByName<Entry>("PasswordEntry").Text = "Guru-1234";
-                return 0;
-            });
-            Phone.Tap(login, "Login");
+            Phone.LogIn(Phone.WaitFor<PartnersPortalLoginPage>());
             Assert.Contains("8000 Series 5.7.12.0", Titles(List(Phone.WaitFor<FirmwareFilesListPage>())));
         }
     }

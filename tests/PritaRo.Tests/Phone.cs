@@ -173,6 +173,18 @@ namespace PritaRo.Tests
         /// <summary>The seeded partner-portal login, stored as after a login; ForgetLogin removes it.</summary>
         public static void StoreLogin() => OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.UpdateUserCredentials("installer@example.com", "Guru-1234", "installer@example.com"); JsonTokenHandler.ResetToken(); return 0; });
 
+        /// <summary>Types the portal login on the login page and taps Login, as a user would; returns the alerts of the tap.</summary>
+        public static List<string> LogIn(PartnersPortalLoginPage login, string user = "installer@example.com", string password = "Guru-1234")
+        {
+            OnMain(() =>
+            {
+                login.FindByName<Entry>("UserNameEntry").Text = user;
+                login.FindByName<Entry>("PasswordEntry").Text = password;
+                return 0;
+            });
+            return Alerts(() => Tap(login, "Login"));
+        }
+
         public static void ForgetLogin() => OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); JsonTokenHandler.ResetToken(); return 0; });
 
         /// <summary>Taps the button with this text on the page, as a user would.</summary>

@@ -11,14 +11,7 @@ namespace PritaRo.Tests
         {
             var home = Phone.Home();
             Phone.OnMain(() => { ((IMenuItemController)home.ToolbarItems.First(t => t.Text == "Login")).Activate(); return 0; });
-            var login = Phone.WaitFor<PartnersPortalLoginPage>();
-            Phone.OnMain(() =>
-            {
-                login.FindByName<Entry>("UserNameEntry").Text = user;
-                login.FindByName<Entry>("PasswordEntry").Text = password;
-                return 0;
-            });
-            return Phone.Alerts(() => Phone.Tap(login, "Login"));
+            return Phone.LogIn(Phone.WaitFor<PartnersPortalLoginPage>(), user, password);
         }
 
         [Fact]

@@ -101,13 +101,7 @@ namespace PritaRo.Tests
         {
             var login = Phone.WaitFor<PartnersPortalLoginPage>();
             var asking = Phone.OnMain(() => (T)login.Navigation.NavigationStack.Reverse().Skip(1).First());
-            Phone.OnMain(() =>
-            {
-                login.FindByName<Entry>("UserNameEntry").Text = "installer@example.com";
-                login.FindByName<Entry>("PasswordEntry").Text = "Guru-1234";
-                return 0;
-            });
-            Phone.Tap(login, "Login");
+            Phone.LogIn(login);
             Phone.WaitFor(p => p == asking);
             return asking;
         }

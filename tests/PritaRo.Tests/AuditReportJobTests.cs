@@ -30,7 +30,7 @@ namespace PritaRo.Tests
             }
             bool restores = !setsecure;
             Phone.StoreLogin();
-            NewStart();
+            Phone.ForgetRecorderSession();
             var page = (AuditPage)Phone.Open("Recorder;8000 Series;8516;;", "Audit and Asset", "Installation Audit");
             var serial = Phone.OnMain(() => page.FindByName<Label>("NVRSerialLabel"));
             for (var end = DateTime.Now.AddSeconds(20); Phone.OnMain(() => serial.Text) == null; Thread.Sleep(50))
@@ -57,13 +57,6 @@ namespace PritaRo.Tests
         {
             lock (Phone.Recorder.Log)
                 return Phone.Recorder.Log.Skip(skip).ToArray();
-        }
-
-        /// <summary>The app as started anew: no recorder session or password from an earlier run.</summary>
-        internal static void NewStart()
-        {
-            AuditUtilities.MainDeviceSession = "";
-            App.provisioningPass = "";
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace PritaRo.Tests
         [Fact]
         public void OffTheRecordersWifiProvisioningLeadsThroughTheWizardUntilVerifyFindsTheRecorder()
         {
-            Phone.Recorder.ToString();
+            _ = Phone.Recorder;
             Wifi(null);
             try
             {
@@ -88,7 +88,7 @@ namespace PritaRo.Tests
         [Fact]
         public void TheSeriesAndTheAndroidVersionChooseTheSteps()
         {
-            Phone.Recorder.ToString();
+            _ = Phone.Recorder;
             Wifi(null);
             try
             {

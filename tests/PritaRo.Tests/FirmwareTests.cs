@@ -89,7 +89,7 @@ namespace PritaRo.Tests
         [Fact]
         public void TheFamilysUpgradesAreListedAndOneIsDownloadedThenUpgraded()
         {
-            Phone.Recorder.ToString();
+            _ = Phone.Recorder;
             // Nothing downloaded yet.
             foreach (var file in Directory.GetFiles(Folder, "*.upg").Append(Path.Combine(Folder, "firmwares_list.txt")))
                 File.Delete(file);
@@ -206,7 +206,7 @@ namespace PritaRo.Tests
         [Fact]
         public void AWrongAdminPasswordIsAskedAgain()
         {
-            Phone.Recorder.ToString();
+            _ = Phone.Recorder;
             Download("8000 Series 5.7.12.0");
             var page = OpenUpgrade("8000 Series 5.7.12.0", "wrong");
             for (var end = DateTime.Now.AddSeconds(20); DateTime.Now < end && !Phone.OnMain(() => page.FindByName<Label>("PasswordLabel").Text).StartsWith("Credential Error"); Thread.Sleep(50)) { }
@@ -218,7 +218,7 @@ namespace PritaRo.Tests
         [Fact]
         public void AwayFromTheRecordersWifiTheUpgradeOffersTheConnectionWizard()
         {
-            Phone.Recorder.ToString();
+            _ = Phone.Recorder;
             Download("8000 Series 5.7.12.0");
             var downloaded = OpenDownloaded();
             Select(List(downloaded), "8000 Series 5.7.12.0");
@@ -232,7 +232,7 @@ namespace PritaRo.Tests
         [Fact]
         public void OnTheRecordersWifiTheListIsLeft()
         {
-            Phone.Recorder.ToString();
+            _ = Phone.Recorder;
             Phone.StoreLogin();
             var alerts = Phone.Alerts(() => Phone.Open(Product, "Install and Upgrade", "Firmware Upgrade"), a => a.Count > 0 && Phone.OnMain(() => HeadlessPlatform.CurrentPage) is MainBasePage);
             Assert.StartsWith("alert: Alert | Your Wi-Fi is still connected to the recorder", Assert.Single(alerts));

@@ -185,6 +185,9 @@ namespace PritaRo.Tests
             return Alerts(() => Tap(login, "Login"));
         }
 
+        /// <summary>No recorder session or admin password kept from an earlier test, as in an app started anew.</summary>
+        public static void ForgetRecorderSession() => OnMain(() => { PritaRo.SourceCode.AuditReport.AuditUtilities.MainDeviceSession = ""; App.provisioningPass = ""; return 0; });
+
         public static void ForgetLogin() => OnMain(() => { DatabaseHandler.PartnersPortalCredentialsHandler.DeleteUserCredentials(); JsonTokenHandler.ResetToken(); return 0; });
 
         /// <summary>Taps the button with this text on the page, as a user would.</summary>

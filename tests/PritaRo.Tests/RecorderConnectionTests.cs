@@ -10,7 +10,7 @@ namespace PritaRo.Tests
         {
             var nvr = Phone.Recorder;
             Phone.Home();
-            AuditReportJobTests.NewStart();
+            Phone.ForgetRecorderSession();
             using var ssh = SSHClientUtility.GetSSHClient(SecurityAuditUtilities.NVRMainAddress, 23, "admin", "Str0ng-pass");
             ssh.Connect();
             Assert.Equal(nvr.Version, SecurityAuditUtilities.GetVersionInfo(ssh, "Str0ng-pass", out string model));
@@ -32,7 +32,7 @@ namespace PritaRo.Tests
         [Fact]
         public void AWrongAdminPasswordIsRefused()
         {
-            Phone.Recorder.ToString();
+            _ = Phone.Recorder;
             using var ssh = SSHClientUtility.GetSSHClient(SecurityAuditUtilities.NVRMainAddress, 23, "admin", "wrong");
             Assert.ThrowsAny<Renci.SshNet.Common.SshAuthenticationException>(() => ssh.Connect());
         }

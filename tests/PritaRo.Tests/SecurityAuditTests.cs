@@ -23,7 +23,7 @@ namespace PritaRo.Tests
             try
             {
                 Phone.StoreLogin();
-                AuditReportJobTests.NewStart();
+                Phone.ForgetRecorderSession();
                 var page = (SecurityAuditMainPage)Phone.Open(product, "Audit and Asset", "Security Audit");
                 bool typed = false;
                 for (var end = DateTime.Now.AddSeconds(40); Phone.OnMain(() => page.ToolbarItems.Count) == 0; Thread.Sleep(50))

@@ -61,10 +61,12 @@ namespace StandIn
         {
             var n = Interlocked.Increment(ref counter);
             var stem = Path.Combine(DeviceSettings.OutboxDir, $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{n:D3}-{kind}");
-            File.WriteAllText(stem + ".txt", text ?? "");
             foreach (var attachment in attachments ?? Array.Empty<string>())
                 if (attachment != null && File.Exists(attachment))
                     File.Copy(attachment, stem + "-" + Path.GetFileName(attachment), true);
+            // The text file comes last, moved in whole, so a reader that finds it finds the item whole.
+            File.WriteAllText(stem + ".part", text ?? "");
+            File.Move(stem + ".part", stem + ".txt");
             Log.Print($"outbox {kind}: {(text ?? "").Replace('\n', ' ')}" + (attachments?.Length > 0 ? " [" + string.Join(", ", attachments) + "]" : ""));
             return stem + ".txt";
         }

@@ -883,10 +883,10 @@ namespace PritaRo
 			if (error == AlertsErrorType.none)
 			{
                 DescriptionListView.ItemsSource = alertArray;
-                DescriptionListView.VerticalIndicator = 1; //adding scroll control
+                DescriptionListView.VerticalIndicator = ScrollBarVisibility.Always; //adding scroll control
                 
                 FaultsListView.ItemsSource = groupsFiltered;
-                FaultsListView.VerticalIndicator = 1;
+                FaultsListView.VerticalIndicator = ScrollBarVisibility.Always;
             }
 
             activityIndicator.Hide();

@@ -48,7 +48,11 @@ namespace PritaRo
             CurrentPageChanged += async (sender, e) =>
             {
                 var step = (CustomWizardPage)CurrentPage;
-                ((IWizardPage)step).BeforeAppearing();
+                // On Android the step's OnAppearing does this setup, with its Android texts, before the serial check.
+                if (DeviceUtility.DeviceFamily == DeviceFamily.Android)
+                    step.SendAppearing();
+                else
+                    ((IWizardPage)step).BeforeAppearing();
                 step.ShowClickHere();
                 await step.CheckSerial();
             };

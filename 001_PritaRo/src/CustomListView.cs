@@ -20,11 +20,10 @@ namespace PritaRo
             set => SetValue(SeparatorHeightProperty, value);
         }
 
-        // A ScrollBarVisibility as a number: 0 Default, 1 Always, 2 Never.
-        public int VerticalIndicator
+        public ScrollBarVisibility VerticalIndicator
         {
-            get => (int)VerticalScrollBarVisibility;
-            set => VerticalScrollBarVisibility = (ScrollBarVisibility)value;
+            get => VerticalScrollBarVisibility;
+            set => VerticalScrollBarVisibility = value;
         }
     }
 }

@@ -4,11 +4,10 @@ namespace PritaRo
 {
     public class CustomPageScrollView : ScrollView
     {
-        // A ScrollBarVisibility as a number: 0 Default, 1 Always, 2 Never.
-        public int VerticalIndicator
+        public ScrollBarVisibility VerticalIndicator
         {
-            get => (int)VerticalScrollBarVisibility;
-            set => VerticalScrollBarVisibility = (ScrollBarVisibility)value;
+            get => VerticalScrollBarVisibility;
+            set => VerticalScrollBarVisibility = value;
         }
     }
 }

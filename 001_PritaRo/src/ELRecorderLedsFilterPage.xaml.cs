@@ -737,7 +737,7 @@ namespace PritaRo
         public void SetFaultList(MainXMLHandler.Group[] groups)
         {
             LedsELRecorderTypeListView.ItemsSource = groups;
-            LedsELRecorderTypeListView.VerticalIndicator = 1;
+            LedsELRecorderTypeListView.VerticalIndicator = ScrollBarVisibility.Always;
         }
 
         /// <summary>
@@ -826,8 +826,8 @@ namespace PritaRo
             FourLedsFilterPage.continueAnimations = true;
             MainTroubleshootingPage.currentPage = this;
             backgroundEnabled = true;
-            DescriptionListView.VerticalIndicator = 1;
-            LedsELRecorderTypeListView.VerticalIndicator = 1;
+            DescriptionListView.VerticalIndicator = ScrollBarVisibility.Always;
+            LedsELRecorderTypeListView.VerticalIndicator = ScrollBarVisibility.Always;
 
             // All LED sizes come from the measured height of each layout. For example, a
             // PowerLayout height of 40 gives 40x40 front-panel LEDs, 60x60 popup LEDs (popupSize),
@@ -1192,7 +1192,7 @@ namespace PritaRo
             DescriptionListView.ItemsSource = Filters;
 
 
-            DescriptionListView.VerticalIndicator = 1;
+            DescriptionListView.VerticalIndicator = ScrollBarVisibility.Always;
 
 
         }

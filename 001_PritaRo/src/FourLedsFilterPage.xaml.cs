@@ -654,7 +654,7 @@ namespace PritaRo
         public void SetFaultList(MainXMLHandler.Group[] groups)
         {
             Leds8000TypeListView.ItemsSource = groups;
-            Leds8000TypeListView.VerticalIndicator = 1;
+            Leds8000TypeListView.VerticalIndicator = ScrollBarVisibility.Always;
         }
 
         public void ClosePopup(bool updateLists = true)
@@ -711,8 +711,8 @@ namespace PritaRo
             continueAnimations = true;
             MainTroubleshootingPage.currentPage = this;
             backgroundEnabled = true;
-            DescriptionListView.VerticalIndicator = 1;
-            Leds8000TypeListView.VerticalIndicator = 1;
+            DescriptionListView.VerticalIndicator = ScrollBarVisibility.Always;
+            Leds8000TypeListView.VerticalIndicator = ScrollBarVisibility.Always;
             // All sizes are taken from UnitLayout.Height as measured when the page appears. They
             // are set only once, so the LEDs keep their first size.
             if (firstTimeAppearing) //avoid repeat this code more than one time
@@ -1219,7 +1219,7 @@ namespace PritaRo
                 descriptionList.Last().notLast = 0;
             }
             DescriptionListView.ItemsSource = descriptionList;
-            DescriptionListView.VerticalIndicator = 1;
+            DescriptionListView.VerticalIndicator = ScrollBarVisibility.Always;
         }
     }
 }

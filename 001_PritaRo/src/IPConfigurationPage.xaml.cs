@@ -820,7 +820,7 @@ namespace PritaRo
             }
             // The flag is cleared even when the page is being closed, so it is never loaded twice.
             firstTimeAppearing = false;
-            MainScrollView.VerticalIndicator = 1;
+            MainScrollView.VerticalIndicator = ScrollBarVisibility.Always;
         }
         protected override void OnDisappearing()
         {

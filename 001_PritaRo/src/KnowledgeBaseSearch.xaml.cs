@@ -79,7 +79,7 @@ namespace PritaRo
 			UserNameLabel.Text = "User: " + user;
 
 
-			KBListView.VerticalIndicator = 0;
+			KBListView.VerticalIndicator = ScrollBarVisibility.Default;
 
 
 			// Loading runs only on the first appearance that has credentials. Coming back from the

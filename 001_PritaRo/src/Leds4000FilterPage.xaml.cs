@@ -207,7 +207,7 @@ namespace PritaRo
         public void SetListViewSource(MainXMLHandler.Group[] source)
         {
             Leds4000ListView.ItemsSource = source;
-            Leds4000ListView.VerticalIndicator = 2;
+            Leds4000ListView.VerticalIndicator = ScrollBarVisibility.Never;
         }
         public class LedDescriptionClass
         {
@@ -302,7 +302,7 @@ namespace PritaRo
                 descriptions.Last().notLast = 0;
             }
             DescriptionListView.ItemsSource = descriptions;
-            DescriptionListView.VerticalIndicator = 2;
+            DescriptionListView.VerticalIndicator = ScrollBarVisibility.Never;
         }
         /// <summary>
         /// async void because it is an event handler; exceptions from the push are not seen by the
@@ -640,8 +640,8 @@ namespace PritaRo
             MainTroubleshootingPage.currentPage = this;
             // Reopens issue taps after returning from the steps page.
             backgroundEnabled = true;
-            DescriptionListView.VerticalIndicator = 2;
-            Leds4000ListView.VerticalIndicator = 2;
+            DescriptionListView.VerticalIndicator = ScrollBarVisibility.Never;
+            Leds4000ListView.VerticalIndicator = ScrollBarVisibility.Never;
 
             // Sizes are set on the first appearing because layout Width and Height are not yet
             // known in the constructor; each light gets two thirds of the smaller side of the Unit

@@ -622,7 +622,7 @@ namespace PritaRo
 
             // Reset on every return to this page so list taps work again after navigating back.
             listItemTapped = false;
-            ListViewMenu.VerticalIndicator = 1;
+            ListViewMenu.VerticalIndicator = ScrollBarVisibility.Always;
 
             // A pending action exists only when the user chose to log in from here. Coming back
             // from the login page resumes it if credentials are now stored. Otherwise this page is

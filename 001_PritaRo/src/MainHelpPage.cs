@@ -156,7 +156,7 @@ namespace PritaRo
             listItemTapped = false;
             // Runs on every return to this page so the tap guard set in ItemSelectedEvent is
             // released.
-            ListViewMenu.VerticalIndicator = 1;
+            ListViewMenu.VerticalIndicator = ScrollBarVisibility.Always;
         }
 
         protected override void OnDisappearing()

@@ -335,7 +335,7 @@ namespace PritaRo
                         if (item == listView[oldPage])
                         {
                             item.IsVisible = true;
-                            item.VerticalIndicator = 1;
+                            item.VerticalIndicator = ScrollBarVisibility.Always;
                         }
                         else
                         {
@@ -467,7 +467,7 @@ namespace PritaRo
                 }
 
                 firstTime = false;
-                listView[0].VerticalIndicator = 1;
+                listView[0].VerticalIndicator = ScrollBarVisibility.Always;
             }
         }
 
@@ -577,7 +577,7 @@ namespace PritaRo
                     }
 
                     listView[oldPage].IsVisible = true;
-                    listView[oldPage].VerticalIndicator = 1;
+                    listView[oldPage].VerticalIndicator = ScrollBarVisibility.Always;
                     dots[oldPage].StatusOn = true;
                     for (int i = 0; i < lenghtList; i++)
                     {
@@ -636,7 +636,7 @@ namespace PritaRo
                     }
 
                     listView[oldPage].IsVisible = true;
-                    listView[oldPage].VerticalIndicator = 1;
+                    listView[oldPage].VerticalIndicator = ScrollBarVisibility.Always;
                     dots[oldPage].StatusOn = true;
                     for (int i = 0; i < lenghtList; i++)
                     {
@@ -780,7 +780,7 @@ namespace PritaRo
                 if (item == listView[oldPage])
                 {
                     item.IsVisible = true;
-                    item.VerticalIndicator = 1;
+                    item.VerticalIndicator = ScrollBarVisibility.Always;
                 }
                 else
                 {

@@ -136,7 +136,7 @@ namespace PritaRo
             base.OnAppearing();
             // Re-enables taps when the user comes back from a tool page.
             listItemTapped = false;
-            ListViewMenu.VerticalIndicator = 1;
+            ListViewMenu.VerticalIndicator = ScrollBarVisibility.Always;
         }
 
         protected override void OnDisappearing()

@@ -66,7 +66,7 @@ namespace PritaRo
 			}
 
 			// Set on every appearance, not just the first.
-			MainScrollView.VerticalIndicator = 1;
+			MainScrollView.VerticalIndicator = ScrollBarVisibility.Always;
 		}
 
 		public ManageAlertsPartnerPortalPage(ManagePartnerPortalAccountPage.json_alerts_array_class.json_alert_class[] json_alerts)

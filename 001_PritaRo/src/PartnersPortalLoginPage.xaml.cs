@@ -124,7 +124,7 @@ namespace PritaRo
         {
             base.OnAppearing();
 
-            MainScrollView.VerticalIndicator = 1;
+            MainScrollView.VerticalIndicator = ScrollBarVisibility.Always;
 
             if (firstTimeAppearing)
             {

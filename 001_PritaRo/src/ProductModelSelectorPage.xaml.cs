@@ -134,7 +134,7 @@ namespace PritaRo
             // The selection handler is attached only after ItemsSource is set, so filling the list
             // does not raise ItemSelected.
             ProductModelList.ItemsSource = productList;
-            ProductModelList.VerticalIndicator = 1;
+            ProductModelList.VerticalIndicator = ScrollBarVisibility.Always;
             ProductModelList.HasUnevenRows = false;
             ProductModelList.ItemSelected += ProductModelList_ItemSelected;
 

@@ -46,7 +46,7 @@ namespace PritaRo
             // recomputed on every appearance.
             TroubleshootinDescriptionEditor.HeightRequest = CustomerReferenceNumberEntry.Height * 4;
 
-            MainScrollView.VerticalIndicator = 1;
+            MainScrollView.VerticalIndicator = ScrollBarVisibility.Always;
 
             if (!is4000)
             {

@@ -361,7 +361,7 @@ namespace PritaRo
 			// Do the alignment
 			ShipToAddressEditor.HeightRequest = FistNameEntry.Height * 4.0;
 
-			MainScrollView.VerticalIndicator = 0;
+			MainScrollView.VerticalIndicator = ScrollBarVisibility.Default;
 			
 			_user = "";
 			_password = "";

@@ -588,7 +588,7 @@ namespace PritaRo
 		{
 			LedsELRecorderTypeListView.ItemsSource = groups;
 
-			LedsELRecorderTypeListView.VerticalIndicator = 1;
+			LedsELRecorderTypeListView.VerticalIndicator = ScrollBarVisibility.Always;
 		}
 
 		/// <summary>
@@ -658,8 +658,8 @@ namespace PritaRo
 			MainTroubleshootingPage.currentPage = this;
 
 			backgroundEnabled = true;
-			DescriptionListView.VerticalIndicator = 1;
-			LedsELRecorderTypeListView.VerticalIndicator = 1;
+			DescriptionListView.VerticalIndicator = ScrollBarVisibility.Always;
+			LedsELRecorderTypeListView.VerticalIndicator = ScrollBarVisibility.Always;
 
 			// LED sizes depend on the laid-out height of PowerLayout and the others, so sizing is
 			// done on the first appearance rather than in the constructor.
@@ -898,7 +898,7 @@ namespace PritaRo
 
             DescriptionListView.ItemsSource = listDescription;
 
-			DescriptionListView.VerticalIndicator = 1;
+			DescriptionListView.VerticalIndicator = ScrollBarVisibility.Always;
 		}
 	}
 }

@@ -1019,7 +1019,7 @@ namespace PritaRo
 		protected override async void OnAppearing()
 		{
 			base.OnAppearing();
-			MainList.VerticalIndicator = 1;
+			MainList.VerticalIndicator = ScrollBarVisibility.Always;
 
 			user = "";
 			string pass = "";

@@ -131,7 +131,7 @@ namespace PritaRo
         {
             base.OnAppearing();
 
-            MainScrollView.VerticalIndicator = 1;
+            MainScrollView.VerticalIndicator = ScrollBarVisibility.Always;
 
             if (firstTimeAppearing)
             {

@@ -1,6 +1,7 @@
 // Stand-in for the maker's asset server (DAM), https://damapi.example:1000: sign-in (OAuth password
 // grant), assets by tag, folder children, downloads (a quoted link, then the file), the contact's profile
-// and password, the forgotten-password mail and the lookups. Errors carry {"message"}, as the app reads.
+// and password, the forgotten-password mail and the lookups. Errors carry {"message"}, as the app reads, but the
+// forgotten-password mail's, which the app shows as the plain text it comes as.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -117,7 +118,7 @@ public partial class WebServer
     Response Forgot(string email)
     {
         if (!Accounts.TryGetValue(email, out var a))
-            return Message(404, "No account uses the e-mail address " + email + ".");
+            return Text(404, "No account uses the e-mail address " + email + ".");
         a.ResetCode = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
         Send(a.Email, "Partner Portal password reset", "Your password reset code is " + a.ResetCode + ".");
         return Text(200, "", "application/json");

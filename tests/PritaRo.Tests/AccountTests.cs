@@ -80,6 +80,8 @@ namespace PritaRo.Tests
             LogOut();
             Menu("Forgot Password");
             var forgot = Phone.WaitFor<ForgotPasswordRequestPage>();
+            Fill(forgot, ("ResetEmailAddress", "nobody@example.com"));
+            Assert.StartsWith("alert: Error | No account uses the e-mail address nobody@example.com. |", Assert.Single(Phone.Alerts(() => Phone.Tap(forgot, "Request Reset Code"))));
             Fill(forgot, ("ResetEmailAddress", "installer@example.com"));
             int mails = Phone.Web.Mail.Count;
             Assert.Contains("Success", Assert.Single(Phone.Alerts(() => Phone.Tap(forgot, "Request Reset Code"))));

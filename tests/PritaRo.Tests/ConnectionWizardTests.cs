@@ -97,9 +97,15 @@ namespace PritaRo.Tests
                 var power = (PowerOnWarning2Page)Phone.WaitFor(p => p is PowerOnWarning2Page);
                 var wizard = Phone.OnMain(() => (ConnectionWizardMainPage)power.Parent);
                 Assert.Equal("Enable the Wi-Fi by pushing the Wi-Fi button on the recorder's front panel.", Phone.OnMain(() => power.FindByName<Label>("Label2").Text));
-                var first = Phone.OnMain(() => (ConnectionWizardFirstPage)wizard.Children[1]);
+                // Android 10 and later (API 33 here) shows its own texts: the serial step's warning, the Settings step's steps.
+                Phone.Tap(Phone.Find<Image>(power, i => i.StyleId == "RightArrow"));
+                var first = (ConnectionWizardFirstPage)Phone.WaitFor(p => p is ConnectionWizardFirstPage);
+                Assert.True(Phone.OnMain(() => first.FindByName<View>("AndroidGridWarning").IsVisible && first.FindByName<View>("AndroidWarningStep").IsVisible));
                 Phone.OnMain(() => first.FindByName<Entry>("SerialEntry").Text = "MN1234A566");
                 Assert.Equal(new[] { "PowerOnWarning2Page", "ConnectionWizardFirstPage", "ConnectionWizardSecondPage", "ConnectionWizardLastPage" }, Steps(wizard));
+                Phone.Tap(Phone.Find<Image>(first, i => i.StyleId == "RightArrow"));
+                var settings = (ConnectionWizardSecondPage)Phone.WaitFor(p => p is ConnectionWizardSecondPage);
+                Assert.Equal("In Settings, under Connections/Wi-Fi, select the MN66 network.", Phone.OnMain(() => settings.FindByName<Label>("ConnectionLabel1").Text));
 
                 // Before Android 10 GURU joins the recorder's Wi-Fi itself: two steps, and Connect.
                 Environment.SetEnvironmentVariable("PRITARO_SDK_INT", "28");

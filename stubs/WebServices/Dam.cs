@@ -1,7 +1,7 @@
 // Stand-in for the maker's asset server (DAM), https://damapi.example:1000: sign-in (OAuth password
 // grant), assets by tag, folder children, downloads (a quoted link, then the file), the contact's profile
-// and password, the forgotten-password mail and the lookups. Errors carry {"message"}, as the app reads, but the
-// forgotten-password mail's, which the app shows as the plain text it comes as.
+// and password, the forgotten-password mail and the lookups. Errors carry {"message"}, as the app reads; the
+// forgotten-password request's error is plain text, which the app shows as it comes.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;

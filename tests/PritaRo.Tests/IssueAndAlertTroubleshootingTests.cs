@@ -123,31 +123,30 @@ namespace PritaRo.Tests
         }
 
         [Fact]
-        public void TheRecorderAlertsListTheFaultsTheyMatch()
+        public void TheRecorderAlertsListTheFaultsTheyMatch() => WithSetsecure(() =>
         {
-            var nvr = Phone.Recorder;
-            try
-            {
-                nvr.SecureActive = true;
-                nvr.SecureAdminPassword = nvr.Password;
-                App.provisioningPass = "";
-                var guide = Guide();
-                Phone.Tap(guide, "Symptom Filter");
-                var alerts = Phone.WaitFor<AgentAlertsFilterPage>();
-                Password(alerts, "Str0ng-pass");
-                Until(() => Phone.OnMain(() => alerts.FindByName<ListView>("DescriptionListView").ItemsSource) != null);
-                Assert.Equal(new[] { "Hard drive failure", "Camera offline", "Overheating" }, Items(alerts, "FaultsListView").Select(g => g.title));
-            }
-            finally
-            {
-                nvr.SecureActive = false;
-                nvr.SecureAdminPassword = "";
-                App.provisioningPass = "";
-            }
-        }
+            var guide = Guide();
+            Phone.Tap(guide, "Symptom Filter");
+            var alerts = Phone.WaitFor<AgentAlertsFilterPage>();
+            Password(alerts, "Str0ng-pass");
+            Until(() => Phone.OnMain(() => alerts.FindByName<ListView>("DescriptionListView").ItemsSource) != null);
+            Assert.Equal(new[] { "Hard drive failure", "Camera offline", "Overheating" }, Items(alerts, "FaultsListView").Select(g => g.title));
+        });
 
         [Fact]
-        public void AWrongPasswordAsksForItAgain()
+        public void AWrongPasswordAsksForItAgain() => WithSetsecure(() =>
+        {
+            Phone.Tap(Guide(), "Symptom Filter");
+            var alerts = Phone.WaitFor<AgentAlertsFilterPage>();
+            Password(alerts, "wrong");
+            Until(() => Phone.OnMain(() => alerts.FindByName<View>("PopupLayout").IsVisible && alerts.FindByName<Label>("PasswordLabel").Text == "Password incorrect. Please retry."));
+            Password(alerts, "Str0ng-pass");
+            Until(() => Phone.OnMain(() => alerts.FindByName<ListView>("DescriptionListView").ItemsSource) != null);
+            Assert.Contains("Hard drive failure", Items(alerts, "FaultsListView").Select(g => g.title));
+        });
+
+        /// <summary>Acts with Setsecure on (the agent takes admin with the recorder's password) and no password remembered, then turns it off.</summary>
+        static void WithSetsecure(Action act)
         {
             var nvr = Phone.Recorder;
             try
@@ -155,13 +154,7 @@ namespace PritaRo.Tests
                 nvr.SecureActive = true;
                 nvr.SecureAdminPassword = nvr.Password;
                 App.provisioningPass = "";
-                Phone.Tap(Guide(), "Symptom Filter");
-                var alerts = Phone.WaitFor<AgentAlertsFilterPage>();
-                Password(alerts, "wrong");
-                Until(() => Phone.OnMain(() => alerts.FindByName<View>("PopupLayout").IsVisible && alerts.FindByName<Label>("PasswordLabel").Text == "Password incorrect. Please retry."));
-                Password(alerts, "Str0ng-pass");
-                Until(() => Phone.OnMain(() => alerts.FindByName<ListView>("DescriptionListView").ItemsSource) != null);
-                Assert.Contains("Hard drive failure", Items(alerts, "FaultsListView").Select(g => g.title));
+                act();
             }
             finally
             {

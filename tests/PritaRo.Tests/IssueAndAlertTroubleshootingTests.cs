@@ -59,6 +59,8 @@ namespace PritaRo.Tests
             var steps = Phone.WaitFor<TroubleshootingStepsPage>();
             Phone.OnMain(() => { steps.FindByName<ListView>("TSStepsListView").NotifyRowTapped(1, null); return 0; });
             var picture = Phone.WaitFor<GenericWebPage>();
+            // The page sets the picture once its Internet check has answered.
+            Until(() => Phone.OnMain(() => picture.FindByName<WebView>("WebBrowser").Source is HtmlWebViewSource));
             var html = Phone.OnMain(() => ((HtmlWebViewSource)picture.FindByName<WebView>("WebBrowser").Source).Html);
             var src = System.Text.RegularExpressions.Regex.Match(html, "src=\"file:///android_asset/([^\"]+)\"").Groups[1].Value;
             Assert.Equal("troubleshooting/camerastream.jpg", src);

@@ -240,6 +240,8 @@ async (sender, e) =>
                             // Setsecure only counts as enabled once IsSetSecureEnabled reports it
                             // and CheckAgentConnection also succeeds on the local HTTP port;
                             // otherwise the check is repeated after another delay.
+                            try
+                            {
                             await Task.Run(() => AuditUtilities.SetSecureFunction(true, mainUrl2, mainPort2, "admin", App.provisioningPass));
 
                             enabled = false;
@@ -255,6 +257,11 @@ async (sender, e) =>
                                     }
                                     else enabled = false;
                                 }
+                            }
+                            }
+                            catch (Exception)
+                            {
+                                enabled = false;
                             }
                         });
                         // The outer loop ends on success without hiding the indicator, because the

@@ -282,12 +282,12 @@ namespace PritaRo
 
         /// <summary>
         /// Builds a static map request centred on lat,lon with one marker at the same point.
-        /// lat.ToString() uses the current culture, so in a locale with a decimal comma the
-        /// coordinate pair holds extra commas.
+        /// The coordinates are written with the invariant culture, so the decimal separator is
+        /// always a point.
         /// </summary>
         public string getMapUrl(double lat, double lon, int width, int height)
         {
-            var coords = lat.ToString() + "," + lon.ToString();
+            var coords = lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + lon.ToString(System.Globalization.CultureInfo.InvariantCulture);
             string uri = "http://maps.googleapis.com/maps/api/staticmap?" +
             "&zoom=16" +
             "&size=" + width.ToString() + "x" + height.ToString() +
@@ -692,8 +692,8 @@ namespace PritaRo
 
                                     // Two or more newlines are read as "street\ncity, state
                                     // zip\ncountry" on Apple, or "street\ncity state zip\ncountry"
-                                    // elsewhere. A city name with a space shifts the later fields
-                                    // on non-Apple devices.
+                                    // elsewhere. On non-Apple devices the last two words of the
+                                    // second line are state and zip, and the rest is the city.
                                     if (IndexOfAll(address, "\n").ToArray().Length >= 2) //google maps style
                                     {
                                         if (DeviceUtility.DeviceFamily == DeviceFamily.Apple)
@@ -708,9 +708,10 @@ namespace PritaRo
                                         else
                                         {
                                             AddressEntry.Text = text.Split('\n')[0];
-                                            CityEntry.Text = text.Split('\n')[1].Split(' ')[0];
-                                            StateEntry.Text = text.Split('\n')[1].Split(' ')[1].Trim();
-                                            ZipEntry.Text = text.Split('\n')[1].Split(' ')[2].Trim();
+                                            var cityParts = text.Split('\n')[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                                            CityEntry.Text = string.Join(" ", cityParts.Take(cityParts.Length - 2)).TrimEnd(',');
+                                            StateEntry.Text = cityParts[cityParts.Length - 2].Trim();
+                                            ZipEntry.Text = cityParts[cityParts.Length - 1].Trim();
                                             CountryEntry.Text = text.Split('\n')[2];
                                         }
 

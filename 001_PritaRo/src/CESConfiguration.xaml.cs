@@ -839,6 +839,11 @@ namespace PritaRo
             }
             else
             {
+                if (errorMsg == "")
+                {
+                    errorTitle = sshTitleError;
+                    errorMsg = sshError;
+                }
                 await DisplayAlert(errorTitle, errorMsg, "OK");
                 if (CheckIfAlreadyTapped())
                 {

@@ -286,10 +286,13 @@ namespace PritaRo
                     else
                     {
                         TokenClass tc = JsonConvert.DeserializeObject<TokenClass>((string)result);
-                        // A success response without access_token leaves savedToken null while the
-                        // method still returns true; RequestToDamSafe checks for both null and
-                        // empty.
+                        // A success response without access_token counts as a failed download;
+                        // RequestToDamSafe checks for both null and empty.
                         savedToken = tc.access_token;
+                        if (string.IsNullOrEmpty(savedToken))
+                        {
+                            toReturn = false;
+                        }
                     }
                 }
 

@@ -27,9 +27,8 @@ namespace PritaRo
         public MainPageListView()
         {
             DataTemplate listViewTemplate = new DataTemplate(typeof(MainPageImageCell));
-            // SetValue stores the literal text "ActionToPerform" rather than binding to the item's
-            // property.
-            listViewTemplate.SetValue(MainPageImageCell.ActionToPerformProperty, "ActionToPerform");
+            // Binds ActionID to the item's "ActionToPerform" property.
+            listViewTemplate.SetBinding(MainPageImageCell.ActionToPerformProperty, "ActionToPerform");
             listViewTemplate.SetBinding(TextCell.TextProperty, "Name");
             listViewTemplate.SetValue(TextCell.TextColorProperty, Color.White);
             listViewTemplate.SetBinding(TextCell.DetailProperty, "Details");

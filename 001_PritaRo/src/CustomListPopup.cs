@@ -77,20 +77,20 @@ namespace PritaRo
                 VerticalOptions = LayoutOptions.FillAndExpand,
             };
 
-            // Three rows of 20, 60 and 20 units, and columns of 10, 80 and 10, frame the content
+            // Three rows of 20, 60 and 20 star shares, and columns of 10, 80 and 10, frame the content
             // cell at row 1, column 1.
             gridPopup.RowDefinitions = new RowDefinitionCollection
             {
-                new RowDefinition { Height = new GridLength(20, GridUnitType.Absolute) },
-                new RowDefinition { Height = new GridLength(60, GridUnitType.Absolute) },
-                new RowDefinition { Height = new GridLength(20, GridUnitType.Absolute) },
+                new RowDefinition { Height = new GridLength(20, GridUnitType.Star) },
+                new RowDefinition { Height = new GridLength(60, GridUnitType.Star) },
+                new RowDefinition { Height = new GridLength(20, GridUnitType.Star) },
             };
 
             gridPopup.ColumnDefinitions = new ColumnDefinitionCollection
             {
-                new ColumnDefinition {Width=new GridLength(10, GridUnitType.Absolute)},
-                new ColumnDefinition {Width=new GridLength(80, GridUnitType.Absolute)},
-                new ColumnDefinition {Width=new GridLength(10, GridUnitType.Absolute)}
+                new ColumnDefinition {Width=new GridLength(10, GridUnitType.Star)},
+                new ColumnDefinition {Width=new GridLength(80, GridUnitType.Star)},
+                new ColumnDefinition {Width=new GridLength(10, GridUnitType.Star)}
             };
 
 

@@ -8,7 +8,7 @@ namespace PritaRo
         /// OneWayToSource: the switch pushes its inverse to the bound source, and values set from
         /// the source are not taken back.
         /// </summary>
-        public static readonly BindableProperty IsNotToggledProperty = BindableProperty.Create(nameof(CustomSwitch.IsNotToggled), typeof(bool), typeof(CustomSwitch), false, BindingMode.OneWayToSource, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+        public static readonly BindableProperty IsNotToggledProperty = BindableProperty.Create(nameof(CustomSwitch.IsNotToggled), typeof(bool), typeof(CustomSwitch), true, BindingMode.OneWayToSource, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
 
         public bool IsNotToggled
         {
@@ -28,7 +28,7 @@ namespace PritaRo
             base.OnPropertyChanged(propertyName);
 
             // Mirrors each IsToggled change; before the first toggle change it keeps its default
-            // of false.
+            // of true, the inverse of the switch's initial off state.
             if (propertyName == Switch.IsToggledProperty.PropertyName)
             {
                 this.IsNotToggled = !this.IsToggled;

@@ -136,6 +136,7 @@ namespace PritaRo {
                             noDocFound = true;
                             // noDocFound starts true and is cleared only when at least one asset
                             // comes back, so an empty result shows the warning and pops the page.
+                            try {
                             await Task.Run(async () => {
                                 string res = await GetListOfTagFileJSON(tagIdList, 0);
                                 Debug.WriteLine("tag file json: " + res);
@@ -143,8 +144,8 @@ namespace PritaRo {
                                 asset_list asset_list = JsonConvert.DeserializeObject<asset_list>(res);
 
                                 // Deserializing assumes the response is JSON with an items array;
-                                // a null or malformed reply throws inside Task.Run before
-                                // noDocFound can change.
+                                // a null or malformed reply throws inside Task.Run, and the catch below
+                                // counts it as no documents found.
                                 if (asset_list.items.Length > 0) {
                                     noDocFound = false;
                                     foreach (asset_item item in asset_list.items) {
@@ -159,6 +160,11 @@ namespace PritaRo {
                                }
 
                             });
+                            }
+                            catch (Exception ex) {
+                                Debug.WriteLine("tag file json error: " + ex.Message);
+                                noDocFound = true;
+                            }
 
                             // Hides again after the task because the hide inside the lambda runs
                             // only when items were found.

@@ -644,6 +644,10 @@ namespace PritaRo
                     {
                         correctColor = true;
                     }
+                    else if (pos.Contains("Yellow") && leds[ledPos].Color == RoundedFlashingBoxView.YellowBox)
+                    {
+                        correctColor = true;
+                    }
                     // A colour match with neither "Flashing" nor "Solid" in the text leaves result
                     // unchanged, so that entry never matches.
                     if (correctColor)

@@ -302,8 +302,11 @@ namespace PritaRo
                 }
                 catch (Exception e)
                 {
-                    sshTitleError = "Connection Error!";
-                    sshError = "Problems while connecting to the NVR, please verify the connection status";
+                    if (sshError == "")
+                    {
+                        sshTitleError = "Connection Error!";
+                        sshError = "Problems while connecting to the NVR, please verify the connection status";
+                    }
                 }
             });
 

@@ -47,7 +47,11 @@ namespace PritaRo
 
             request.BeginGetRequestStream(ar =>
             {
-                requestStream = request.EndGetRequestStream(ar);
+                try {
+                    requestStream = request.EndGetRequestStream(ar);
+                }catch(Exception) {
+                    requestStream = null;
+                }
                 evt.Set();
 
             }, null);

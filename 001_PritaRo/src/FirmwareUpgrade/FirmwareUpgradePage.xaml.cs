@@ -331,9 +331,15 @@ namespace PritaRo.FirmwareUpgrade
                 }
             }
 
-            // responseString is non-empty here, because a session with no info page response would
-            // still reach this line only if /info returned text; an empty one makes
-            // ExtractFromInfoPage throw.
+            // responseString must be non-empty for ExtractFromInfoPage, so an empty info page
+            // response stops here.
+            if (string.IsNullOrEmpty(responseString))
+            {
+                await DisplayAlert("Recorder info unavailable", "The recorder info could not be retrieved", "OK");
+
+                await Navigation.PopAsync();
+                return;
+            }
             CurrentFirmwareVersion.Text = "Current software version: " + ExtractFromInfoPage("system.details.version: ", responseString);
 
             Version.TryParse(ExtractFromInfoPage("system.details.version: ", responseString), out Version currentVersion);
@@ -435,6 +441,7 @@ namespace PritaRo.FirmwareUpgrade
             }
         }
         string dvrModel;
+        bool passwordHandlersAdded;
         protected override async void OnAppearing()
         {
             base.OnAppearing();
@@ -491,8 +498,11 @@ namespace PritaRo.FirmwareUpgrade
                 PasswordButtonsLayout.HeightRequest = PasswordOKButton.FontSize * 3;
             }
 
-            // These handlers are added on every OnAppearing without being removed, so returning to
-            // the page stacks them.
+            // These handlers are added only on the first OnAppearing that gets here, so returning to
+            // the page does not stack them.
+            if (!passwordHandlersAdded)
+            {
+            passwordHandlersAdded = true;
             PasswordCancelButton.Clicked += (object sender, EventArgs e) =>
             {
                 PopupLayout.Opacity = 1;
@@ -530,6 +540,7 @@ namespace PritaRo.FirmwareUpgrade
                     await InitHttpClient();
                 });
             };
+            }
 
             fwUpgradeUtility = new FirmwareUpgradeUtility(new PritaRo.SourceCode.DependencyService.DependencyServiceWrapper(),
                 new TestableJsonTokenHandler(), new PritaRo.SourceCode.Utilities.HttpClientUtility.HttpClientUtility(),

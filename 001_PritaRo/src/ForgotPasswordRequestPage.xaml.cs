@@ -29,9 +29,9 @@ namespace PritaRo
 					return ;
 				}
 				var activityIndicator = UserDialogs.Instance.Loading("Please wait...",null,null,true,null);
-				// The address is appended to the query string without escaping, so characters such
+				// The address is escaped before it is appended to the query string, so characters such
 				// as '+' or '&' reach the server as typed.
-				var resultForgot = await JsonTokenHandler.RequestToDamNoAuthSafe("/api/v1/contacts/forgot?email="+email, "0");
+				var resultForgot = await JsonTokenHandler.RequestToDamNoAuthSafe("/api/v1/contacts/forgot?email="+Uri.EscapeDataString(email), "0");
 				activityIndicator.Hide();
 				// An empty result means the request succeeded; any other string is an error
 				// message shown to the user.

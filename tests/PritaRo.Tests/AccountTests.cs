@@ -86,6 +86,17 @@ namespace PritaRo.Tests
             int mails = Phone.Web.Mail.Count;
             Assert.Contains("Success", Assert.Single(Phone.Alerts(() => Phone.Tap(forgot, "Request Reset Code"))));
             Assert.Contains(Phone.Web.Accounts["installer@example.com"].ResetCode, Phone.Web.Mail.Skip(mails).Single());
+
+            // An address holding a '+' reaches the server as typed.
+            Phone.Web.Accounts["installer+nvr@example.com"] = Phone.Web.Accounts["installer@example.com"];
+            try
+            {
+                Menu("Forgot Password");
+                var again = (ForgotPasswordRequestPage)Phone.WaitFor(p => p is ForgotPasswordRequestPage && p != forgot);
+                Fill(again, ("ResetEmailAddress", "installer+nvr@example.com"));
+                Assert.Contains("Success", Assert.Single(Phone.Alerts(() => Phone.Tap(again, "Request Reset Code"))));
+            }
+            finally { Phone.Web.Accounts.Remove("installer+nvr@example.com"); }
         }
 
         [Fact]

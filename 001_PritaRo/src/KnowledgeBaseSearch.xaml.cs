@@ -509,11 +509,11 @@ namespace PritaRo
 							// product.
 							productToSend = productsList.Where(product => product.productName == ProductSelector.Text).Select(product => product.productId).FirstOrDefault().ToString();
 						}catch(Exception){
-							productToSend = "";
+							productToSend = ProductSelector.Text;
 						}
 
 						// These family labels match no productName in productsList, so the id
-						// lookup above gives "0" or an empty string. Here the label itself is sent
+						// lookup above may give "0". Here the label itself is sent
 						// as the product instead. "All X-Series" is not in this list.
 						if (ProductSelector.Text == "All 8000 Series" || ProductSelector.Text == "All 4000 Series" || ProductSelector.Text == "All Cameras") {
 							productToSend = ProductSelector.Text;

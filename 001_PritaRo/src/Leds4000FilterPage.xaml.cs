@@ -373,7 +373,7 @@ namespace PritaRo
 
                 new BoxInfo(Color.Black,"none",null, true, true),
 
-                new BoxInfo(FlashingBoxView.greenColor,"Network",NetworkGreenLayout, true, false),
+                new BoxInfo(FlashingBoxView.greenColor,"Network",NetworkGreenLayout, true, true),
                 new BoxInfo(FlashingBoxView.amberColor,"Network",NetworkAmberLayout, false, true),
 
                 new BoxInfo(Color.Black,"none",null, true, true)};

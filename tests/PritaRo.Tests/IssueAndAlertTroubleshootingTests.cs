@@ -92,6 +92,13 @@ namespace PritaRo.Tests
             Phone.Tap(Phone.OnMain(() => leds.FindByName<View>("DisableBackgroundLayout")));
             // The Network LED, left off, still matches "No network".
             Assert.Equal(new[] { "Hard drive failure", "No network" }, Items(leds, "Leds4000ListView").Select(g => g.title));
+            // The Network green LED taps to solid first, which tells of an established link.
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<View>("NetworkTapLayout")));
+            zoom = Phone.OnMain(() => leds.FindByName<AbsoluteLayout>("MainLayout").Children.OfType<ZoomedBoxLayout>().Last());
+            Phone.Tap(Phone.OnMain(() => zoom.zoomedBoxGrid.zoomedLedBoxLayout.ledBoxes.First(b => b != null).BoxFlashing));
+            Phone.Tap(Phone.OnMain(() => leds.FindByName<View>("DisableBackgroundLayout")));
+            Assert.Contains("Network - Green LED - On", Phone.OnMain(() =>
+                leds.FindByName<ListView>("DescriptionListView").ItemsSource.Cast<Leds4000FilterPage.LedDescriptionClass>().Select(d => d.title).ToList()));
             Phone.OnMain(() => leds.Navigation.PopAsync());
             Phone.WaitFor<MainTroubleshootingPage>();
         }

@@ -217,8 +217,8 @@ namespace PritaRo
             scrollFrameArray = new MainPageScrollFrame[listMainProductPageIndex.Length];
 
             // Only the current category and its two wrapped neighbours go into the three carousel
-            // slots: previous in slot 0, current in slot 1, next in slot 2. With a single category
-            // all three indices point to the same frame.
+            // slots: previous in slot 0, current in slot 1, next in slot 2. With fewer than three
+            // categories, a slot whose category already fills another slot gets a frame of its own.
             int curPage = initialPosProduct;
             int prevPage = curPage >= 1 ? curPage - 1 : listMainProductPageIndex.Length - 1;
             int newPage = curPage <= (listMainProductPageIndex.Length - 2) ? curPage + 1 : 0;
@@ -256,6 +256,18 @@ namespace PritaRo
                     // place.
                     frameImages[arrayIndex] = scrollFrameArray[j].GetImage();
                     frameLabels[arrayIndex] = scrollFrameArray[j].GetLabel();
+                }
+            }
+
+            int[] slotPages = { prevPage, curPage, newPage };
+            for (int s = 0; s < 3; s++)
+            {
+                if (arrayHelperFrame[s] == null)
+                {
+                    arrayHelperFrame[s] = new MainPageScrollFrame(ImagesUtility.GetImageFullPath(listMainProductPageIndex[slotPages[s]][0]), recog1, listMainProductPageIndex[slotPages[s]][1], true);
+                    arrayHelperFrame[s].WidthRequest = screenSize;
+                    frameImages[s] = arrayHelperFrame[s].GetImage();
+                    frameLabels[s] = arrayHelperFrame[s].GetLabel();
                 }
             }
 

@@ -502,7 +502,10 @@ namespace PritaRo
             {
                 goToSignUp = false;
 
-                await Navigation.PushAsync(new GenericWebPage("Email List Signup", "https://go.pardot.com/l/000000/email-list-signup"));
+                if (loggedIn)
+                {
+                    await Navigation.PushAsync(new GenericWebPage("Email List Signup", "https://go.pardot.com/l/000000/email-list-signup"));
+                }
             }
 
             // The extra bottom padding is added only once, on the first appearance, so it does not

@@ -89,6 +89,7 @@ namespace PritaRo {
                     // path and MIME type on App; other platforms show the link in a web page.
                     if (DeviceUtility.DeviceFamily == DeviceFamily.Android) {
                         try {
+                            activityIndicator.Hide();
                             activityIndicator = UserDialogs.Instance.Loading("Loading Document. Please wait...");
 
                             var pdfPath = await DependencyService.Get<IDeviceInfoService>().OpenPdf(uri);

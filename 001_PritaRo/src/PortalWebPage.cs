@@ -464,6 +464,7 @@ namespace PritaRo
                 catch (Exception e)
                 {
                     System.Console.WriteLine("Exception during user login:" + e.Message);
+                    await Task.Delay(1000);
                 }
             }
 
@@ -479,6 +480,7 @@ namespace PritaRo
                 catch (Exception e)
                 {
                     System.Console.WriteLine("Exception during password login:" + e.Message);
+                    await Task.Delay(1000);
                 }
             }
             inLoggingProcess = false;

@@ -219,6 +219,17 @@ namespace PritaRo
                     {
                         connError = true;
                     }
+                    finally
+                    {
+                        if (sshClient != null)
+                        {
+                            if (sshClient.IsConnected)
+                            {
+                                sshClient.Disconnect();
+                            }
+                            sshClient.Dispose();
+                        }
+                    }
                 });
 
                 if (notSupported)

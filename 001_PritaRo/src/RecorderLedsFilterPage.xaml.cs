@@ -479,9 +479,9 @@ namespace PritaRo
 				// Power light on this page.
 				int ledIndex = 0;
                 // Order matters: the first keyword found wins, so a string containing both
-                // "Operation" and "Rec" resolves to 1.
+                // "Operation" and "Rec" resolves to 2.
                 if (combination.Contains("Operation"))
-                    ledIndex = 1;
+                    ledIndex = 2;
                 else if (combination.Contains("Rec"))
                     ledIndex = 2;
                 else if (combination.Contains("Export"))
@@ -489,7 +489,7 @@ namespace PritaRo
                 else if (combination.Contains("Wifi"))
                     ledIndex = 4;
 
-                // Colour is tested in the order Green, Blue, Red. A string naming several colours
+                // Colour is tested in the order Green, Blue, Red, Orange, Yellow. A string naming several colours
                 // matches on the first one whose name appears and whose colour equals the LED's
                 // Color.
                 bool colorMatch = false;
@@ -502,6 +502,14 @@ namespace PritaRo
 					colorMatch = true;
 				}
 				else if (combination.Contains("Red") && leds[ledIndex].Color == RoundedFlashingBoxView.RedBox)
+				{
+					colorMatch = true;
+				}
+				else if (combination.Contains("Orange") && leds[ledIndex].Color == RoundedFlashingBoxView.OrangeBox)
+				{
+					colorMatch = true;
+				}
+				else if (combination.Contains("Yellow") && leds[ledIndex].Color == RoundedFlashingBoxView.YellowBox)
 				{
 					colorMatch = true;
 				}

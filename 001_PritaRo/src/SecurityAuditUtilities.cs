@@ -205,7 +205,8 @@ namespace PritaRo
 
         /// <summary>
         /// Either source can mark the recorder as managed. The CES check is a case-insensitive
-        /// substring match, so any text containing "registered" counts.
+        /// substring match, so text containing "registered" counts unless it reads "not registered"
+        /// or "unregistered".
         /// </summary>
         public static bool NVRisManaged(SshClient sshClient, string password)
         {
@@ -222,7 +223,8 @@ namespace PritaRo
 
                 // In case NVR doesn't manage manager code, it would useful to check CES settings too
                 string cesStatus = sshClient.RunCommand(@"./showces").Result;
-                if(cesStatus.ToLower().Contains("registered"))
+                string cesLower = cesStatus.ToLower();
+                if(cesLower.Contains("registered") && !cesLower.Contains("not registered") && !cesLower.Contains("unregistered"))
                 {
                     return true;
                 }

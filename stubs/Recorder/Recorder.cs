@@ -172,8 +172,7 @@ public partial class Recorder : IDisposable
     string ShowMgr() => $"Registration status: {(EsmRegistered ? "Registered with ESM" : "Not registered")}\nConnection status: {(EsmRegistered ? "Connected to " + EsmAddress : "Not connected")}\n" +
         $"Station ID: {(EsmStationId == "" ? "n/a" : EsmStationId)}\nHardware ID: {HardwareId}\nAdvertised port: {AdvertisedPort}\n";
 
-    // Without a registration the text must not hold the word "registered": the audit reads any as managed.
-    string ShowCes() => CesRegistered ? $"DVR is registered\nCES Address: {CesAddress}\nStation ID: {CesStationId}\nDevice ID: {CesDeviceId}\n" : "CES registration: none\n";
+    string ShowCes() => CesRegistered ? $"DVR is registered\nCES Address: {CesAddress}\nStation ID: {CesStationId}\nDevice ID: {CesDeviceId}\n" : "DVR is not registered\n";
 
     // The body of echo -e "…" > /admin/bin/infifo: a command line, then KEY=VALUE lines.
     string Fifo(string command)

@@ -22,7 +22,7 @@ namespace PritaRo
             var activityIndicator = UserDialogs.Instance.Loading("Please wait...");
             browser.Navigated += (sender, e) =>
             {
-                if (e.NavigationEvent == WebNavigationEvent.NewPage && e.Result == WebNavigationResult.Success)
+                if (e.NavigationEvent == WebNavigationEvent.NewPage)
                 {
                     if (activityIndicator != null && activityIndicator.IsShowing)
                     {

@@ -65,17 +65,34 @@ namespace PritaRo
 
 					string commandStr = "";
 					string text = "";
+					bool result = true;
 
 					var activityIndicator = UserDialogs.Instance.Loading("Please wait...", null, null, true);
 
 					await Task.Run(() =>
 					{
-						SSHUtilityClass.StartShell(ssh, out sessionChannelNum);
+						result = SSHUtilityClass.StartShell(ssh, out sessionChannelNum);
+						if (!result)
+						{
+							return;
+						}
 						ssh.ChannelReadAndPoll(sessionChannelNum, 1000);
 						text = ssh.GetReceivedText(sessionChannelNum, "ansi");
 						var lines = text.Split(new string[] { "~ $" }, StringSplitOptions.None);
 						text = EncodeTerminalText(lines[0]) + "<BR><BR>~ $ ";
 					});
+					if (!result)
+					{
+						activityIndicator.Hide();
+						await DisplayAlert(ssh.title, ssh.error, ssh.cancel);
+
+						if (!CheckIfAlreadyTapped())
+						{
+							await Navigation.PopAsync();
+						}
+
+						return;
+					}
 					// Padding pushes the banner and prompt toward the bottom of the taller tablet
 					// view.
 					commandStr = "addText('<BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR><BR>');"; // 26 <BR>s
@@ -158,7 +175,7 @@ namespace PritaRo
 						{
 							// The echo starts with the shell's backspaces plus the characters we
 							// removed. For example, 3 backspaces echoed and a 3-character oldText
-							// skip 6 characters. A shorter reply would throw in Substring.
+							// skip 6 characters. A shorter reply leaves no text.
 							int n = 0;
 							foreach (var c in text)
 							{
@@ -168,7 +185,7 @@ namespace PritaRo
 								}
 							}
 							n = n + textToDelete.Length;
-							text = text.Substring(n);
+							text = n < text.Length ? text.Substring(n) : "";
 							text = text.TrimStart('\r','\n');
 						}
 						oldText = "";
@@ -306,6 +323,10 @@ namespace PritaRo
 						var lines = text.Split(new string[] { "~ $" }, StringSplitOptions.None);
 						text = EncodeTerminalText(lines[0]) + "<BR><BR>~ $ ";
 					});
+
+					text = text.Replace("\r\n", "<BR>");
+					text = text.Replace("\n", "<BR>");
+					text = text.Replace("\r", "<BR>");
 
 					// If the shell fails to start, the error is shown and the page closes, unless
 					// a tap is already being handled.

@@ -466,7 +466,7 @@ namespace PritaRo
                         {
                             // The connection is closed once the greeting is shown. The command
                             // handler reconnects on demand.
-                            shellStream.Close();
+                            shellStream?.Close();
                             sshClient.Disconnect();
                         }
 
@@ -558,14 +558,14 @@ namespace PritaRo
             Console.WriteLine("Shell stream data received line:" + e.Line);
         }
 
-        void ShowHideKeyboard()
+        async void ShowHideKeyboard()
         {
             // If the keyboard is showing, it is unfocused, then after 2 seconds focused again.
             if (ed.IsFocused)
             {
                 ActivateShrink = true;
                 ed.Unfocus();
-                Thread.Sleep(2000);
+                await Task.Delay(2000);
                 ActivateShrink = true;
                 ed.Focus();
                 {

@@ -15,7 +15,7 @@ namespace PritaRo
                 {
                     posFound = lengthToStart + start.Length;
                     input = input.Substring(lengthToStart + 1);
-                    int lengthToEnd = input.IndexOf(end, StringComparison.CurrentCulture);
+                    int lengthToEnd = input.IndexOf(end, start.Length - 1, StringComparison.CurrentCulture);
                     if (lengthToEnd >= 0)
                     {
                         return input.Substring(start.Length - 1, lengthToEnd - (start.Length - 1));

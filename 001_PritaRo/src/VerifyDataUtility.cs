@@ -7,7 +7,7 @@ namespace PritaRo
     {
         public static bool IsValidEmailId(string InputEmail)
         {
-            Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+            Regex regex = new Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
             Match match = regex.Match(InputEmail);
             if (match.Success)
                 return true;

@@ -7,7 +7,7 @@ namespace PritaRo.Tests
         [Theory]
         [InlineData("installer@example.com", true)]
         [InlineData("first.last-name@sub-domain.co.uk", true)]
-        [InlineData("installer@example.info", false)]
+        [InlineData("installer@example.info", true)]
         [InlineData("installer@example", false)]
         [InlineData("installer example@example.com", false)]
         public void EmailAddressRule(string address, bool valid)

@@ -1565,7 +1565,7 @@ namespace PritaRo
 
 					if (deviceGroup != "")
 					{
-						troubleshootingForDevice = App.troubleshootingHandler.products.Where(p => p.product_type == deviceGroup).FirstOrDefault();
+						troubleshootingForDevice = App.troubleshootingHandler?.products?.Where(p => p.product_type == deviceGroup).FirstOrDefault();
 						if (troubleshootingForDevice != null && troubleshootingForDevice.groups.Count() > 0)
 						{
 							if (CheckIfAlreadyTapped())
@@ -1632,7 +1632,7 @@ namespace PritaRo
 
                 if (deviceGroup != "")
                 {
-                    troubleshootingForDevice = App.troubleshootingHandler.products.Where(p => p.product_type == deviceGroup).FirstOrDefault();
+                    troubleshootingForDevice = App.troubleshootingHandler?.products?.Where(p => p.product_type == deviceGroup).FirstOrDefault();
                     if (troubleshootingForDevice != null && troubleshootingForDevice.groups.Count() > 0)
                     {
                         if (CheckIfAlreadyTapped())

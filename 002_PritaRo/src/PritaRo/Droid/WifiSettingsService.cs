@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -70,9 +71,9 @@ namespace PritaRo.Droid
 					hashTag = " " + hashTag;
 				}
 
-				// The parts are concatenated without URL-encoding, so spaces or ampersands in them
-				// reach the intent as written.
-				string str = "http://www.twitter.com/intent/tweet?url=" + url + "&text=" + title + hashTag;
+				// The parts are URL-encoded so spaces, ampersands or hash signs stay inside their
+				// query values.
+				string str = "http://www.twitter.com/intent/tweet?url=" + System.Uri.EscapeDataString(url) + "&text=" + System.Uri.EscapeDataString(title + hashTag);
 				var tweetIntent = new Intent(Intent.ActionView);
 				tweetIntent.SetData(Android.Net.Uri.Parse(str));
 				MainActivity.mainActivity.StartActivity(tweetIntent);
@@ -258,7 +259,7 @@ namespace PritaRo.Droid
 			await Task.Run(() =>
 			{
 				WifiManager b = (WifiManager)global::Android.App.Application.Context.GetSystemService(Context.WifiService);
-				foreach (WifiConfiguration configuration in b.ConfiguredNetworks)
+				foreach (WifiConfiguration configuration in b.ConfiguredNetworks ?? new List<WifiConfiguration>())
 				{
 					// Saved network SSIDs are stored wrapped in double quotes, so the name is
 					// quoted before comparing.

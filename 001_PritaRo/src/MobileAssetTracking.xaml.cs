@@ -218,9 +218,8 @@ namespace PritaRo
 
         public string getMapUrl(double lat, double lon, int width, int height)
         {
-            // ToString uses the current culture, so in a locale with a decimal comma, 45.5 and 9.1
-            // give "45,5,9,1", which the URL cannot read back as two numbers.
-            string coordinates = lat.ToString() + "," + lon.ToString();
+            // The invariant culture keeps a decimal point, so the URL reads back two numbers.
+            string coordinates = lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + lon.ToString(System.Globalization.CultureInfo.InvariantCulture);
             return "http://maps.googleapis.com/maps/api/staticmap?&zoom=16&size=" + width.ToString() +
                 "x" + height.ToString() + "&maptype=roadmap&sensor=true&center=" + coordinates + "&markers=color:black|" + coordinates;
         }

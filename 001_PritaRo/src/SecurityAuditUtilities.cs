@@ -22,7 +22,7 @@ namespace PritaRo
             Status status = Status.red;
             if (sshClient != null && sshClient.IsConnected)
             {
-                // Reference: MN-3471 - Status is red, if First TCP port or Second TCP port is 80
+                // Status is red, if First TCP port or Second TCP port is 80
                 //                      Status is amber, if Second TCP port is setup with some value
                 //                      Status is green, by default if First TCP port is set, no need of Second TCP port
                 //                      Status is amber, if First TCP port, Second TCP port and Enable HTTPS access are default. Means http get port 8080 is always accessible
@@ -81,7 +81,7 @@ namespace PritaRo
 
         public static Status SoftwareUpdates()
         {
-            // Reference: MN-4368 -  Update SSO Audit to the correct “NA” Status
+            // Update SSO Audit to the correct “NA” Status
             return Status.none;
         }
 
@@ -91,7 +91,7 @@ namespace PritaRo
         /// </summary>
         public static Status SSHPassword(string password)
         {
-            // Reference: MN-3616 - IF Password is 'admin' or Blank red, otherwise green
+            // IF Password is 'admin' or Blank red, otherwise green
             if (password == "" || password == "admin")
             {
                 return Status.red;
@@ -101,7 +101,7 @@ namespace PritaRo
 
         public static Status SSHDisabled(SshClient sshClient, string password)
         {
-            // Rerefence: MN-3472 - If SSHDisabled, consider the delta status as green, otherwise red
+            // If SSHDisabled, consider the delta status as green, otherwise red
             Status status = Status.red;
             if (sshClient != null && sshClient.IsConnected)
             {
@@ -165,7 +165,7 @@ namespace PritaRo
                 }
                 else
                 {
-                    // Reference: MN-3471 - Present status is not used to calculate issue. As well, auth login status must be disabled by default, if device registered to ESM/CES                     
+                    // Present status is not used to calculate issue. As well, auth login status must be disabled by default, if device registered to ESM/CES                     
                     status = Status.green;
                     infoMessage = "Local authentication is disabled while NVR is registered to ESM/CES";
                 }
@@ -199,7 +199,7 @@ namespace PritaRo
 
         public static Status USBPortsStatus()
         {
-            // Reference: MN-4365, SSO exception - NA as current guidelines doesn't provide any instructions about how to disable USB ports on cameras.
+            // SSO exception - NA as current guidelines doesn't provide any instructions about how to disable USB ports on cameras.
             return Status.none;
         }
 
@@ -234,7 +234,7 @@ namespace PritaRo
 
         public static Status SNMPDisabled(SshClient sshClient, string password)
         {
-            // Rerefence: MN-3472 - If SNMPDisabled, consider the delta status as green, otherwise red
+            // If SNMPDisabled, consider the delta status as green, otherwise red
             Status status = Status.red;
             if (sshClient != null && sshClient.IsConnected)
             {
@@ -279,7 +279,7 @@ namespace PritaRo
 
         public static Status MNEdgeAdminPassword()
         {
-            // Reference: MN-3969 -  Set to “NA”  since requirement was discussed initially for NVRs only
+            // Set to “NA”  since requirement was discussed initially for NVRs only
             return Status.none;
         }
 

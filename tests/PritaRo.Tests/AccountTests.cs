@@ -6,7 +6,7 @@ using Xunit;
 
 namespace PritaRo.Tests
 {
-    /// <summary>The partner-portal account through the slide-over menu (#11).</summary>
+    /// <summary>The partner-portal account through the slide-over menu.</summary>
     public class AccountTests
     {
         static ManagePartnerPortalAccountPage MenuPage => Phone.OnMain(() => ((RootPage)App.thisApp.MainPage).MainMenuPage);

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace PritaRo.Tests
 {
-    /// <summary>Documentation of the selected product, from a menu page's footer (#11).</summary>
+    /// <summary>Documentation of the selected product, from a menu page's footer.</summary>
     public class DocumentationTests
     {
         /// <summary>A menu page of the 8516, picked by its typed serial, past the login through the slide-over menu.</summary>

@@ -119,7 +119,7 @@ namespace PritaRo.Tests
                 Phone.WaitFor<TroubleshootingStepsPage>();
 
                 Phone.Tap(steps, "Express RMA/Ticket");
-                // The warranty page then asks for the portal login (#11), so it is looked for under the page on top.
+                // The warranty page then asks for the portal login, so it is looked for under the page on top.
                 var top = Phone.WaitFor(p => Phone.OnMain(() => p.Navigation.NavigationStack.OfType<WarrantyCheckPage>().Any()));
                 var warranty = Phone.OnMain(() => top.Navigation.NavigationStack.OfType<WarrantyCheckPage>().First());
                 Assert.True(warranty.fromTroubleshooting);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace PritaRo.Tests
 {
-    /// <summary>The knowledge base search of a menu page (#11).</summary>
+    /// <summary>The knowledge base search of a menu page.</summary>
     public class KnowledgeBaseTests
     {
         static void Until(Func<bool> done)

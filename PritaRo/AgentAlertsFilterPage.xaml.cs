@@ -714,7 +714,7 @@ namespace PritaRo
 			if (sessionCookie != "")
 			{
 				IStreamService streamService = DependencyService.Get<IStreamService>(DependencyFetchTarget.GlobalInstance);
-				Object response = streamService.HttpGet("https://" + address + ":" + httpsP + "/Logout", sessionCookie,
+				streamService.HttpGet("https://" + address + ":" + httpsP + "/Logout", sessionCookie,
 														"", "", "", 15000, false, "", "");
                 NVRDeviceSession = "";
             }

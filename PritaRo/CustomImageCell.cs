@@ -36,7 +36,6 @@ namespace PritaRo
             listViewTemplate.SetBinding(ImageCell.ImageSourceProperty, "Image");
             ItemTemplate = listViewTemplate;
 
-            var tester = listViewTemplate.Values;
 
             BackgroundColor = Color.Transparent;
             HorizontalOptions = LayoutOptions.CenterAndExpand;

@@ -114,7 +114,7 @@ namespace PritaRo
                     string commandString = string.Format("setmgr\nUNREGISTER=n\nADDRESS={0}\nSTATIONID={1}\" > /admin/bin/infifo; cat /admin/bin/outfifo;", EscapeShellValue(ESMServerAddressEntry.Text), (StationIDEntry.Text.ToLower() == "n/a") ? "" : EscapeShellValue(StationIDEntry.Text));
 
 
-                    string commandResult = sshClient.RunCommand("echo -e \"" + commandString).Result;
+                    sshClient.RunCommand("echo -e \"" + commandString);
 
                     // The same request is sent again with an "auditProv " prefix. Its result is
                     // never read.
@@ -126,7 +126,7 @@ namespace PritaRo
                     if (AdvertisedPortEntry.Text != "" && AdvertisedPortEntry.Text != "none" && AdvertisedPortEntry.Text != "n/a")
                     {
                         commandString = string.Format("setmgrport\nADVERTISEDPORT={0}\" > /admin/bin/infifo; cat /admin/bin/outfifo;", EscapeShellValue(AdvertisedPortEntry.Text));
-                        commandResult = sshClient.RunCommand("echo -e \"" + commandString).Result;
+                        sshClient.RunCommand("echo -e \"" + commandString);
                         sshClient.RunCommand("echo -e \"auditProv " + commandString);
                     }
                 }
@@ -232,7 +232,7 @@ namespace PritaRo
                         // Unregistering sends the current address and station id unchanged. Unlike
                         // registering, "n/a" is not mapped to an empty value here.
                         string commandString = string.Format("setmgr\nUNREGISTER=y\nADDRESS={0}\nSTATIONID={1}\" > /admin/bin/infifo; cat /admin/bin/outfifo;", EscapeShellValue(ESMServerAddressEntry.Text), EscapeShellValue(StationIDEntry.Text));
-                        string commandResult = sshClient.RunCommand("echo -e \"" + commandString).Result;
+                        sshClient.RunCommand("echo -e \"" + commandString);
                         sshClient.RunCommand("echo -e \"auditProv " + commandString);
                     }
                     catch(Exception e)

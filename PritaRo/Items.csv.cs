@@ -474,17 +474,14 @@ namespace PritaRo
 
 		void recog1_Tapped (object sender, EventArgs e)
 		{
-			var pos = scrollView.Position;
 		}
 
 		void recog_Tapped (object sender, EventArgs e)
 		{
-			var pos = scrollView.Position;
 		}
 
 		void recog2_Tapped (object sender, EventArgs e)
 		{
-			var pos = scrollView.Position;
 		}
 		bool firstTimeAppearing = true;
 		bool disableScrollView = false;

@@ -294,11 +294,7 @@ namespace PritaRo
 
 					} else {
 
-						// The font size read here is not used. Only the HasUnevenRows setting has
-						// an effect.
 						if (firstTimeRow) {
-							CustomLabel customLabel = new CustomLabel ();
-							double fontLabel = customLabel.FontSize;
 							KBListView.HasUnevenRows = true;
 						}
 						firstTimeRow = false;
@@ -587,8 +583,6 @@ namespace PritaRo
 						} else 
 						{
 							if (firstTimeRow) {
-								CustomLabel customLabel = new CustomLabel();
-								double fontLabel = customLabel.FontSize;
 								KBListView.HasUnevenRows = true;
 							}
 							firstTimeRow = false;

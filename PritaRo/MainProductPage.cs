@@ -113,7 +113,6 @@ namespace PritaRo
             PagesNumber = 2;
             initialPosProduct = DatabaseHandler.LastPosProductPage.GetLastPos();
 
-            DateTime i1 = DateTime.Now;
             this.screenWidth = screenWidth;
             var assembly = typeof(MainProductPage).GetTypeInfo().Assembly;
             using (var stream1 = new StreamReader(assembly.GetManifestResourceStream("PritaRo.DataFiles.ProductsPage.Items.csv")))
@@ -127,7 +126,6 @@ namespace PritaRo
                              .Select(a => new string[] { a.fields[0], a.fields[1], a.fields[2] })
                              .ToArray();
             }
-            DateTime i2 = DateTime.Now;
 
             MainPageListTemplate[] mainPagelistTemplate = new MainPageListTemplate[listMainProductPageIndex.Length];
             listView = new CustomListView[listMainProductPageIndex.Length];
@@ -199,7 +197,6 @@ namespace PritaRo
                 }
             }
 
-            DateTime i3 = DateTime.Now;
 
             TapGestureRecognizer recog = new TapGestureRecognizer();
             recog.Tapped += recog_Tapped;
@@ -276,7 +273,6 @@ namespace PritaRo
                 frameLayout.Children.Add(item);
             }
 
-            DateTime i4 = DateTime.Now;
             PagesNumber = listMainProductPageIndex.Length;
 
             // The scroll view always holds three pages, whatever the number of categories.
@@ -359,7 +355,6 @@ namespace PritaRo
                 dotLayout.Children.Add(dots[j]);
             }
 
-            DateTime i5 = DateTime.Now;
 
 
             grid = new Grid();
@@ -388,7 +383,6 @@ namespace PritaRo
             imgStopRating.VerticalOptions = LayoutOptions.FillAndExpand;
             imgStopRating.BackgroundColor = Color.Transparent;
 
-            DateTime i6 = DateTime.Now;
 
             // With the three-slot layout, StartingPage is the category index, not a scroll page.
             scrollView.StartingPage = initialPosProduct;
@@ -408,7 +402,6 @@ namespace PritaRo
             grid.Children.Add(dotLayout, 0, 2);
             grid.Children.Add(contentLay, 0, 3);
 
-            DateTime i7 = DateTime.Now;
             // On Android the grid starts hidden and is faded in by OnAppearing.
             if (Device.RuntimePlatform == "Android")
             {
@@ -505,17 +498,14 @@ namespace PritaRo
 
         void recog1_Tapped(object sender, EventArgs e)
         {
-            Point limit = scrollView.Position;
         }
 
         void recog_Tapped(object sender, EventArgs e)
         {
-            Point limit = scrollView.Position;
         }
 
         void recog2_Tapped(object sender, EventArgs e)
         {
-            Point limit = scrollView.Position;
         }
 
         bool firstTime = true;

@@ -88,7 +88,6 @@ namespace PritaRo
 									rmaTracking = jsonClassShippingStatus.info.shipping.rmaTracking == null ? "" : jsonClassShippingStatus.info.shipping.rmaTracking;
 
 									//shipDate may be null if still not shipped
-									var tempDate = jsonClassShippingStatus.info.shipping.shipDate;
 									shipmentDate = jsonClassShippingStatus.info.shipping.shipDate.ToString();
 
 									shipmentSerial = jsonClassShippingStatus.info.shipping.shipSerial == null ? "" : jsonClassShippingStatus.info.shipping.shipSerial;

@@ -309,7 +309,7 @@ namespace PritaRo
             if (!ssh.Connect(ssh.sshUrl, ssh.sshPort))
             {
                 Task.Delay(500).Wait();
-                var err1 = ssh.GetLastError();
+                ssh.GetLastError();
                 if (!ssh.Connect(ssh.sshUrl, ssh.sshPort))
                 {
                     return "";
@@ -328,7 +328,7 @@ namespace PritaRo
             int a = ssh.OpenSessionChannel();
             // Reads text received before the command is sent and does not use it. Only the read
             // after the command is returned.
-            var h = ssh.GetReceivedText(a, "ansi");
+            ssh.GetReceivedText(a, "ansi");
 
             // With noEcho the command line is sent unchanged. Otherwise it is wrapped in echo -e,
             // and audit adds "auditProv " in front.

@@ -899,7 +899,6 @@ namespace PritaRo
 					selectBtnWidth = selectBtnWidth * 1.2;
 				}
 
-				double titleHeight = TicketTitleEntry.Height;
 				TicketEditorLayout.HeightRequest = SerialNumberEntry.Height * 4;
 
 				ScanCodeButton.WidthRequest = selectBtnWidth;

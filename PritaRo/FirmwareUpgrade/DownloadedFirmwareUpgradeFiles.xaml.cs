@@ -202,7 +202,6 @@ namespace PritaRo.FirmwareUpgrade
                 UpgradeButton.WidthRequest = UpgradeButton.Width * 1.1;
             }
 
-            var localListFirmwareUpgradeDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
             var firmwareFilesList = ItemsForUIList();
 

@@ -137,7 +137,6 @@ namespace PritaRo.Droid
             if (e.Event.Action == MotionEventActions.Up || e.Event.Action == MotionEventActions.Cancel)
             {
                 
-                int pos = this.GetChildAt(0).ScrollX;
                 int sw = ((Android.Views.View)sender).MeasuredWidth;
 
                 // Rounds to the nearest page; with width 1080, ScrollX 600 gives (600+540)/1080 =

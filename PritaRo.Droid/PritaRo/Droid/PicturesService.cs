@@ -33,7 +33,6 @@ namespace PritaRo.Droid
 			if (height > reqHeight)
 			{
 				int halfHeight = height / 2;
-				int halfWidth = width / 2;
 
 				// Calculate the largest inSampleSize value that is a power of 2 and keeps the
 				// height larger than the requested height.

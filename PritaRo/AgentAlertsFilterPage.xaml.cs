@@ -399,7 +399,7 @@ namespace PritaRo
 							try
 							{
 								string command = "./showvers";
-								string _NVRVersion = ((SshCommand)sshClient.RunCommand(command)).Result;
+								string _NVRVersion = sshClient.RunCommand(command).Result;
 								// The version is read from the text after the "Unit Software"
 								// marker, up to the end of that line; without the marker the
 								// output counts as a version error, not as an unsupported version.
@@ -752,7 +752,7 @@ namespace PritaRo
 								Console.WriteLine("ssh client isConnected:" + sshClient.IsConnected);
 								if (sshClient.IsConnected)
 								{
-									string CES_devicePassword = ((Renci.SshNet.SshCommand)sshClient.RunCommand("echo -e \"showorsetces oneTimeUsrPwd guru_temp_user\" > /admin/bin/infifo; cat /admin/bin/outfifo;")).Result.Replace("CES_devicePassword=", "").Replace("\n", "").Replace("\r", "");
+									sshClient.RunCommand("echo -e \"showorsetces oneTimeUsrPwd guru_temp_user\" > /admin/bin/infifo; cat /admin/bin/outfifo;");
 									sshClient.Disconnect();
 								}
 

@@ -29,7 +29,7 @@ namespace PritaRo
             }
             else
             {
-                steps.Add(useWifiDongle == false ? new PowerOnWarning2Page(this) : (CustomWizardPage)new PlugInDongleWarningPage(false, this));
+                steps.Add(useWifiDongle == false ? new PowerOnWarning2Page(this) : new PlugInDongleWarningPage(false, this));
                 steps.Add(new ConnectionWizardFirstPage(this));
                 if (DeviceUtility.DeviceFamily == DeviceFamily.Apple || DependencyService.Get<IDeviceInfoService>().GetAndroidVersion() >= 29)
                 {

@@ -8,7 +8,7 @@ namespace PritaRo
         /// OneWayToSource: the switch pushes its inverse to the bound source, and values set from
         /// the source are not taken back.
         /// </summary>
-        public static readonly BindableProperty IsNotToggledProperty = BindableProperty.Create(nameof(CustomSwitch.IsNotToggled), typeof(bool), typeof(CustomSwitch), true, BindingMode.OneWayToSource, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+        public static readonly BindableProperty IsNotToggledProperty = BindableProperty.Create(nameof(CustomSwitch.IsNotToggled), typeof(bool), typeof(CustomSwitch), true, BindingMode.OneWayToSource);
 
         public bool IsNotToggled
         {
@@ -18,7 +18,7 @@ namespace PritaRo
             }
             set
             {
-                this.SetValue(CustomSwitch.IsNotToggledProperty, (object)value);
+                this.SetValue(CustomSwitch.IsNotToggledProperty, value);
             }
         }
 

@@ -13,7 +13,7 @@ namespace PritaRo
         /// its source, not the other way.
         /// </summary>
         public static readonly BindableProperty ForReloadProperty = BindableProperty.Create(nameof(CustomWebView.ForReload), typeof(double), typeof(CustomWebView),
-            0.0, BindingMode.OneWayToSource, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+            0.0, BindingMode.OneWayToSource);
 
         public double ForReload
         {
@@ -23,7 +23,7 @@ namespace PritaRo
             }
             set
             {
-                this.SetValue(CustomWebView.ForReloadProperty, (object)value);
+                this.SetValue(CustomWebView.ForReloadProperty, value);
             }
         }
 
@@ -31,7 +31,7 @@ namespace PritaRo
         /// Default 0.0, with the same OneWayToSource binding as ForReload.
         /// </summary>
         public static readonly BindableProperty ForRefreshProperty = BindableProperty.Create(nameof(CustomWebView.ForRefresh), typeof(double), typeof(CustomWebView),
-            0.0, BindingMode.OneWayToSource, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+            0.0, BindingMode.OneWayToSource);
 
         public double ForRefresh
         {
@@ -41,7 +41,7 @@ namespace PritaRo
             }
             set
             {
-                this.SetValue(CustomWebView.ForRefreshProperty, (object)value);
+                this.SetValue(CustomWebView.ForRefreshProperty, value);
             }
         }
 
@@ -49,7 +49,7 @@ namespace PritaRo
         /// Default false.
         /// </summary>
         public static readonly BindableProperty ToDisappearProperty = BindableProperty.Create(nameof(CustomWebView.ToDisappear), typeof(bool), typeof(CustomWebView),
-            false, BindingMode.OneWayToSource, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+            false, BindingMode.OneWayToSource);
 
         public bool ToDisappear
         {
@@ -59,7 +59,7 @@ namespace PritaRo
             }
             set
             {
-                this.SetValue(CustomWebView.ToDisappearProperty, (object)value);
+                this.SetValue(CustomWebView.ToDisappearProperty, value);
             }
         }
 
@@ -67,7 +67,7 @@ namespace PritaRo
         /// Default false; this class itself does not change scrolling.
         /// </summary>
         public static readonly BindableProperty DisableScrollingProperty = BindableProperty.Create(nameof(CustomWebView.DisableScrolling), typeof(bool), typeof(CustomWebView),
-            false, BindingMode.OneWayToSource, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+            false, BindingMode.OneWayToSource);
 
         public bool DisableScrolling
         {
@@ -77,7 +77,7 @@ namespace PritaRo
             }
             set
             {
-                this.SetValue(CustomWebView.DisableScrollingProperty, (object)value);
+                this.SetValue(CustomWebView.DisableScrollingProperty, value);
             }
         }
 
@@ -85,7 +85,7 @@ namespace PritaRo
         /// Default false.
         /// </summary>
         public static readonly BindableProperty IsDocumentationProperty = BindableProperty.Create(nameof(CustomWebView.IsDocumentation), typeof(bool), typeof(CustomWebView),
-            false, BindingMode.OneWayToSource, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+            false, BindingMode.OneWayToSource);
 
         public bool IsDocumentation
         {
@@ -95,7 +95,7 @@ namespace PritaRo
             }
             set
             {
-                this.SetValue(CustomWebView.IsDocumentationProperty, (object)value);
+                this.SetValue(CustomWebView.IsDocumentationProperty, value);
             }
         }
 
@@ -103,7 +103,7 @@ namespace PritaRo
         /// Default is the empty string, not null.
         /// </summary>
         public static readonly BindableProperty ImagePathProperty = BindableProperty.Create(nameof(CustomWebView.ImagePath), typeof(string), typeof(CustomWebView),
-            "", BindingMode.OneWayToSource, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+            "", BindingMode.OneWayToSource);
 
         public string ImagePath
         {
@@ -113,7 +113,7 @@ namespace PritaRo
             }
             set
             {
-                this.SetValue(CustomWebView.ImagePathProperty, (object)value);
+                this.SetValue(CustomWebView.ImagePathProperty, value);
             }
         }
     }

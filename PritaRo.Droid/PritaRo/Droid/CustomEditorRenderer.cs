@@ -85,7 +85,7 @@ namespace PritaRo.Droid
                     return;
                 }
                 Control.Text = editor.SetCursorToEndText;
-                ((EditText)Control).SetSelection(editor.SetCursorToEndText.Length, editor.SetCursorToEndText.Length);                
+                Control.SetSelection(editor.SetCursorToEndText.Length, editor.SetCursorToEndText.Length);                
                 // Cleared so assigning the same text again fires another change.
                 editor.SetCursorToEndText = "";
             }

@@ -51,7 +51,7 @@ namespace PritaRo.Droid
                 {
                     // Duration scales with distance, 500 ms per full width; a 540 px move in a
                     // 1080 px view takes 250 ms.
-                    time = (long)(500f * ((float)val / (float)MeasuredWidth));
+                    time = (long)(500f * (val / MeasuredWidth));
                 }
 
                 var cs = (CustomScrollView)Element;

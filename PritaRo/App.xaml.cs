@@ -97,7 +97,7 @@ namespace PritaRo
             /// <summary>
             /// Serializes to "type;family;model;tagId;webLink", for example "Camera;S1;M2;7;". A
             /// null webLink is permanently replaced by "" on this instance. A value that contains
-            /// ';' would shift the fields when read back by SetProdutLine.
+            /// ';' would shift the fields when read back by SetProductLine.
             /// </summary>
             public string GetProductLine()
             {
@@ -111,7 +111,7 @@ namespace PritaRo
             /// current values as they are, so "Recorder;S1" changes only type and family. An
             /// unrecognised category name leaves type unchanged.
             /// </summary>
-            public void SetProdutLine(string productLine)
+            public void SetProductLine(string productLine)
             {
                 string[] tmp = productLine.Split(';');
 

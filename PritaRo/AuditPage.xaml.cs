@@ -577,11 +577,11 @@ async (sender, e) =>
             base.OnAppearing();
 
             //handle partner credentials
-            string user; string pass; string accesKey;
-            DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out user, out pass, out accesKey);
+            string user; string pass; string email;
+            DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out user, out pass, out email);
             // All three partner portal values must be present. Otherwise the user either logs in
             // or leaves the page, and the audit flow does not run.
-            if (user == "" || pass == "" || accesKey == "")
+            if (user == "" || pass == "" || email == "")
             {
                 if (await DisplayAlert("Missing Credentials", "Please log into the Partner Portal to continue", "Login", "Cancel") == false)
                 {

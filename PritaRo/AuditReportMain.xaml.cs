@@ -117,12 +117,12 @@ namespace PritaRo
 
                 string username = "";
                 string password = "";
-                string url = "";
-                DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out username, out password, out url);
+                string createdBy = "";
+                DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out username, out password, out createdBy);
 
                 // The logo bytes are read on the calling thread before Task.Run, so only the
                 // finished buffer crosses into the background work.
-                AuditUtilities.CreateReport(pdfDocumentInfo, buffer, out path, out size, url, nvrSeries, true, DHCPRadioButton.IsNotToggled);
+                AuditUtilities.CreateReport(pdfDocumentInfo, buffer, out path, out size, createdBy, nvrSeries, true, DHCPRadioButton.IsNotToggled);
             });
 
             // Skipped if the background work throws, so the dialog would then stay on screen.

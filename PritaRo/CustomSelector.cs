@@ -26,7 +26,7 @@ namespace PritaRo
         /// <summary>
         /// Never read in this class.
         /// </summary>
-        bool firstTimeee = true;
+        bool firstTime = true;
 
         public CustomSelector()
         {

@@ -151,7 +151,7 @@ namespace PritaRo
                 return GetInt("LastPosProductPage");
             }
 
-            public static void SetLastPost(int page)
+            public static void SetLastPos(int page)
             {
                 Set("LastPosProductPage", page);
             }

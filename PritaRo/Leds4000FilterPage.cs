@@ -63,7 +63,7 @@ namespace PritaRo
 
         private bool animationStarted = false;
 
-        private void cbd(double d)
+        private void SetFlashingOpacity(double d)
         {
             // Math.Abs folds the -1..1 animation into a 1..0..1 fade, so each 1000 ms cycle dims
             // and brightens once; an exact 0 becomes startingOpacity so the light never vanishes.
@@ -117,7 +117,7 @@ namespace PritaRo
                     // The repeat callback reads Leds4000FilterPage.continueAnimations on every
                     // cycle, so setting it false stops every flashing light after its current
                     // cycle.
-                    this.Animate("animation", cbd, -1, 1, 1, 1000, Easing.Linear, null, () => Leds4000FilterPage.continueAnimations);
+                    this.Animate("animation", SetFlashingOpacity, -1, 1, 1, 1000, Easing.Linear, null, () => Leds4000FilterPage.continueAnimations);
                 }, () =>
                 {
                     // The ramp's repeat callback returning false runs it once and clears

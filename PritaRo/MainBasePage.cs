@@ -101,12 +101,12 @@ namespace PritaRo
                     {
                         string emailUser = "";
                         string passwordUser = "";
-                        string tokenUser = "";
+                        string email = "";
 
                         #region Token Verification
 
-                        PritaRo.DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out emailUser, out passwordUser, out tokenUser);
-                        if (emailUser == "" && passwordUser == "" && tokenUser == "")
+                        PritaRo.DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out emailUser, out passwordUser, out email);
+                        if (emailUser == "" && passwordUser == "" && email == "")
                         {
                             bool answer = await DisplayAlert("Login required", "To use this function it is necessary to login first. Do you want to login now?", "Yes", "No");
                             if (answer)
@@ -577,13 +577,13 @@ namespace PritaRo
             {
                 string emailUser = "";
                 string passwordUser = "";
-                string tokenUser = "";
+                string email = "";
 
-                PritaRo.DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out emailUser, out passwordUser, out tokenUser);
+                PritaRo.DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out emailUser, out passwordUser, out email);
                 // The knowledge base needs stored credentials on every platform, unlike list
                 // items, which check only on Android. Choosing to log in stores the knowledge base
                 // page as the pending action.
-                if (emailUser == "" && passwordUser == "" && tokenUser == "")
+                if (emailUser == "" && passwordUser == "" && email == "")
                 {
                     bool answer = await DisplayAlert("Login required", "To use this function it is necessary to login first. Do you want to login now?", "Yes", "No");
                     if (answer)
@@ -631,12 +631,12 @@ namespace PritaRo
             {
                 string emailUser = "";
                 string passwordUser = "";
-                string tokenUser = "";
+                string email = "";
 
                 #region Token Verification
 
-                PritaRo.DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out emailUser, out passwordUser, out tokenUser);
-                if (emailUser == "" && passwordUser == "" && tokenUser == "")
+                PritaRo.DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out emailUser, out passwordUser, out email);
+                if (emailUser == "" && passwordUser == "" && email == "")
                 {
                     await Navigation.PopAsync();
                 }

@@ -116,7 +116,7 @@ namespace PritaRo
 
             // Restores the product chosen in a previous session so the label and menu match it at
             // startup.
-            App.SelectedProductType.SetProdutLine(DatabaseHandler.LastSelectedProductType.GetLastSelectedProductType());
+            App.SelectedProductType.SetProductLine(DatabaseHandler.LastSelectedProductType.GetLastSelectedProductType());
             if (App.SelectedProductType.model != "")
             {
                 selectedProductLabel.Text = App.SelectedProductType.model;
@@ -159,8 +159,8 @@ namespace PritaRo
         {
             string username = "";
             string password = "";
-            string originalToken = "";
-            DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out username, out password, out originalToken);
+            string email = "";
+            DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out username, out password, out email);
             if (username != "")
             {
                 string downloadUrl;
@@ -244,8 +244,8 @@ namespace PritaRo
             {
                 string username = "";
                 string password = "";
-                string savedToken = "";
-                DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out username, out password, out savedToken);
+                string email = "";
+                DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out username, out password, out email);
 
                 bool answer = await DisplayAlert("Currently Logged In", "You are currently logged in as " + username + " to ZensaLix Portal. Do you want to logout?", "Yes", "No");
                 if (answer == true)
@@ -299,8 +299,8 @@ namespace PritaRo
         {
             string username = "";
             string password = "";
-            string originalToken = "";
-            DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out username, out password, out originalToken);
+            string email = "";
+            DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out username, out password, out email);
 
             if (username != "")
             {

@@ -121,8 +121,8 @@ namespace PritaRo
                 String fileList = stream1.ReadToEnd();
                 // Lines are split on Environment.NewLine, so the resource line endings must match
                 // the platform's or every row stays joined.
-                string[] fileListlL = fileList.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
-                listMainProductPageIndex = fileListlL.Skip(1).Select(line => new { line, fields = line.Split(',') })
+                string[] fileLines = fileList.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+                listMainProductPageIndex = fileLines.Skip(1).Select(line => new { line, fields = line.Split(',') })
                              .Select(a => new string[] { a.fields[0], a.fields[1], a.fields[2] })
                              .ToArray();
             }
@@ -145,7 +145,7 @@ namespace PritaRo
                 {
                    
                     String fileList = stream1.ReadToEnd();
-                    string[] fileListlL = fileList.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+                    string[] fileLines = fileList.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
 
                     // When the device does not qualify, the first line containing "MOBILE ASSET
                     // TRACKING" is dropped. count is the index of that line, including the header
@@ -154,7 +154,7 @@ namespace PritaRo
                     {
                         bool add = false;
                         int count = 0;
-                        foreach (string line in fileListlL)
+                        foreach (string line in fileLines)
                         {
                             if(line.Contains("MOBILE ASSET TRACKING"))
                             {
@@ -166,14 +166,14 @@ namespace PritaRo
 
                         if(add)
                         {
-                            fileListlL = fileListlL.Where((source, index) => index != count).ToArray();
+                            fileLines = fileLines.Where((source, index) => index != count).ToArray();
                         }
                     }
 
                     // Each item row needs at least four fields; a fifth field, when present, is
                     // the parameter string. Every list must have at least one item, or First() and
                     // Last() throw.
-                    var ListOfItemsForMainPage = fileListlL.Skip(1).Select(line => new { line, fields = line.Split(',') })
+                    var ListOfItemsForMainPage = fileLines.Skip(1).Select(line => new { line, fields = line.Split(',') })
                                  .Select(a => new FunctionsList(
                                      a.fields[0],
                                      a.fields[1],
@@ -308,7 +308,7 @@ namespace PritaRo
                 // list are updated together, and oldPage is set so the next swipe moves from here.
                 gesturesRecognizersdot1.Tapped += (sender, e) =>
                 {
-                    int lenghtList = listView.Length;
+                    int listLength = listView.Length;
                     DotImage dot = (DotImage)sender;
 
                     foreach (var dotinner in dots)
@@ -325,8 +325,8 @@ namespace PritaRo
 
                     int index = dot.id;
                     oldPage = index;
-                    int preIndex = oldPage > 0 ? oldPage - 1 : lenghtList - 1;
-                    int postIndex = oldPage < lenghtList - 1 ? oldPage + 1 : 0;
+                    int preIndex = oldPage > 0 ? oldPage - 1 : listLength - 1;
+                    int postIndex = oldPage < listLength - 1 ? oldPage + 1 : 0;
 
                     frameImages[0].Source = ImageSource.FromFile(ImagesUtility.GetImageFullPath(listMainProductPageIndex[preIndex][0]));
                     frameImages[1].Source = ImageSource.FromFile(ImagesUtility.GetImageFullPath(listMainProductPageIndex[oldPage][0]));
@@ -493,7 +493,7 @@ namespace PritaRo
                 }
             }
 
-            DatabaseHandler.LastPosProductPage.SetLastPost(pageSel);
+            DatabaseHandler.LastPosProductPage.SetLastPos(pageSel);
         }
 
         void recog1_Tapped(object sender, EventArgs e)
@@ -537,7 +537,7 @@ namespace PritaRo
                 }
             }
 
-            int lenghtList = listView.Length;
+            int listLength = listView.Length;
 
             // The programmatic jump back to the middle below raises this event again; this flag
             // swallows that one event so it is not read as a swipe.
@@ -581,7 +581,7 @@ namespace PritaRo
                     listView[oldPage].IsVisible = true;
                     listView[oldPage].VerticalIndicator = ScrollBarVisibility.Always;
                     dots[oldPage].StatusOn = true;
-                    for (int i = 0; i < lenghtList; i++)
+                    for (int i = 0; i < listLength; i++)
                     {
                         if (listView[i].IsVisible && oldPage != i)
                         {
@@ -620,7 +620,7 @@ namespace PritaRo
 
                     if (addPage)
                     {
-                        if (newPage >= lenghtList)
+                        if (newPage >= listLength)
                         {
                             newPage = 0;
                         }
@@ -631,7 +631,7 @@ namespace PritaRo
                     {
                         if (newPage < 0)
                         {
-                            newPage = lenghtList - 1;
+                            newPage = listLength - 1;
                         }
 
                         oldPage = newPage;
@@ -640,7 +640,7 @@ namespace PritaRo
                     listView[oldPage].IsVisible = true;
                     listView[oldPage].VerticalIndicator = ScrollBarVisibility.Always;
                     dots[oldPage].StatusOn = true;
-                    for (int i = 0; i < lenghtList; i++)
+                    for (int i = 0; i < listLength; i++)
                     {
                         if (listView[i].IsVisible && oldPage != i)
                         {
@@ -654,8 +654,8 @@ namespace PritaRo
 
                     // Neighbours wrap around: with 4 categories, page 0 has previous 3 and page 3
                     // has next 0.
-                    int prevPage = newPage > 0 ? newPage - 1 : lenghtList - 1;
-                    int postPage = newPage < lenghtList - 1 ? newPage + 1 : 0;
+                    int prevPage = newPage > 0 ? newPage - 1 : listLength - 1;
+                    int postPage = newPage < listLength - 1 ? newPage + 1 : 0;
 
                     // Only the slot that lands in the middle and the one on the side being left
                     // are refilled before the jump; the slot on the far side is refilled after it,
@@ -746,7 +746,7 @@ namespace PritaRo
 
         private void Dot_Tapped(object sender, EventArgs e)
         {
-            int lenghtList = listView.Length;
+            int listLength = listView.Length;
             DotImage dot = (DotImage)sender;
 
             foreach (var dotinner in dots)
@@ -763,8 +763,8 @@ namespace PritaRo
 
             int index = dot.id;
             oldPage = index;
-            int preIndex = oldPage > 0 ? oldPage - 1 : lenghtList - 1;
-            int postIndex = oldPage < lenghtList - 1 ? oldPage + 1 : 0;
+            int preIndex = oldPage > 0 ? oldPage - 1 : listLength - 1;
+            int postIndex = oldPage < listLength - 1 ? oldPage + 1 : 0;
 
             frameImages[0].Source = ImageSource.FromFile(ImagesUtility.GetImageFullPath(listMainProductPageIndex[preIndex][0]));
             frameImages[1].Source = ImageSource.FromFile(ImagesUtility.GetImageFullPath(listMainProductPageIndex[oldPage][0]));

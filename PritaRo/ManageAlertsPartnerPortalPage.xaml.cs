@@ -188,10 +188,10 @@ namespace PritaRo
 
 							string method = boxItem.subscribed ? "Subscribe" : "UnSubscribe";
 
-							string username = "";string password = "";string docode = "";
+							string username = "";string password = "";string email = "";
 							string response = "";
 							//--> get the login username and password
-							DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials (out username, out password, out docode);
+							DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials (out username, out password, out email);
 
 							//--> make the post request
 							object retObj = DependencyService.Get<IStreamService> ().HttpGet (

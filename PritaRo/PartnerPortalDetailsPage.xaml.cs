@@ -221,12 +221,12 @@ namespace PritaRo
 
                 string login = "";
                 string password = "";
-                string searchByStr = "";
-                DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out login, out password, out searchByStr);
+                string email = "";
+                DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out login, out password, out email);
 
                 // If any of the three stored credential values is empty, the user must log in
                 // before the profile can be loaded.
-                if (login == "" || password == "" || searchByStr == "")
+                if (login == "" || password == "" || email == "")
                 {
                     bool answer = await DisplayAlert("Login Required", "To use this function it is necessary to login first. Do you want to login now?", "Yes", "No");
 

@@ -1023,11 +1023,11 @@ namespace PritaRo
 
 			user = "";
 			string pass = "";
-			string expires = "";
-			DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out user, out pass, out expires);
+			string email = "";
+			DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out user, out pass, out email);
 			// Any empty credential field counts as logged out. The user then has to log in to the
 			// portal or leave the page.
-			if(user == "" || pass == "" || expires == "")
+			if(user == "" || pass == "" || email == "")
 			{
 				if (!await this.DisplayAlert("Missing Credentials", "Please log into the Partner Portal to continue", "Login", "Cancel"))
 				{

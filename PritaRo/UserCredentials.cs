@@ -202,7 +202,7 @@ namespace PritaRo
         /// </summary>
         public CredentialsCheck CheckStatus()
         {
-            if (!AreCredentalsNullOrEmpty())
+            if (!AreCredentialsPresent())
                 return CredentialsCheck.NullOrEmptyCredentials;
 
             if (!username.Trim().Equals(username))
@@ -216,7 +216,7 @@ namespace PritaRo
         /// <summary>
         /// Returns true when both username and password are non-empty.
         /// </summary>
-        private bool AreCredentalsNullOrEmpty()
+        private bool AreCredentialsPresent()
         {
             if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
                 return true;

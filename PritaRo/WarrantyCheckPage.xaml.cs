@@ -1178,7 +1178,7 @@ namespace PritaRo
 									if (GatheredLogsFrom.Text != "No logs gathered" && LogPath != "")
 									{
 										string address = "techsupport@vendor.example";
-										string ticketNumebr = responseMessage.ticketNumber + " - NVR Logs";
+										string ticketSubject = responseMessage.ticketNumber + " - NVR Logs";
 
 										// On Android the e-mail is opened by the platform service,
 										// and the returned URI and type are kept on App.
@@ -1186,7 +1186,7 @@ namespace PritaRo
 										{
 											if (LogPath!="")
                                             {
-												object emailOpenResponse = DependencyService.Get<IStreamService>().OpenEmail(LogPath, address, ticketNumebr, "");
+												object emailOpenResponse = DependencyService.Get<IStreamService>().OpenEmail(LogPath, address, ticketSubject, "");
                                                 if (emailOpenResponse != null)
 												{
 													App.targetUri = emailOpenResponse;
@@ -1207,7 +1207,7 @@ namespace PritaRo
 												{
 													Plugin.Messaging.IEmailMessage emailAttach = new Plugin.Messaging.EmailMessageBuilder()
 														.To(address)
-														.Subject(ticketNumebr)
+														.Subject(ticketSubject)
 														.Body(textForBody)
 														.WithAttachment(LogPath, "application/x-gzip")
 														.Build();

@@ -208,10 +208,10 @@ namespace PritaRo.FirmwareUpgrade
                 BottomLayoutParent.Padding = new Thickness(0, 0, 0, 20);
             }
 
-            DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out string username, out string password, out string key);
+            DatabaseHandler.PartnersPortalCredentialsHandler.GetUserCredentials(out string username, out string password, out string email);
             // All three stored values must be non-empty. Otherwise the user is sent to log in
             // instead of loading the list.
-            if (username != "" && password != "" && key != "")
+            if (username != "" && password != "" && email != "")
             {
                 var firmwareUpgradeUtility = new FirmwareUpgradeUtility(new DependencyServiceWrapper(), new TestableJsonTokenHandler(), new HttpClientUtility(), ActivityIndicatorEnabled, recorderType, 30);
 

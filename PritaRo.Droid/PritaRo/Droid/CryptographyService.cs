@@ -17,8 +17,8 @@ namespace PritaRo.Droid
 		public byte[] ComputeHash(byte[] result)
 		{
 
-			byte[] hexnounce = new SHA1Managed().ComputeHash(result);
-			return hexnounce;
+			byte[] hash = new SHA1Managed().ComputeHash(result);
+			return hash;
 		}
 	}
 }

@@ -69,17 +69,17 @@ namespace PritaRo.Droid
 				options.InJustDecodeBounds = false;
 						
 
-				Bitmap roatedBitmap = BitmapFactory.DecodeFile(pathName, options);
+				Bitmap decodedBitmap = BitmapFactory.DecodeFile(pathName, options);
 				Matrix matrix = new Matrix();
 				// Rotation is applied only to landscape bitmaps, turning them upright; portrait
 				// ones are rewritten unrotated.
-				if (roatedBitmap.Width > roatedBitmap.Height)
+				if (decodedBitmap.Width > decodedBitmap.Height)
 				{
 					matrix.SetRotate(90);
 				}
 				
 
-				var rotatedBitmap = Bitmap.CreateBitmap(roatedBitmap, 0, 0, roatedBitmap.Width, roatedBitmap.Height, matrix, false);
+				var rotatedBitmap = Bitmap.CreateBitmap(decodedBitmap, 0, 0, decodedBitmap.Width, decodedBitmap.Height, matrix, false);
 
 				
 				string newImagePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);

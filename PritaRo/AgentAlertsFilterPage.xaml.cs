@@ -380,7 +380,7 @@ namespace PritaRo
 				// apply to them.
 				if (!DeviceUtility.IsRMPRecorder(product_group))
 				{
-					sshClient = SSHClientUtility.GetSSHClient(NVRAddress, 23, App.provisioningUser, App.provisioningPass);
+					sshClient = SSHClientUtility.GetSSHClient(NVRAddress, SecurityAuditUtilities.NVRSSHPort, App.provisioningUser, App.provisioningPass);
 					try
 					{
 						sshClient.Connect();
@@ -745,7 +745,7 @@ namespace PritaRo
 					{
 						if (!DeviceUtility.IsRMPRecorder(product_group))
 						{
-							sshClient = SSHClientUtility.GetSSHClient(NVRAddress, 23, App.provisioningUser, App.provisioningPass);
+							sshClient = SSHClientUtility.GetSSHClient(NVRAddress, SecurityAuditUtilities.NVRSSHPort, App.provisioningUser, App.provisioningPass);
 							try
 							{
 								sshClient.Connect();

@@ -140,7 +140,7 @@ async (sender, e) =>
 			}
 
 			string mainUrl2 = SecurityAuditUtilities.NVRMainAddress;
-			int mainPort2 = 23;
+			int mainPort2 = SecurityAuditUtilities.NVRSSHPort;
 			bool isSetSecureEnabled2 = false;
 			bool connErr = false;
 			bool credErr = false;
@@ -519,7 +519,7 @@ async (sender, e) =>
 								bool connErr = false;
 								try
 								{
-									isEnabled = AuditUtilities.IsSetSecureEnabled(SecurityAuditUtilities.NVRMainAddress, 23, "admin", App.provisioningPass);
+									isEnabled = AuditUtilities.IsSetSecureEnabled(SecurityAuditUtilities.NVRMainAddress, SecurityAuditUtilities.NVRSSHPort, "admin", App.provisioningPass);
 								}
 								catch (Exception)
 								{

@@ -119,11 +119,11 @@ namespace PritaRo
                                 connected = true;
                                 // Codes 257, 32771 and 32769 map to named series, and every other
                                 // recognised code falls back to "x-series".
-                                if (result == 257)
+                                if (result == (int)RecorderFamilyType.FamilyType.marchr5Mobile)
                                     mainPage.NVRSeries = "8000 Series";
-                                else if (result == 32771)
+                                else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_ELS)
                                     mainPage.NVRSeries = "el series";
-                                else if (result == 32769)
+                                else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_UTG)
                                     mainPage.NVRSeries = "ridesafe xt";
                                 else // default
                                     mainPage.NVRSeries = "x-series";
@@ -190,13 +190,13 @@ namespace PritaRo
                                 if (DeviceUtility.KnownRecorderType(result))
                                 {
                                     found = true;
-                                    if (result == 257)
+                                    if (result == (int)RecorderFamilyType.FamilyType.marchr5Mobile)
                                         mainPage.NVRSeries = "8000 Series";
-                                    else if (result == 32771)
+                                    else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_ELS)
                                         mainPage.NVRSeries = "el series";
-                                    else if (result == 32769)
+                                    else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_UTG)
                                         mainPage.NVRSeries = "ridesafe xt";
-                                    else if (result == 32768)
+                                    else if (result == (int)RecorderFamilyType.FamilyType.marchRMP)
                                         mainPage.NVRSeries = "x-series";
 
                                     break;
@@ -320,11 +320,11 @@ namespace PritaRo
                                 if (DeviceUtility.KnownRecorderType(result))
                                 {
                                     connected = true;
-                                    if (result == 257)
+                                    if (result == (int)RecorderFamilyType.FamilyType.marchr5Mobile)
                                         mainPage.NVRSeries = "8000 Series";
-                                    else if (result == 32771)
+                                    else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_ELS)
                                         mainPage.NVRSeries = "el series";
-                                    else if (result == 32769)
+                                    else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_UTG)
                                         mainPage.NVRSeries = "ridesafe xt";
                                     else // Default
                                         mainPage.NVRSeries = "x-series";
@@ -388,13 +388,13 @@ namespace PritaRo
                                     if (DeviceUtility.KnownRecorderType(result))
                                     {
                                         found = true;
-                                        if (result == 257)
+                                        if (result == (int)RecorderFamilyType.FamilyType.marchr5Mobile)
                                             mainPage.NVRSeries = "8000 Series";
-                                        else if (result == 32771)
+                                        else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_ELS)
                                             mainPage.NVRSeries = "el series";
-                                        else if (result == 32769)
+                                        else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_UTG)
                                             mainPage.NVRSeries = "ridesafe xt";
-                                        else if (result == 32768)
+                                        else if (result == (int)RecorderFamilyType.FamilyType.marchRMP)
                                             mainPage.NVRSeries = "x-series";
 
                                         break;
@@ -427,13 +427,13 @@ namespace PritaRo
                                 if (DeviceUtility.KnownRecorderType(result))
                                 {
                                     found = true;
-                                    if (result == 257)
+                                    if (result == (int)RecorderFamilyType.FamilyType.marchr5Mobile)
                                         mainPage.NVRSeries = "8000 Series";
-                                    else if (result == 32771)
+                                    else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_ELS)
                                         mainPage.NVRSeries = "el series";
-                                    else if (result == 32769)
+                                    else if (result == (int)RecorderFamilyType.FamilyType.marchRMP_UTG)
                                         mainPage.NVRSeries = "ridesafe xt";
-                                    else if (result == 32768)
+                                    else if (result == (int)RecorderFamilyType.FamilyType.marchRMP)
                                         mainPage.NVRSeries = "x-series";
                                 }
                             }

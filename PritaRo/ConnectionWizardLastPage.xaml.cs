@@ -140,13 +140,13 @@ namespace PritaRo
                     canConnect = true;
                     // A type that KnownRecorderType accepts but that matches none of these codes
                     // still counts as reachable, yet leaves NVRSeries unset.
-                    if (recType == 257)
+                    if (recType == (int)RecorderFamilyType.FamilyType.marchr5Mobile)
                         mainPage.NVRSeries = "8000 Series";
-                    else if (recType == 32771)
+                    else if (recType == (int)RecorderFamilyType.FamilyType.marchRMP_ELS)
                         mainPage.NVRSeries = "el series";
-                    else if (recType == 32769)
+                    else if (recType == (int)RecorderFamilyType.FamilyType.marchRMP_UTG)
                         mainPage.NVRSeries = "ridesafe xt";
-                    else if (recType == 32768)
+                    else if (recType == (int)RecorderFamilyType.FamilyType.marchRMP)
                         mainPage.NVRSeries = "x-series";
                 }
 

@@ -166,13 +166,13 @@ namespace PritaRo
                             if (DeviceUtility.KnownRecorderType(recType))
                             {
                                 found = true;
-                                if (recType == 257)
+                                if (recType == (int)RecorderFamilyType.FamilyType.marchr5Mobile)
                                     mainPage.NVRSeries = "8000 Series";
-                                else if (recType == 32771)
+                                else if (recType == (int)RecorderFamilyType.FamilyType.marchRMP_ELS)
                                     mainPage.NVRSeries = "el series";
-                                else if (recType == 32769)
+                                else if (recType == (int)RecorderFamilyType.FamilyType.marchRMP_UTG)
                                     mainPage.NVRSeries = "ridesafe xt";
-                                else if (recType == 32768)
+                                else if (recType == (int)RecorderFamilyType.FamilyType.marchRMP)
                                     mainPage.NVRSeries = "x-series";
                             }
 

@@ -81,7 +81,7 @@ namespace PritaRo
             }
             else
             {
-                sshClient = SSHClientUtility.GetSSHClient(SecurityAuditUtilities.NVRMainAddress, 23, App.provisioningUser, App.provisioningPass);
+                sshClient = SSHClientUtility.GetSSHClient(SecurityAuditUtilities.NVRMainAddress, SecurityAuditUtilities.NVRSSHPort, App.provisioningUser, App.provisioningPass);
                 try
                 {
                     sshClient.Connect();

@@ -236,7 +236,7 @@ namespace PritaRo.FirmwareUpgrade
             }
 
             // GET SSH port
-            sshClient = SSHClientUtility.GetSSHClient(SecurityAuditUtilities.NVRMainAddress, 23, App.provisioningUser, App.provisioningPass);
+            sshClient = SSHClientUtility.GetSSHClient(SecurityAuditUtilities.NVRMainAddress, SecurityAuditUtilities.NVRSSHPort, App.provisioningUser, App.provisioningPass);
             try
             {
                 sshClient.Connect();

@@ -14,9 +14,9 @@ namespace PritaRo.Droid
 		public static int storageCompleted = 0;
 		public static int locationCompleted = 0;
 
-		private const int RequestLocationId = 1;
-		private const int RequestStorageId = 2;
-		private const int RequestCameraId = 3;
+		internal const int RequestLocationId = 1;
+		internal const int RequestStorageId = 2;
+		internal const int RequestCameraId = 3;
 
 		protected override void OnDestroy()
 		{
@@ -97,7 +97,7 @@ namespace PritaRo.Droid
 			Xamarin.Essentials.Platform.Init(this, bundle);
 			Acr.UserDialogs.UserDialogs.Init(() => this);
 
-			if ((int)Android.OS.Build.VERSION.SdkInt <= 19)
+			if (Android.OS.Build.VERSION.SdkInt <= Android.OS.BuildVersionCodes.Kitkat)
 			{
 				Android.Gms.Security.ProviderInstaller.InstallIfNeeded(ApplicationContext);
 			}

@@ -153,11 +153,11 @@ namespace PritaRo.Droid
         {
             MainActivity.locationCompleted = MainActivity.storageCompleted = MainActivity.cameraCompleted = 0;
             if (permission == PermissionType.location)
-                MainActivity.mainActivity.RequestPermissions(new[] { Manifest.Permission.AccessFineLocation }, 1);
+                MainActivity.mainActivity.RequestPermissions(new[] { Manifest.Permission.AccessFineLocation }, MainActivity.RequestLocationId);
             else if (permission == PermissionType.storage)
-                MainActivity.mainActivity.RequestPermissions(new[] { Manifest.Permission.WriteExternalStorage, Manifest.Permission.ReadExternalStorage }, 2);
+                MainActivity.mainActivity.RequestPermissions(new[] { Manifest.Permission.WriteExternalStorage, Manifest.Permission.ReadExternalStorage }, MainActivity.RequestStorageId);
             else
-                MainActivity.mainActivity.RequestPermissions(new[] { Manifest.Permission.Camera }, 3);
+                MainActivity.mainActivity.RequestPermissions(new[] { Manifest.Permission.Camera }, MainActivity.RequestCameraId);
             // Only the flag of this request leaves 0.
             int answer;
             while ((answer = MainActivity.locationCompleted + MainActivity.storageCompleted + MainActivity.cameraCompleted) == 0)

@@ -191,13 +191,20 @@ namespace PritaRo.SourceCode.AuditReport
         // Enabling sets the admin and viewer passwords to the recorder's admin password, for one hour.
         public static void SetSecureFunction(bool enable, string url, int port, string user, string pass)
         {
-            string value = (pass ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("$", "\\$").Replace("`", "\\`").Replace("\r", "").Replace("\n", "");
-            string command = enable ? string.Format("./setsecure\nAUTH_ACTIVE=y\nAUTH_REQUIREPASSWORD=y\nDEACTIVATEIN=1\nADMINPASS1={0}\nADMINPASS2={0}\nVIEWERPASS1={0}\nVIEWERPASS2={0}", value) : "./setsecure\nAUTH_ACTIVE=n";
+            string command = enable ? SetSecureInput(pass) : "./setsecure\nAUTH_ACTIVE=n";
             OverSsh(url, port, user, pass, ssh =>
             {
                 ssh.RunCommand("echo -e \"" + command + "\" > /admin/bin/infifo; cat /admin/bin/outfifo;");
                 return ssh.RunCommand("echo -e \"auditProv " + command + "\" > /admin/bin/infifo; cat /admin/bin/outfifo;");
             });
+        }
+
+        // The setsecure input that enables it for one hour with this password as the admin and viewer password,
+        // escaped for the double quotes of the echo that writes it.
+        internal static string SetSecureInput(string pass)
+        {
+            string value = (pass ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("$", "\\$").Replace("`", "\\`").Replace("\r", "").Replace("\n", "");
+            return string.Format("./setsecure\nAUTH_ACTIVE=y\nAUTH_REQUIREPASSWORD=y\nDEACTIVATEIN=1\nADMINPASS1={0}\nADMINPASS2={0}\nVIEWERPASS1={0}\nVIEWERPASS2={0}", value);
         }
 
         // The agent takes a login with these credentials only once Setsecure holds them.

@@ -388,11 +388,12 @@ namespace PritaRo
                                 // The setsecure input is written into the recorder's input FIFO
                                 // and its reply is read back from the output FIFO. DEACTIVATEIN=1
                                 // is what the one-hour wording in the prompt and the alert refers
-                                // to.
-                                sshClient.RunCommand("echo -e \"./setsecure\nAUTH_ACTIVE=y\nAUTH_REQUIREPASSWORD=y\nDEACTIVATEIN=1\nADMINPASS1=admin\nADMINPASS2=admin\nVIEWERPASS1=admin\nVIEWERPASS2=admin\" > /admin/bin/infifo; cat /admin/bin/outfifo;");
+                                // to. The admin and viewer passwords are set to the recorder's admin password.
+                                string input = AuditUtilities.SetSecureInput(App.provisioningPass);
+                                sshClient.RunCommand("echo -e \"" + input + "\" > /admin/bin/infifo; cat /admin/bin/outfifo;");
                                 // The same input is sent a second time with the auditProv prefix,
                                 // so the sequence is also passed through that path.
-                                sshClient.RunCommand("echo -e \"auditProv ./setsecure\nAUTH_ACTIVE=y\nAUTH_REQUIREPASSWORD=y\nDEACTIVATEIN=1\nADMINPASS1=admin\nADMINPASS2=admin\nVIEWERPASS1=admin\nVIEWERPASS2=admin\" > /admin/bin/infifo; cat /admin/bin/outfifo;");
+                                sshClient.RunCommand("echo -e \"auditProv " + input + "\" > /admin/bin/infifo; cat /admin/bin/outfifo;");
                                 setSecureDisabled = !GetSetSecureStatus(sshClient);
                                 sshClient.Disconnect();
                             }

@@ -109,7 +109,8 @@ namespace PritaRo.Tests
             Assert.Contains(lines, l => l.StartsWith("alert: Enabling Setsecure"));
             Assert.Contains(lines, l => l.StartsWith("alert: Setsecure Enabled | Setsecure is now enabled for 1 hour"));
             Assert.True(nvr.SetsecureOn);
-            Assert.Equal("admin", nvr.SecureAdminPassword);
+            // Setsecure holds the recorder's own admin password for the admin and the viewer, no fixed one.
+            Assert.Equal(new[] { nvr.Password, nvr.Password }, new[] { nvr.SecureAdminPassword, nvr.SecureViewerPassword });
 
             lines = Row(page, "Enable Setsecure", l => l.Any(x => x.StartsWith("alert: Setsecure")));
             Assert.Contains(lines, l => l.StartsWith("alert: Setsecure Enabled | Setsecure is already enabled on the selected NVR"));

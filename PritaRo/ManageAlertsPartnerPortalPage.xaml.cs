@@ -182,10 +182,6 @@ namespace PritaRo
 						// posted; unchanged ones cost no request.
 						if(boxItem.subscribed != boxItem.oldSubscribed)
 						{
-							// The baseline is updated before the request, so a box whose request
-							// fails is not retried on the next tap unless toggled again.
-							boxItem.oldSubscribed = boxItem.subscribed;
-
 							string method = boxItem.subscribed ? "Subscribe" : "UnSubscribe";
 
 							string username = "";string password = "";string email = "";
@@ -216,6 +212,9 @@ namespace PritaRo
 								foundError = true;
 								break;
 							}
+							// The baseline follows only a change that was sent, so a failed one is
+							// sent again on the next tap.
+							boxItem.oldSubscribed = boxItem.subscribed;
 						}
 					}
 

@@ -158,11 +158,16 @@ namespace PritaRo.Tests
                 Assert.Equal(4, Phone.OnMain(() => alerts.boxesForAlert.Count));
                 Assert.Equal(new[] { 1, 3 }, Phone.OnMain(() => alerts.boxesForAlert.Where(b => b.subscribed).Select(b => b.id).ToArray()));
                 Phone.Tap(Phone.Find<CustomLabel>(alerts, l => l.Text == "Software releases"));
+                // The portal refuses the change once (the password was changed elsewhere); the next tap sends it again.
+                Phone.Web.Accounts["installer@example.com"].Password = "Changed-1";
+                Assert.DoesNotContain("updated", Assert.Single(Phone.Alerts(() => Phone.Tap(alerts, "Update"))));
+                Phone.Web.Accounts["installer@example.com"].Password = "Guru-1234";
                 Assert.Contains("updated", Assert.Single(Phone.Alerts(() => Phone.Tap(alerts, "Update"))));
                 Assert.Contains(2, subscribed);
             }
             finally
             {
+                Phone.Web.Accounts["installer@example.com"].Password = "Guru-1234";
                 subscribed.Remove(2);
                 LogOut();
             }

@@ -705,8 +705,8 @@ namespace PritaRo
                     AuditUtilities.ForNetworkInfo networkInfo = null;
                     if (AuditUtilities.MainDeviceSession != "" && AuditUtilities.MainDeviceSession.Contains("sessionId"))
                     {
-                        object response = (String)DependencyService.Get<IStreamService>().HttpGet("https://" + mainUrl + ":" + App.provisioningHttpsPort + "/rawdevice/get?object=networksettings", AuditUtilities.MainDeviceSession,
-                        "", "", "", 15000, false, "", "text/xml", false);
+                        object response = await Task.Run(() => (String)DependencyService.Get<IStreamService>().HttpGet("https://" + mainUrl + ":" + App.provisioningHttpsPort + "/rawdevice/get?object=networksettings", AuditUtilities.MainDeviceSession,
+                        "", "", "", 15000, false, "", "text/xml", false));
                         String result = "";
                         if (response != null)
                         {

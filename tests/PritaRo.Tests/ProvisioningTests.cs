@@ -203,6 +203,29 @@ namespace PritaRo.Tests
             Assert.StartsWith("alert: Success | New IP set on NVR", Tap(ip, "Set IP Configuration"));
             Assert.True(nvr.DnsFromDhcp);
             Assert.Equal("192.168.1.50", nvr.Ip);
+
+            // While a recorder that doesn't answer is asked for its settings, the screen still takes input.
+            var silent = new System.Net.Sockets.TcpListener(nvr.Address, 0);
+            silent.Start();
+            string port = App.provisioningHttpsPort;
+            Action<string> mute = line => { if (line.StartsWith("page: PritaRo.IPConfigurationPage")) App.provisioningHttpsPort = ((System.Net.IPEndPoint)silent.LocalEndpoint).Port.ToString(); };
+            StandIn.Log.Printed += mute;
+            try
+            {
+                Row(page, "IP Configuration", l => true);
+                var asked = silent.AcceptTcpClientAsync();
+                Assert.True(asked.Wait(20000));
+                Assert.True(System.Threading.Tasks.Task.Run(() => Phone.OnMain(() => true)).Wait(5000));
+                Phone.OnMain(() => App.provisioningHttpsPort = port);
+                asked.Result.Close();
+                Phone.WaitFor<ProvisioningMain>();
+            }
+            finally
+            {
+                StandIn.Log.Printed -= mute;
+                Phone.OnMain(() => App.provisioningHttpsPort = port);
+                silent.Stop();
+            }
         }
 
         [Fact]

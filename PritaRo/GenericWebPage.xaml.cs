@@ -324,12 +324,12 @@ namespace PritaRo
                     WebBrowser.Navigating += async (sender, e) =>
                     {
                         Console.WriteLine("Navigating url:" + e.Url + " event:" + e.NavigationEvent.ToString());
-                        // On Apple devices, mailto links are opened by the system launcher and
-                        // cancelled in the web view.
+                        // On Apple devices, mailto links are cancelled in the web view (before the
+                        // await, while the event is still being raised) and opened by the system launcher.
                         if (DeviceFamily.Apple == DeviceUtility.DeviceFamily && e.Url != null && e.Url.Contains("mailto"))
                         {
-                            await Launcher.OpenAsync(new Uri(e.Url));
                             e.Cancel = true;
+                            await Launcher.OpenAsync(new Uri(e.Url));
                         }
                     };
 

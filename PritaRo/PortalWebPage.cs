@@ -183,11 +183,12 @@ namespace PritaRo
                         System.Console.WriteLine("Browser Navigating event:" + e.NavigationEvent.ToString() + " url:" + e.Url + " source:" + e.Source?.ToString() +
                                                  " sourcePage:" + sourcePage + " needInitialLogin:" + needInitialLogin);
 
-                        // On Apple, mailto links go to the system handler instead of the browser.
+                        // On Apple, mailto links go to the system handler instead of the browser,
+                        // cancelled before the await, while the event is still being raised.
                         if (DeviceUtility.DeviceFamily == DeviceFamily.Apple && e.Url != null && e.Url.Contains("mailto"))
                         {
-                            await Xamarin.Essentials.Launcher.OpenAsync(new Uri(e.Url));
                             e.Cancel = true;
+                            await Xamarin.Essentials.Launcher.OpenAsync(new Uri(e.Url));
                         }
 
                         if (DeviceUtility.DeviceFamily == DeviceFamily.Android)

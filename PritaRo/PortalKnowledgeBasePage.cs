@@ -74,9 +74,11 @@ namespace PritaRo
 
             if (webPageLoaded)
             {
-                // Once the page has loaded, this polls once a second with no limit until the box
-                // appears or the page goes away.
-                while (searchCtrl == null && !stopSearchingForControl)
+                // Once the page has loaded, this polls once a second until the box appears, the
+                // page goes away or the 5000 ms the redirect is given have passed (with wrong
+                // stored credentials the box never appears and the page would stay hidden).
+                int waitedSeconds = 0;
+                while (searchCtrl == null && !stopSearchingForControl && waitedSeconds++ < kMaxSeconds / 1000)
                 {
                     searchCtrl = await browser.EvaluateJavaScriptAsync(@"document.getElementById(""knowledge-base-search"")");
                     await Task.Delay(1000); // 1 seconds delay

@@ -502,19 +502,22 @@ namespace PritaRo
         }
 
         /// <summary>
-        /// Polls once a second until the user_login element is gone. Returns null both then and
-        /// when the page has not loaded yet.
+        /// Polls once a second until the user_login element is gone, for at most the 5 seconds the
+        /// login redirect is given: with wrong stored credentials the field stays, and the page is
+        /// then shown with the portal's login form. Returns null when the field is gone and when the
+        /// page has not loaded yet.
         /// </summary>
         protected virtual async Task<string> SelectControl()
         {
             string result = null;
+            int waitedSeconds = 0;
 
             if (webPageLoaded)
             {
 
                 result = await browser.EvaluateJavaScriptAsync("document.getElementById(\"user_login\")");
 
-                while (result != null)
+                while (result != null && waitedSeconds++ < 5)
                 {
                     await Task.Delay(1000);
                     result = await browser.EvaluateJavaScriptAsync("document.getElementById(\"user_login\")");

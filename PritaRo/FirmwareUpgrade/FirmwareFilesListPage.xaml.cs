@@ -40,7 +40,7 @@ namespace PritaRo.FirmwareUpgrade
 
             // An empty or null type falls back to the selected product's family, but only when a
             // model is selected. Otherwise it stays empty.
-            this.recorderType = recorderType;
+            this.recorderType = recorderType ?? "";
             if (recorderType == "" || recorderType == null)
             {
                 if (App.SelectedProductType.model != "")

@@ -692,7 +692,9 @@ namespace PritaRo
             {
                 if(!keepSession)
                 {
-                    DependencyService.Get<IStreamService>().HttpGet("https://" + mainUrl + ":" + App.provisioningHttpsPort + "/Logout", AuditUtilities.MainDeviceSession, "", "", "", 15000);
+                    // It runs off the main thread, so a recorder that doesn't answer doesn't hold up the screen.
+                    string session = AuditUtilities.MainDeviceSession;
+                    Task.Run(() => DependencyService.Get<IStreamService>().HttpGet("https://" + mainUrl + ":" + App.provisioningHttpsPort + "/Logout", session, "", "", "", 15000));
                     AuditUtilities.MainDeviceSession = "";
                 }
             }

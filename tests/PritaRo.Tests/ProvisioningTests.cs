@@ -217,8 +217,15 @@ namespace PritaRo.Tests
                 Assert.True(asked.Wait(20000));
                 Assert.True(System.Threading.Tasks.Task.Run(() => Phone.OnMain(() => true)).Wait(5000));
                 Phone.OnMain(() => App.provisioningHttpsPort = port);
+                Phone.Printed(() => asked.Result.Close(), l => l.Count(x => x.StartsWith("loading hidden: Gathering")) >= 2);
+
+                // Leaving Provisioning logs out of such a recorder without holding up the screen either.
+                Phone.OnMain(() => App.provisioningHttpsPort = ((System.Net.IPEndPoint)silent.LocalEndpoint).Port.ToString());
+                _ = System.Threading.Tasks.Task.Run(() => Phone.OnMain(() => page.Navigation.PopAsync()));
+                asked = silent.AcceptTcpClientAsync();
+                Assert.True(asked.Wait(20000));
+                Assert.True(System.Threading.Tasks.Task.Run(() => Phone.OnMain(() => true)).Wait(5000));
                 asked.Result.Close();
-                Phone.WaitFor<ProvisioningMain>();
             }
             finally
             {

@@ -510,12 +510,12 @@ namespace PritaRo
         protected virtual async Task<string> SelectControl()
         {
             string result = null;
-            int waitedSeconds = 0;
 
             if (webPageLoaded)
             {
 
                 result = await browser.EvaluateJavaScriptAsync("document.getElementById(\"user_login\")");
+                int waitedSeconds = 0;
 
                 while (result != null && waitedSeconds++ < 5)
                 {

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using PritaRo.SourceCode.AuditReport;
 using Xamarin.Forms;
 using Xunit;
@@ -205,26 +208,26 @@ namespace PritaRo.Tests
             Assert.Equal("192.168.1.50", nvr.Ip);
 
             // While a recorder that doesn't answer is asked for its settings, the screen still takes input.
-            var silent = new System.Net.Sockets.TcpListener(nvr.Address, 0);
+            var silent = new TcpListener(nvr.Address, 0);
             silent.Start();
-            string port = App.provisioningHttpsPort;
-            Action<string> mute = line => { if (line.StartsWith("page: PritaRo.IPConfigurationPage")) App.provisioningHttpsPort = ((System.Net.IPEndPoint)silent.LocalEndpoint).Port.ToString(); };
+            string port = App.provisioningHttpsPort, silentPort = ((IPEndPoint)silent.LocalEndpoint).Port.ToString();
+            Action<string> mute = line => { if (line.StartsWith("page: PritaRo.IPConfigurationPage")) App.provisioningHttpsPort = silentPort; };
             StandIn.Log.Printed += mute;
             try
             {
                 Row(page, "IP Configuration", l => true);
                 var asked = silent.AcceptTcpClientAsync();
                 Assert.True(asked.Wait(20000));
-                Assert.True(System.Threading.Tasks.Task.Run(() => Phone.OnMain(() => true)).Wait(5000));
+                Assert.True(Task.Run(() => Phone.OnMain(() => true)).Wait(5000));
                 Phone.OnMain(() => App.provisioningHttpsPort = port);
                 Phone.Printed(() => asked.Result.Close(), l => l.Count(x => x.StartsWith("loading hidden: Gathering")) >= 2);
 
                 // Leaving Provisioning logs out of such a recorder without holding up the screen either.
-                Phone.OnMain(() => App.provisioningHttpsPort = ((System.Net.IPEndPoint)silent.LocalEndpoint).Port.ToString());
-                _ = System.Threading.Tasks.Task.Run(() => Phone.OnMain(() => page.Navigation.PopAsync()));
+                Phone.OnMain(() => App.provisioningHttpsPort = silentPort);
+                _ = Task.Run(() => Phone.OnMain(() => page.Navigation.PopAsync()));
                 asked = silent.AcceptTcpClientAsync();
                 Assert.True(asked.Wait(20000));
-                Assert.True(System.Threading.Tasks.Task.Run(() => Phone.OnMain(() => true)).Wait(5000));
+                Assert.True(Task.Run(() => Phone.OnMain(() => true)).Wait(5000));
                 asked.Result.Close();
             }
             finally
